@@ -1,0 +1,6 @@
+using System.Windows.Controls;
+using Obnevio.Connector.Models;
+
+namespace Obnevio.Connector.Service
+{
+}

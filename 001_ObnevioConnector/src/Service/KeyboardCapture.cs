@@ -1,0 +1,6 @@
+using System.Collections.Concurrent;
+using System.Windows;
+
+namespace Obnevio.Connector.Service
+{
+}

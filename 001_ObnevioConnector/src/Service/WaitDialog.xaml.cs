@@ -1,0 +1,6 @@
+using System.Windows;
+using Obnevio.Connector.Models;
+
+namespace Obnevio.Connector.Service
+{
+}

@@ -1,0 +1,6 @@
+namespace Obnevio.Connector.Wizard.Model;
+
+interface ISearchSyntaxProvider
+{
+    bool UseNewSearchSyntax { get; }
+}

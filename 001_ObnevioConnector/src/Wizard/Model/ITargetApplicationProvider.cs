@@ -1,0 +1,6 @@
+namespace Obnevio.Connector.Wizard.Model;
+
+interface ITargetApplicationProvider
+{
+    TargetApplicationModel TargetApplication { get; set; }
+}
