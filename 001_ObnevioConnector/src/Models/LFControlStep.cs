@@ -14,6 +14,8 @@ namespace Obnevio.Connector.Models
         UIA,
         [LFCDescription("WindowAnalyseMode_NeedOCR")]
         OCR,
+        WebNative,
+        Accessibility,
     }
 
     public enum LFCControlProperty

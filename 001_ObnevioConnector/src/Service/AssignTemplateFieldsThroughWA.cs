@@ -8,10 +8,11 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Forms;
-using WebAccess = Obnevio.WebAccess.ClientLib.WebAccess;
 
 namespace Obnevio.Connector.Service
 {
+    using WebAccess = Obnevio.WebAccess.ClientLib.WebAccess;
+
     public class SearchResultCollection
     {
         public string Name { get; set; }

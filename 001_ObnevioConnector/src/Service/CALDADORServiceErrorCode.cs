@@ -193,7 +193,7 @@ namespace Obnevio.Connector.Service
         /// </summary>
         /// <param name="errorCode"></param>
         /// <param name="parameter"></param>
-        public CALDADORServiceException(int errorCode, string[] parameter)
+        public CALDADORServiceException(int errorCode, params string[] parameter)
         {
             // No message or inner exception is passed to the base; Message is overridden, so only
             // the code shows.
@@ -222,7 +222,7 @@ namespace Obnevio.Connector.Service
         /// <param name="innerException"></param>
         /// <param name="parameter"></param>
         public CALDADORServiceException(int errorCode,
-            System.Exception innerException, string[] parameter)
+            System.Exception innerException, params string[] parameter)
             : base("", innerException)
         {
             _errorCode = errorCode;

@@ -182,6 +182,8 @@ abstract class Control
 
         internal const string CALDADORStruct = "Token";
         internal const string CALDADORPrefix = "LFCIDX";
+        internal const string LFCStruct = CALDADORStruct;
+        internal const string LFCPrefix = CALDADORPrefix;
 
         #endregion
 

@@ -75,7 +75,7 @@ namespace Obnevio.Connector.Service
             _viewModel.InitContinueControlItems(content.Items, isIdle, this.Width, this.Height);
         }
 
-        public void UpdateCustomIcon(Obnevio.Connector.Models.LFCCustomIcon customIcon)
+        public void UpdateCustomIcon(LFCCustomIcon customIcon)
         {
             if (customIcon == null)
             {

@@ -230,7 +230,7 @@ namespace Obnevio.Connector.Service
                         };
                     }
                 }
-                throw new CALDADORServiceException(CALDADORError.ImportFieldNameNotExisted, null, fieldName);
+                throw new CALDADORServiceException(CALDADORError.ImportFieldNameNotExisted, (Exception)null, fieldName);
             };
             var fv = fieldValuesInitializer.Run(context, tu, stepDef, null, new Dictionary<string, int>(), true);
             var waFVList = new List<WAFieldValue>();
@@ -418,7 +418,7 @@ namespace Obnevio.Connector.Service
                         };
                     }
                 }
-                throw new CALDADORServiceException(CALDADORError.ImportFieldNameNotExisted, null, fieldName);
+                throw new CALDADORServiceException(CALDADORError.ImportFieldNameNotExisted, (Exception)null, fieldName);
             };
             var fv = fieldValuesInitializer.Run(context, tu, stepDef, null, new Dictionary<string, int>(), true);
             var waFVList = new List<WAFieldValue>();

@@ -4,7 +4,6 @@ using System.Windows.Threading;
 
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Utils;
-using Obnevio.Connector.Process;
 using Obnevio.RepositoryAccess;
 using Obnevio.Connector.Token;
 

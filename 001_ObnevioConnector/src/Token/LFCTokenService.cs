@@ -5,7 +5,6 @@ using Obnevio.Connector.Utils;
 using Obnevio.Connector.Service;
 using Obnevio.Connector.Models;
 using Obnevio.RepositoryAccess;
-using Obnevio.Connector.Process;
 using System.Windows.Interop;
 using System.Web;
 using Obnevio.Connector.Native;

@@ -85,6 +85,7 @@ namespace Obnevio.Connector.Models
         StartBusinessProcessCurrentDoc = 30,
         StartBusinessProcessOnSearch = 31,
         Custom = 32,
+        OCRConfirm = 33,
     }
 
     /// <summary>
@@ -113,5 +114,12 @@ namespace Obnevio.Connector.Models
         ScreenshotByWindow = 1,
         ScrollRegion = 2,
         AutoScrolling = 3,
+        Browser = 4,
+        FullScreen = 5,
     }
+
+    /// <summary>
+    /// Chromium-based browsers told apart for their remote-debugging server
+    /// </summary>
+    public enum CALDADORChromeClients { Undefined, Others, Chrome, EdgeChromium };
 }

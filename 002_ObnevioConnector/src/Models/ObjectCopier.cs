@@ -17,7 +17,7 @@ namespace Obnevio.Connector.Models
         /// <typeparam name="T">The type of object being copied.</typeparam>
         /// <param name="source">The object instance to copy.</param>
         /// <returns>The copied object.</returns>
-        static public T Clone<T>(T source)
+        static public T Clone<T>(this T source)
         {
 
             // This checks the static type T, not the runtime type of source. A serializable

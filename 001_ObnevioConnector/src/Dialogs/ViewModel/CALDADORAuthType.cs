@@ -12,5 +12,7 @@ namespace Obnevio.Connector.Dialogs.ViewModel
         Windows,
         Obnevio,
         NORROVEL,
+        LFDS = NORROVEL,
+        Password = Obnevio,
     }
 }

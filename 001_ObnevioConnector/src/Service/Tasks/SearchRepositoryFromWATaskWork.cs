@@ -1,4 +1,5 @@
 using Obnevio.Connector.Configuration;
+using Obnevio.Connector.Utils;
 using Obnevio.WebAccess.ClientLib;
 using Obnevio.WebAccess.ClientLib.WebAccess;
 using System;
@@ -62,7 +63,7 @@ namespace Obnevio.Connector.Service.Tasks
 
             }
 
-            catch (Connector.Exceptions.CALDADORServiceException lfce)
+            catch (CALDADORServiceException lfce)
             {
                 // Service error 20079 leads to the credential prompt, and other service errors are
                 // rethrown.
@@ -126,7 +127,7 @@ namespace Obnevio.Connector.Service.Tasks
                 // The search-rights check is skipped when the session has no login info.
                 if (session.LoginInfo != null && !session.HasFeatureRight(FeatureRights.STANDARD_SEARCH_PANE_OPERATIONS))
                 {
-                    throw new Exceptions.CALDADORServiceException(20050);
+                    throw new CALDADORServiceException(20050);
                 }
 
                 // With an empty query nothing is searched and no result is posted, but the method

@@ -70,6 +70,7 @@ public enum CALDADORTokenBuilderType
     Click = 0x1,
     Drag = 0x2,
     Loaded = 0x4,
+    OCR = 0x8,
 }
 
 /// <summary>

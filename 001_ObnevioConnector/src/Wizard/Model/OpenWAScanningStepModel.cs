@@ -137,12 +137,12 @@ namespace Obnevio.Connector.Wizard.Model
                 model.Server = _waModel.Server;
                 model.UseSSL = _waModel.UseSSL;
                 model.User = _waModel.UserName;
-                model.AuthenticationType = _waModel.UseWindowsAuthentication ? Obnevio.Connector.Dialogs.ViewModel.LFCAuthType.Windows : Obnevio.Connector.Dialogs.ViewModel.LFCAuthType.Password;
+                model.AuthenticationType = _waModel.UseWindowsAuthentication ? LFCAuthType.Windows : LFCAuthType.Password;
             }
             else
             {
                 model.User = _waModel.UserName;
-                model.AuthenticationType = _waModel.UseWindowsAuthentication ? Obnevio.Connector.Dialogs.ViewModel.LFCAuthType.Windows : Obnevio.Connector.Dialogs.ViewModel.LFCAuthType.Password;
+                model.AuthenticationType = _waModel.UseWindowsAuthentication ? LFCAuthType.Windows : LFCAuthType.Password;
                 model.ShowLFSInfo = false;
             }
             Obnevio.Connector.Dialogs.LFCLoginDialogWithRepository dlg = new Obnevio.Connector.Dialogs.LFCLoginDialogWithRepository(model);
@@ -158,7 +158,7 @@ namespace Obnevio.Connector.Wizard.Model
                     _waModel.UseSSL = model.UseSSL;
                 }
                 // Any authentication type other than Windows maps to user authentication.
-                _waModel.AuthType = model.AuthenticationType == Obnevio.Connector.Dialogs.ViewModel.LFCAuthType.Windows ? AuthenticationType.WindowsAuthentication : AuthenticationType.UserAuthentication;
+                _waModel.AuthType = model.AuthenticationType == LFCAuthType.Windows ? AuthenticationType.WindowsAuthentication : AuthenticationType.UserAuthentication;
                 _waModel.UserName = model.User;
                 _waModel.Password = model.Password;
                 return true;

@@ -88,6 +88,10 @@ namespace Obnevio.Connector.Wizard.Model
             }
         }
 
+        public LFCStepDef[] ToLFCStepDef(LFCStepDef[] stepDef) => ToCALDADORStepDef(stepDef);
+
+        public bool CheckLFCStepCompatibilityInternal(LFCStepDef[] steps) => CheckCALDADORStepCompatibilityInternal(steps);
+
         /// <summary>
         /// Returns the input unchanged when RunProcess is off. StartWorkflow returns a new array
         /// with one extra step, and a workflow must already be selected. StartBusinessProcess

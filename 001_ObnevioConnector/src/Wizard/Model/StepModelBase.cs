@@ -12,9 +12,14 @@ namespace Obnevio.Connector.Wizard.Model
     {
         protected abstract List<WizardStep> GetWizardStepsInternal();
 
-        protected abstract LFCStepDef[] ToLFCStepDefInternal();
+        // Step models override one name of each pair; the other forwards to it.
+        protected virtual LFCStepDef[] ToLFCStepDefInternal() => ToCALDADORStepDefInternal();
 
-        protected abstract bool CheckLFCStepCompatibilityInternal(LFCStepDef[] steps);
+        protected virtual CALDADORStepDef[] ToCALDADORStepDefInternal() => ToLFCStepDefInternal();
+
+        protected virtual bool CheckLFCStepCompatibilityInternal(LFCStepDef[] steps) => CheckCALDADORStepCompatibilityInternal(steps);
+
+        protected virtual bool CheckCALDADORStepCompatibilityInternal(CALDADORStepDef[] steps) => CheckLFCStepCompatibilityInternal(steps);
 
         public virtual void Close()
         {
@@ -38,5 +43,9 @@ namespace Obnevio.Connector.Wizard.Model
         {
             return CheckLFCStepCompatibilityInternal(steps);
         }
+
+        public CALDADORStepDef[] ToCALDADORStepDef() => ToLFCStepDef();
+
+        public bool CheckCALDADORStepCompatibility(CALDADORStepDef[] steps) => CheckLFCStepCompatibility(steps);
     }
 }

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Obnevio.RepositoryAccess;
-using Obnevio.Connector.Settings;
 
 namespace Obnevio.Connector.Wizard.Model
 {

@@ -1,0 +1,32 @@
+// One thing under two names: the LFC* and CALDADOR* spellings reach the type that exists.
+// LFC -> CALDADOR
+global using LFCAppDef = Obnevio.Connector.Models.CALDADORAppDef;
+global using LFCAttributeDef = Obnevio.Connector.Models.CALDADORAttributeDef;
+global using LFCCustomIcon = Obnevio.Connector.Models.CALDADORCustomIcon;
+global using LFCElementDef = Obnevio.Connector.Models.CALDADORElementDef;
+global using LFCFlowDef = Obnevio.Connector.Models.CALDADORFlowDef;
+global using LFCHotkey = Obnevio.Connector.Models.CALDADORHotkey;
+global using LFCProfile = Obnevio.Connector.Models.CALDADORProfile;
+global using LFCSerializer = Obnevio.Connector.Models.CALDADORSerializer;
+global using LFCStepDef = Obnevio.Connector.Models.CALDADORStepDef;
+global using LFCAppScope = Obnevio.Connector.Models.CALDADORAppScope;
+global using LFCAppStatus = Obnevio.Connector.Models.CALDADORAppStatus;
+global using LFCBuiltInStep = Obnevio.Connector.Models.CALDADORBuiltInStep;
+global using LFCScanMode = Obnevio.Connector.Models.CALDADORScanMode;
+global using LFCChromeClients = Obnevio.Connector.Models.CALDADORChromeClients;
+global using LFCAuthType = Obnevio.Connector.Dialogs.ViewModel.CALDADORAuthType;
+global using LFCCommitMethod = Obnevio.Connector.Wizard.Model.CALDADORCommitMethod;
+global using LFCRepositoryType = Obnevio.Connector.Wizard.Model.CALDADORRepositoryType;
+global using LFCTokenBuilderType = Obnevio.Connector.Wizard.Model.CALDADORTokenBuilderType;
+global using LFCDescriptionAttribute = Obnevio.Connector.Utils.CALDADORDescriptionAttribute;
+global using LFCEntryToken = Obnevio.Connector.Token.CALDADOREntryToken;
+global using LFCWindowTokenItem = Obnevio.Connector.Service.CALDADORWindowTokenItem;
+global using LFCServiceException = Obnevio.Connector.Service.CALDADORServiceException;
+// CALDADOR -> LFC
+global using CALDADORActionCategory = Obnevio.Connector.Models.LFCActionCategory;
+global using CALDADORActionType = Obnevio.Connector.Models.LFCActionType;
+global using CALDADORGlobalProperty = Obnevio.Connector.Token.LFCGlobalProperty;
+global using CALDADORWindowAnalyseMode = Obnevio.Connector.Models.LFCWindowAnalyseMode;
+//pending: global using CALDADORWindowType = Obnevio.Connector.Service.LFCWindowType;
+global using CALDADORTokenType = Obnevio.Connector.Models.LFCTokenType;
+global using CALDADORWindowToken = Obnevio.Connector.Service.LFCWindowToken;
