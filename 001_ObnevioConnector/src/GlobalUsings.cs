@@ -30,3 +30,5 @@ global using CALDADORWindowAnalyseMode = Obnevio.Connector.Models.LFCWindowAnaly
 //pending: global using CALDADORWindowType = Obnevio.Connector.Service.LFCWindowType;
 global using CALDADORTokenType = Obnevio.Connector.Models.LFCTokenType;
 global using CALDADORWindowToken = Obnevio.Connector.Service.LFCWindowToken;
+global using LFCProfileOverride = Obnevio.Connector.Models.CALDADORProfileOverride;
+global using LFCProfileOverrideSettingDef = Obnevio.Connector.Models.CALDADORProfileOverrideSettingDef;
