@@ -1,7 +1,10 @@
 // Stand-in: namespaces of the maker's libraries that the program only imports (nothing of them is used).
-namespace Obnevio.RepositoryAccess.READefinitions { }
-namespace Obnevio.DocumentServices { }
-namespace Obnevio.WindowsClients.ObnevioImaging { }
-namespace Obnevio.Wizard.Command { }
-namespace ClientAutomation { }
-namespace Hardcodet.Wpf.TaskbarNotification { }
+// Each holds an internal marker type: a namespace without types does not reach the assemblies that reference this one.
+namespace Obnevio.RepositoryAccess.READefinitions { internal static class NamespaceMarker { } }
+namespace Obnevio.DocumentServices { internal static class NamespaceMarker { } }
+namespace Obnevio.WindowsClients.ObnevioImaging { internal static class NamespaceMarker { } }
+namespace Obnevio.Wizard.Command { internal static class NamespaceMarker { } }
+namespace ClientAutomation { internal static class NamespaceMarker { } }
+// CALDADOR.Workflow.ClientLib is the other name of LFC.Workflow.ClientLib; the program aliases its types.
+namespace CALDADOR.Workflow.ClientLib { internal static class NamespaceMarker { } }
+namespace Hardcodet.Wpf.TaskbarNotification { internal static class NamespaceMarker { } }
