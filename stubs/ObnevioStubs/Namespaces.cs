@@ -5,6 +5,4 @@ namespace Obnevio.DocumentServices { internal static class NamespaceMarker { } }
 namespace Obnevio.WindowsClients.ObnevioImaging { internal static class NamespaceMarker { } }
 namespace Obnevio.Wizard.Command { internal static class NamespaceMarker { } }
 namespace ClientAutomation { internal static class NamespaceMarker { } }
-// CALDADOR.Workflow.ClientLib is the other name of LFC.Workflow.ClientLib; the program aliases its types.
-namespace CALDADOR.Workflow.ClientLib { internal static class NamespaceMarker { } }
 namespace Hardcodet.Wpf.TaskbarNotification { internal static class NamespaceMarker { } }

@@ -1,6 +1,6 @@
 namespace Obnevio.Connector.Wizard.Model;
 
-using CALDADOR.Workflow.ClientLib;
+using LFC.Workflow.ClientLib;
 using System.Collections.Generic;
 
 /// <summary>
