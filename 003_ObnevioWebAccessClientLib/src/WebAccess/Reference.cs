@@ -69,6 +69,12 @@ namespace Obnevio.WebAccess.ClientLib.WebAccess {
         
         /// <remarks/>
         All = 131072,
+
+        // The names 001 asks for, kept off the wire.
+        [System.Xml.Serialization.XmlIgnoreAttribute()] STANDARD_SEARCH_PANE_OPERATIONS = Search,
+        [System.Xml.Serialization.XmlIgnoreAttribute()] OPEN_ENTRY_ALL_INFORMATION = GetInformation,
+        [System.Xml.Serialization.XmlIgnoreAttribute()] CanAssignTemplate = AssignTemplate,
+        [System.Xml.Serialization.XmlIgnoreAttribute()] CanAccessServerLogPanel = All,
     }
 
     /// <remarks/>
