@@ -26,6 +26,7 @@ global using LFCServiceException = Obnevio.Connector.Service.CALDADORServiceExce
 global using CALDADORActionCategory = Obnevio.Connector.Models.LFCActionCategory;
 global using CALDADORActionType = Obnevio.Connector.Models.LFCActionType;
 global using CALDADORGlobalProperty = Obnevio.Connector.Token.LFCGlobalProperty;
+global using CALDADORNotifyPropertyChangedBase = Obnevio.Connector.Wpf.LFCNotifyPropertyChangedBase;
 global using CALDADORWindowAnalyseMode = Obnevio.Connector.Models.LFCWindowAnalyseMode;
 //pending: global using CALDADORWindowType = Obnevio.Connector.Service.LFCWindowType;
 global using CALDADORTokenType = Obnevio.Connector.Models.LFCTokenType;

@@ -296,6 +296,42 @@ namespace Obnevio.Connector.Properties {
             }
         }
         
+        internal static string STR_TASK_AUTHENTICATING {
+            get {
+                return ResourceManager.GetString("STR_TASK_AUTHENTICATING", resourceCulture);
+            }
+        }
+        
+        internal static string STR_TASK_ERROR {
+            get {
+                return ResourceManager.GetString("STR_TASK_ERROR", resourceCulture);
+            }
+        }
+        
+        internal static string STR_TASK_LAUNCHING {
+            get {
+                return ResourceManager.GetString("STR_TASK_LAUNCHING", resourceCulture);
+            }
+        }
+        
+        internal static string STR_TASK_RESULTS {
+            get {
+                return ResourceManager.GetString("STR_TASK_RESULTS", resourceCulture);
+            }
+        }
+        
+        internal static string STR_TASK_SEARCHING {
+            get {
+                return ResourceManager.GetString("STR_TASK_SEARCHING", resourceCulture);
+            }
+        }
+        
+        internal static string STR_TASK_SIGNIN_REQUIRED {
+            get {
+                return ResourceManager.GetString("STR_TASK_SIGNIN_REQUIRED", resourceCulture);
+            }
+        }
+        
         internal static string STR_TOOLTIP_CANCELFLOW {
             get {
                 return ResourceManager.GetString("STR_TOOLTIP_CANCELFLOW", resourceCulture);
