@@ -296,6 +296,12 @@ namespace Obnevio.Connector.Properties {
             }
         }
         
+        internal static string STR_WA_SIGNIN {
+            get {
+                return ResourceManager.GetString("STR_WA_SIGNIN", resourceCulture);
+            }
+        }
+        
         internal static string STR_TASK_AUTHENTICATING {
             get {
                 return ResourceManager.GetString("STR_TASK_AUTHENTICATING", resourceCulture);

@@ -265,7 +265,7 @@ namespace Obnevio.Connector.Service
 
                 log.InfoFormat("start flow: {0}", hWnd);
 
-                _decoratedWindowManager.UpdateFlowStatus(hWnd, flowDef.Id);
+                _decoratedWindowManager.UpdateFlowStatus(hWnd, flowDef.Id, false);
 
                 var f = new Flow();
                 var flowContext = new FlowContext(flowDef, _mainDispatcher);
@@ -404,7 +404,7 @@ namespace Obnevio.Connector.Service
 
                     foreach (CALDADORAppDef appDef in profile.ApplicationDefs)
                     {
-                        if (appDef.Valid == false) continue;
+                        if (appDef.Valid != CALDADORAppStatus.Valid) continue;
 
                         foreach (CALDADORFlowDef flow in appDef.Flows)
                         {
@@ -718,7 +718,7 @@ namespace Obnevio.Connector.Service
 
                 foreach (CALDADORAppDef appDef in profile.ApplicationDefs)
                 {
-                    if (appDef.Valid == false) continue;
+                    if (appDef.Valid != CALDADORAppStatus.Valid) continue;
 
                     foreach (CALDADORFlowDef flow in appDef.Flows)
                     {
@@ -929,7 +929,7 @@ namespace Obnevio.Connector.Service
                 }
 
                 var fileName = IOUtil.GetCurrentUserOverrideFile();
-                CALDADORSerializer.Serialize<CALDADORProfileOverride>(o, fileName);
+                CALDADORSerializer.Serialize(o, fileName);
 
                 foreach (var profile in _options.Profiles)
                 {
@@ -942,7 +942,7 @@ namespace Obnevio.Connector.Service
                             var appDef = profile.ApplicationDefs[index];
 
                             var clonedAppDef = appDef.Clone();
-                            if (appDef.Valid == false)
+                            if (appDef.Valid != CALDADORAppStatus.Valid)
                                 continue;
                             if (appDef.Scope == CALDADORAppScope.Personal)
                             {
@@ -963,7 +963,7 @@ namespace Obnevio.Connector.Service
                                     {
                                         setting.IsChanged = true;
                                         o.AddOrUpdate(setting);
-                                        CALDADORSerializer.Serialize<CALDADORProfileOverride>(o, fileName);
+                                        CALDADORSerializer.Serialize(o, fileName);
                                     }
                                 }
                             }
@@ -1062,7 +1062,7 @@ namespace Obnevio.Connector.Service
                     // Any status other than Ready or ReadyStop shows the flow as working.
                     // ReadyStop removes the task instead.
                     var working = status != TaskWorkStatus.Ready;
-                    _decoratedWindowManager.UpdateFlowStatus(context.GetStartWorkingWindow(), context.GetFlowContext().FlowId, working);
+                    _decoratedWindowManager.UpdateFlowStatus(context.GetStartWorkingWindow(), context.GetFlowContext().FlowId, !working);
                 }
             }
         }
@@ -1215,7 +1215,7 @@ namespace Obnevio.Connector.Service
                         {
                             CALDADORAppDef appDef = profile.ApplicationDefs[i];
 
-                            if (appDef.Valid == false)
+                            if (appDef.Valid != CALDADORAppStatus.Valid)
                                 continue;
 
                             if (criteria.Match(appDef))
@@ -1318,7 +1318,7 @@ namespace Obnevio.Connector.Service
                         {
                             CALDADORAppDef appDef = profile.ApplicationDefs[i];
 
-                            if (appDef.Valid == false)
+                            if (appDef.Valid != CALDADORAppStatus.Valid)
                                 continue;
 
                             if (criteria.Match(appDef))
@@ -1595,7 +1595,7 @@ namespace Obnevio.Connector.Service
                     {
                         foreach (CALDADORAppDef appDef in profile.ApplicationDefs)
                         {
-                            if (appDef.Valid == false)
+                            if (appDef.Valid != CALDADORAppStatus.Valid)
                                 continue;
 
                             var overlayButtonImageWidth = DefaultOverlayWidth;
@@ -1679,7 +1679,7 @@ namespace Obnevio.Connector.Service
                     {
                         foreach (CALDADORAppDef appDef in profile.ApplicationDefs)
                         {
-                            if (appDef.Valid == false)
+                            if (appDef.Valid != CALDADORAppStatus.Valid)
                                 continue;
 
                             if (flowIds.Contains(appDef.Flows[0].Id))
@@ -1708,7 +1708,7 @@ namespace Obnevio.Connector.Service
                     {
                         foreach (CALDADORAppDef appDef in profile.ApplicationDefs)
                         {
-                            if (appDef.Valid == false)
+                            if (appDef.Valid != CALDADORAppStatus.Valid)
                                 continue;
 
                             if (string.IsNullOrEmpty(appDef.OriginalWinOffset))

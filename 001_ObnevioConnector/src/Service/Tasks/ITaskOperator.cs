@@ -81,13 +81,14 @@ namespace Obnevio.Connector.Service.Tasks
     }
 
     /// <summary>
-    /// ReadyStop marks a task that may be stopped.
+    /// ReadyStop marks a task that may be stopped; Ready one that waits for the user.
     /// </summary>
     public enum TaskWorkStatus
     {
         Running,
         Waiting,
         Complete,
-        ReadyStop
+        ReadyStop,
+        Ready
     }
 }
