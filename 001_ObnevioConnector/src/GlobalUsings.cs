@@ -29,6 +29,7 @@ global using CALDADORGlobalProperty = Obnevio.Connector.Token.LFCGlobalProperty;
 global using CALDADORWindowAnalyseMode = Obnevio.Connector.Models.LFCWindowAnalyseMode;
 //pending: global using CALDADORWindowType = Obnevio.Connector.Service.LFCWindowType;
 global using CALDADORTokenType = Obnevio.Connector.Models.LFCTokenType;
+global using CALDADORTokenValue = Obnevio.Connector.Models.LFCTokenValue;
 global using CALDADORWindowToken = Obnevio.Connector.Service.LFCWindowToken;
 global using LFCProfileOverride = Obnevio.Connector.Models.CALDADORProfileOverride;
 global using LFCProfileOverrideSettingDef = Obnevio.Connector.Models.CALDADORProfileOverrideSettingDef;

@@ -179,6 +179,8 @@ namespace Obnevio.Connector.Service
         public void LoadProfile()
         {
             LoadOverrideSetting();
+            // A /profile file or a /dir folder reads no custom folders; the list is then empty.
+            CustomProfileDirectories = new List<CustomProfileLocation>();
 
             // command line
             if (!String.IsNullOrEmpty(this._profilePath) && File.Exists(this._profilePath))

@@ -1,4 +1,5 @@
 using Obnevio.Connector.Models;
+using Obnevio.Connector.Service.Works;
 using System;
 using System.Collections.Generic;
 using System.Linq;

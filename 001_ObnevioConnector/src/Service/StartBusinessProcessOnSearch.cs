@@ -1,0 +1,12 @@
+// TODO(issue: repository works): to be written
+namespace Obnevio.Connector.Service
+{
+    internal class StartBusinessProcessOnSearch : IWork
+    {
+        public StartBusinessProcessOnSearch(LFCStepDef workerDef) { }
+
+        public string WorkName { get { return null; } }
+
+        public bool Execute(FlowContext context) { throw new CALDADORServiceException(LFCServiceErrors.UNEXPECTED_SYSTEM_ERROR); }
+    }
+}
