@@ -32,3 +32,5 @@ global using CALDADORTokenType = Obnevio.Connector.Models.LFCTokenType;
 global using CALDADORWindowToken = Obnevio.Connector.Service.LFCWindowToken;
 global using LFCProfileOverride = Obnevio.Connector.Models.CALDADORProfileOverride;
 global using LFCProfileOverrideSettingDef = Obnevio.Connector.Models.CALDADORProfileOverrideSettingDef;
+// Other names of one thing
+global using ResourceUtil = Obnevio.Connector.Utils.LFCSR;
