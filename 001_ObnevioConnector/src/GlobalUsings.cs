@@ -30,6 +30,9 @@ global using CALDADORNotifyPropertyChangedBase = Obnevio.Connector.Wpf.LFCNotify
 global using CALDADORWindowAnalyseMode = Obnevio.Connector.Models.LFCWindowAnalyseMode;
 //pending: global using CALDADORWindowType = Obnevio.Connector.Service.LFCWindowType;
 global using CALDADORTokenType = Obnevio.Connector.Models.LFCTokenType;
+global using CALDADORTokenValue = Obnevio.Connector.Models.LFCTokenValue;
 global using CALDADORWindowToken = Obnevio.Connector.Service.LFCWindowToken;
 global using LFCProfileOverride = Obnevio.Connector.Models.CALDADORProfileOverride;
 global using LFCProfileOverrideSettingDef = Obnevio.Connector.Models.CALDADORProfileOverrideSettingDef;
+// Other names of one thing
+global using ResourceUtil = Obnevio.Connector.Utils.LFCSR;
