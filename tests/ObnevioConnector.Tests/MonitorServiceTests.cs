@@ -1,13 +1,20 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Security;
 using System.Threading;
 using System.Windows.Input;
+using System.Windows.Threading;
+using Obnevio.Connector.Configuration;
 using Obnevio.Connector.KeyboardMonitor;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Service;
+using Obnevio.Connector.Service.Tasks;
 using Obnevio.Connector.Utils;
+using Obnevio.RepositoryAccess;
 using Xunit;
 
 namespace ObnevioConnector.Tests
@@ -94,6 +101,106 @@ namespace ObnevioConnector.Tests
             listener.OnKeyDown(KeyboardUtil.FromDescription(KeyboardUtil.GetDescription(Key.F8)), ModifierKeys.Shift | ModifierKeys.Control);
             Assert.Equal(1, fired);
             Assert.Same(flowIds, tag);
+        }
+        [Fact]
+        public void BackgroundSearchAsksForCredentialsThenNotifiesItsListenerWithTheHits()
+        {
+            RepositoryStore.Folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            RepositoryStore.Update(data =>
+            {
+                data.Users.Add(new StoreUser { Name = "anna", Password = "pw", Rights = FeatureRights.LfAdvancedSearchFull | FeatureRights.VIEW_DOCUMENT_INFORMATION });
+                foreach (var name in new[] { "Invoice 1", "Invoice 2", "Order 3" })
+                    data.Entries.Add(new StoreEntry { Id = data.NextId++, Parent = 1, Name = name, Type = EntryType.Document, Volume = "DEFAULT", Created = DateTime.Now, Uuid = Guid.NewGuid() });
+                return 0;
+            });
+            var flow = new CALDADORFlowDef { Id = "flow-1", Name = "Find invoices" };
+            var tracker = new StatusTracker();
+            var listener = new Listener();
+            SearchRepositoryTaskWork search = null;
+            var task = new TaskFlowContext("flow-1|10", 10, tracker, () => new FlowContext(flow, Dispatcher.CurrentDispatcher),
+                (t, c) => new List<IWork> { (search = new SearchRepositoryTaskWork(t, new Credentials(), "{LF:Name=\"Invoice*\"}", 0)) });
+            task.AddOrUpdateTaskNotificationListener(listener);
+            task.Start();
+            try
+            {
+                Assert.IsType<CredentialRequiredNotification>(listener.WaitFor(n => n is CredentialRequiredNotification));
+                Assert.Contains(TaskWorkStatus.Ready, tracker.Statuses);
+
+                task.ExecuteCommand(listener.Last.GetAssociatedCommand());
+                var result = (SearchResultNotification)listener.WaitFor(n => n is SearchResultNotification);
+                Assert.Equal(2, result.SearchResultCount);
+                Assert.IsType<OpenClientSearchCommand>(result.GetAssociatedCommand());
+                Assert.Equal(new[] { "Invoice 1", "Invoice 2" }, search.ListResults.Select(d => d.DocumentName).OrderBy(n => n));
+            }
+            finally
+            {
+                task.Stop(true);
+            }
+            Assert.True(SpinWait.SpinUntil(() => tracker.Statuses.Contains(TaskWorkStatus.ReadyStop), 5000));
+        }
+
+        private class Credentials : ICredentialRequiredHandler
+        {
+            private readonly RepositoryRegistration _repository = new RepositoryRegistration("localhost", "Repository", 0, 0);
+            public bool IsSSL => false;
+            public string LFServer => "localhost";
+            public SecureString Password => null;
+            public int Port => 0;
+            public string Repository => "Repository";
+            public string UserName => "anna";
+            public bool IsCloud => false;
+            public bool LFDSAuth => false;
+            public bool WindowsAuth => true;
+
+            public Session GetAutoLoginSession()
+            {
+                var session = new Session();
+                session.LogIn(_repository);
+                return session;
+            }
+
+            public bool TryGetSession(out Session session, out string samlToken, out string cloudServerHost)
+            {
+                session = new Session();
+                session.LogIn("anna", "pw", _repository);
+                samlToken = cloudServerHost = null;
+                return true;
+            }
+        }
+
+        private class StatusTracker : ITaskWorkStatusTracker
+        {
+            public readonly ConcurrentQueue<TaskWorkStatus> Statuses = new ConcurrentQueue<TaskWorkStatus>();
+
+            public void OnTaskStatusChanged(TaskFlowContext context, TaskWorkStatus status)
+            {
+                Statuses.Enqueue(status);
+            }
+        }
+
+        private class Listener : ITaskNotificationListener
+        {
+            private readonly BlockingCollection<ITaskNotification> _messages = new BlockingCollection<ITaskNotification>();
+            public ITaskNotification Last { get; private set; }
+
+            public void HandleMessage(ITaskNotification message)
+            {
+                _messages.Add(message);
+            }
+
+            public ITaskNotification WaitFor(Func<ITaskNotification, bool> wanted)
+            {
+                ITaskNotification message;
+                while (_messages.TryTake(out message, 10000))
+                {
+                    Last = message;
+                    if (message is ErrorOccuredNotification)
+                        throw new Exception(message.GetDisplayText("{0}"));
+                    if (wanted(message))
+                        return message;
+                }
+                throw new TimeoutException();
+            }
         }
     }
 }
