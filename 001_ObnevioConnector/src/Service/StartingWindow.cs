@@ -161,7 +161,6 @@ namespace Obnevio.Connector.Service
                     control.Width = first.Width;
                     control.Height = first.Height;
                     control.SetFlowTrigger(this);
-                    control.EnableDots = true;
                     control.EnableDrag = first.EnableDrag;
                     control.EnableSplit = false;
                     control.UpdateItems(content, !resource.FlowIds.Any(IsBusy));
@@ -226,18 +225,28 @@ namespace Obnevio.Connector.Service
             Place(_continueResources);
         }
 
+        /// <summary>
+        /// The running dots of the buttons show while a flow of the window runs with its loading
+        /// mark.
+        /// </summary>
         public void ShowLoadingMark()
         {
             foreach (var resource in _overlayResources)
-                ((OverlayControl)resource.Control).ShowDot();
+            {
+                var control = (OverlayControl)resource.Control;
+                control.EnableDots = true;
+                control.ShowDot();
+            }
         }
 
         public void HideLoadingMark()
         {
             foreach (var resource in _overlayResources)
             {
-                ((OverlayControl)resource.Control).HideDot();
-                resource.Control.ToolTip = null;
+                var control = (OverlayControl)resource.Control;
+                control.EnableDots = false;
+                control.HideDot();
+                control.ToolTip = null;
             }
         }
 
