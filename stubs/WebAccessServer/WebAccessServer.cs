@@ -121,11 +121,12 @@ namespace Obnevio.WebAccessServer
                     XmlReflectionMember[] input = method.GetParameters().Select(p => Member(p.Name, p.ParameterType, p)).ToArray();
                     XmlReflectionMember[] output = method.ReturnType == typeof(void) ? new XmlReflectionMember[0]
                         : new[] { Member(method.Name + "Result", method.ReturnType, method.ReturnTypeCustomAttributes) };
-                    serializers[method.Name] = pair = XmlSerializer.FromMappings(new XmlMapping[]
+                    // One mapping per call: Mono refuses two mappings without members (Logout) in one call.
+                    serializers[method.Name] = pair = new[]
                     {
-                        importer.ImportMembersMapping(method.Name, Ns, input, true),
-                        importer.ImportMembersMapping(method.Name + "Response", Ns, output, true)
-                    });
+                        XmlSerializer.FromMappings(new XmlMapping[] { importer.ImportMembersMapping(method.Name, Ns, input, true) })[0],
+                        XmlSerializer.FromMappings(new XmlMapping[] { importer.ImportMembersMapping(method.Name + "Response", Ns, output, true) })[0]
+                    };
                 }
                 return pair;
             }
