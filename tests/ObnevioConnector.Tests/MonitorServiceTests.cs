@@ -19,6 +19,7 @@ using Xunit;
 
 namespace ObnevioConnector.Tests
 {
+    [Collection("RepositoryStore")]
     public class MonitorServiceTests
     {
         static MonitorServiceTests()
