@@ -4,20 +4,20 @@ using UIAutomationClient;
 using System.Windows;
 using System.Windows.Automation.Text;
 using System.Windows.Automation;
-using System.Windows.Automation.Providers;
+using System.Windows.Automation.Provider;
 using System.Runtime.InteropServices;
 using Obnevio.Connector.Utils;
 
 namespace Obnevio.Connector.JABProxy
 {
-    class JavaSwingFragmentProvider : System.Windows.Automation.Providers.IRawElementProviderFragment
-        , UIAutomationClient.IRawElementProviderSimple
-        , System.Windows.Automation.Providers.IValueProvider
-        , System.Windows.Automation.Providers.ISelectionItemProvider
-        , System.Windows.Automation.Providers.ISelectionProvider
-        , System.Windows.Automation.Providers.ITextProvider
-        , System.Windows.Automation.Providers.IToggleProvider
-        , System.Windows.Automation.Providers.IInvokeProvider
+    class JavaSwingFragmentProvider : System.Windows.Automation.Provider.IRawElementProviderFragment
+        , System.Windows.Automation.Provider.IRawElementProviderSimple
+        , System.Windows.Automation.Provider.IValueProvider
+        , System.Windows.Automation.Provider.ISelectionItemProvider
+        , System.Windows.Automation.Provider.ISelectionProvider
+        , System.Windows.Automation.Provider.ITextProvider
+        , System.Windows.Automation.Provider.IToggleProvider
+        , System.Windows.Automation.Provider.IInvokeProvider
     {
         public static IRawElementProviderFragment CreateFromChild(JavaSwingRootProvider root, int vmId, IntPtr acPtr, RTID rtid, int childIndex, int childCount)
         {
@@ -413,7 +413,7 @@ namespace Obnevio.Connector.JABProxy
             if (!_accessibleContextInfo.AccessibleAction)
             {
                 //try to set focus to parent
-                System.Windows.Automation.Providers.IRawElementProviderFragment fragParent = GetParent(_fragmentRoot, _vmId, this._accessibleContext, this._rtid);
+                System.Windows.Automation.Provider.IRawElementProviderFragment fragParent = GetParent(_fragmentRoot, _vmId, this._accessibleContext, this._rtid);
                 if (fragParent != null)
                 {
                     fragParent.SetFocus();
@@ -679,7 +679,7 @@ namespace Obnevio.Connector.JABProxy
         public IRawElementProviderSimple[] GetSelection()
         {
             if (!SupportSelectionPattern())
-                return new UIAutomationClient.IRawElementProviderSimple[0];
+                return new System.Windows.Automation.Provider.IRawElementProviderSimple[0];
 
             List<IRawElementProviderSimple> selectionList = new List<IRawElementProviderSimple>();
             // Math.Max keeps a negative child count from entering the loop. Each selected child

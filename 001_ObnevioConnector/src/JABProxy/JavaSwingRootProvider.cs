@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Automation;
-using System.Windows.Automation.Providers;
+using System.Windows.Automation.Provider;
 using System.Runtime.InteropServices;
 using UIAutomationClient;
 using Obnevio.Connector.Utils;

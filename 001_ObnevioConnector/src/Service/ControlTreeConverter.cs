@@ -50,7 +50,7 @@ namespace Obnevio.Connector.Service
             log.Info("start");
             // The root's XML element name comes from Name after InitializeInfo, so the document
             // element is created only after that call.
-            Control rootElement = new ControlOfAutomationElement(root, "lf");
+            ControlOfAutomationElement rootElement = new ControlOfAutomationElement(root, "lf");
             rootElement.InitializeInfo(rootElementName);
             XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.LoadXml(string.Format("<{0}></{0}>", rootElement.Name));

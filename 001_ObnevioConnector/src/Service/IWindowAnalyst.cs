@@ -13,7 +13,8 @@ namespace Obnevio.Connector.Service
     {
         Automation,
         PreferWeb,
-        OCR
+        OCR,
+        WebChild
     }
 
     public enum LFCWindowType

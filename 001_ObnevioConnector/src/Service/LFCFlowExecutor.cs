@@ -21,7 +21,7 @@ namespace Obnevio.Connector.Service
     public enum PushDataPattern
     {
         /// <summary>
-        /// Every named flag is a separate bit, from 1 up to 1 &lt;&lt; 8 = 256, so they can be
+        /// Every named flag is a separate bit, from 1 up to 1 &lt;&lt; 11 = 2048, so they can be
         /// combined with OR.
         /// </summary>
         None = 0,
@@ -34,6 +34,9 @@ namespace Obnevio.Connector.Service
         KeyboardInput = 1 << 6,
         KeyboardRawInput = 1 << 7,
         Javascript = 1 << 8,
+        PushButton = 1 << 9,
+        RightClick = 1 << 10,
+        DoubleClick = 1 << 11,
         /// <summary>
         /// Any is 0x7fffffff, which sets every non-sign bit, so it covers all present flags and any
         /// added later below bit 31.

@@ -26,7 +26,7 @@ public interface IHTMLElement
     [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(-2147417610)]
     [return: MarshalAs(UnmanagedType.Struct)]
-    object getAttribute([MarshalAs(UnmanagedType.BStr)][In] string strAttributeName, [In] int lFlags = 0);
+    dynamic getAttribute([MarshalAs(UnmanagedType.BStr)][In] string strAttributeName, [In] int lFlags = 0);
 
     [DispId(-2147417111)]
     string className
@@ -115,7 +115,7 @@ public interface IHTMLElement
     /// Returned as IDispatch; callers cast it to the collection type they need.
     /// </summary>
     [DispId(-2147417075)]
-    object children
+    dynamic children
     {
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(-2147417075)]

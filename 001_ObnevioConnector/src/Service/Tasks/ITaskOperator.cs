@@ -88,6 +88,7 @@ namespace Obnevio.Connector.Service.Tasks
         Running,
         Waiting,
         Complete,
-        ReadyStop
+        ReadyStop,
+        Ready
     }
 }
