@@ -102,6 +102,18 @@ namespace Obnevio.Connector.Service
             if (string.IsNullOrEmpty(context.BrowserUrl))
                 throw new LFCServiceException(CALDADORServiceErrorCode.FailReadFirefoxPageUrl);
             Firefox firefox;
+            FirefoxDebugger debugger = OpenFirefoxTab(context.BrowserUrl, out firefox);
+            using (firefox)
+            using (debugger)
+                return debugger.EvaluateResult(script);
+        }
+
+        /// <summary>
+        /// Connects to Firefox's debugger server and gives the debugger of the one tab that shows the URL; the
+        /// connection is to be disposed after the debugger.
+        /// </summary>
+        internal static FirefoxDebugger OpenFirefoxTab(string url, out Firefox firefox)
+        {
             try
             {
                 firefox = new Firefox();
@@ -111,20 +123,16 @@ namespace Obnevio.Connector.Service
                 log.Error("could not connect to the debugger server of Firefox", ex);
                 throw new LFCServiceException(CALDADORServiceErrorCode.FirefoxNotConfigured, OnlineHelpUtil.ConstructHelpUrl(OnlineHelpPage.FirefoxPreConfiguration));
             }
-            using (firefox)
+            List<FirefoxDebugger> debuggers = firefox.GetDebuggers(url);
+            int error = debuggers.Count == 0 ? CALDADORServiceErrorCode.FailGetFirefoxTab
+                : debuggers.Count > 1 ? CALDADORServiceErrorCode.MultiFirefoxTabWithSameURL
+                : debuggers[0].IsAvailable ? 0 : CALDADORServiceErrorCode.FailConnectFirefoxRemoteDebugger;
+            if (error != 0)
             {
-                List<FirefoxDebugger> debuggers = firefox.GetDebuggers(context.BrowserUrl);
-                if (debuggers.Count == 0)
-                    throw new LFCServiceException(CALDADORServiceErrorCode.FailGetFirefoxTab);
-                if (debuggers.Count > 1)
-                    throw new LFCServiceException(CALDADORServiceErrorCode.MultiFirefoxTabWithSameURL);
-                using (FirefoxDebugger debugger = debuggers[0])
-                {
-                    if (!debugger.IsAvailable)
-                        throw new LFCServiceException(CALDADORServiceErrorCode.FailConnectFirefoxRemoteDebugger);
-                    return debugger.EvaluateResult(script);
-                }
+                firefox.Dispose();
+                throw new LFCServiceException(error);
             }
+            return debuggers[0];
         }
 
         /// <summary>

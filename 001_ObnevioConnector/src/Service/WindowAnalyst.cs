@@ -67,23 +67,7 @@ namespace Obnevio.Connector.Service
 
         private void PrepareFirefox(IntPtr handle, string url)
         {
-            try
-            {
-                _firefox = new Firefox();
-            }
-            catch (Exception ex)
-            {
-                log.Error("could not connect to the debugger server of Firefox", ex);
-                throw new LFCServiceException(CALDADORServiceErrorCode.FirefoxNotConfigured, OnlineHelpUtil.ConstructHelpUrl(OnlineHelpPage.FirefoxPreConfiguration));
-            }
-            List<FirefoxDebugger> debuggers = _firefox.GetDebuggers(url);
-            if (debuggers.Count == 0)
-                throw new LFCServiceException(CALDADORServiceErrorCode.FailGetFirefoxTab);
-            if (debuggers.Count > 1)
-                throw new LFCServiceException(CALDADORServiceErrorCode.MultiFirefoxTabWithSameURL);
-            _firefoxDebugger = debuggers[0];
-            if (!_firefoxDebugger.IsAvailable)
-                throw new LFCServiceException(CALDADORServiceErrorCode.FailConnectFirefoxRemoteDebugger);
+            _firefoxDebugger = ControlWork.OpenFirefoxTab(url, out _firefox);
             _firefoxPane = WindowHelpers.GetFirefoxPaneFromWindow(handle);
         }
 
