@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 
 namespace Obnevio.Connector.Utils
@@ -5,11 +6,12 @@ namespace Obnevio.Connector.Utils
     internal static class SendKeyUtil
     {
         /// <summary>
-        /// Types the keys (SendKeys notation, e.g. "{ENTER}") into the window, which is brought to the front first.
+        /// Brings the window to the foreground and sends it the keys, in SendKeys notation (e.g.
+        /// "{ENTER}"), waiting until they are processed.
         /// </summary>
         public static void SendKey(string keys, int hwnd)
         {
-            WindowManageUtil.ForceForegroundWindow(new System.IntPtr(hwnd));
+            WindowManageUtil.ForceForegroundWindow(new IntPtr(hwnd));
             SendKeys.SendWait(keys);
         }
     }
