@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Obnevio.Connector.Models;
 
 namespace Obnevio.Connector.Service
@@ -21,10 +22,26 @@ namespace Obnevio.Connector.Service
     }
 
     /// <summary>
-    /// Asks the user to grab the values of controls by hand.
+    /// Asks the user to grab the values of controls by hand: shows the values read so far (token name to value),
+    /// and hands the user's values to ResultHandler.Continue, or calls its Cancel.
     /// </summary>
     public class RequireUserGrabControlEventsArgs : EventArgs
     {
+        public RequireUserGrabControlEventsArgs(FlowContext context, GrabControlTokenType tokenType, IDictionary<string, LFCTokenValue> tokenValues, IRequireUserGrabControlResultHandler resultHandler)
+        {
+            Context = context;
+            TokenType = tokenType;
+            TokenValues = tokenValues;
+            ResultHandler = resultHandler;
+        }
+
+        public FlowContext Context { get; private set; }
+
+        public GrabControlTokenType TokenType { get; private set; }
+
+        public IDictionary<string, LFCTokenValue> TokenValues { get; private set; }
+
+        public IRequireUserGrabControlResultHandler ResultHandler { get; private set; }
     }
 
     public class TriggerActionEventArgs : EventArgs
