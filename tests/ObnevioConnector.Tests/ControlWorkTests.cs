@@ -28,7 +28,7 @@ namespace ObnevioConnector.Tests
                 Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Folder, "registry"));
             Directory.CreateDirectory(Folder);
             string page = Path.Combine(Folder, "invoice.html");
-            File.WriteAllText(page, "<html><head><title>Invoice</title></head><body><input id=\"invoice\" value=\"INV-4711\"></body></html>");
+            File.WriteAllText(page, "<html><head><title>Invoice</title></head><body><input id=\"invoice\" value=\"INV-4711\"><input id=\"customer\"></body></html>");
             PageUrl = new Uri(page).AbsoluteUri;
         }
 
@@ -173,8 +173,8 @@ namespace ObnevioConnector.Tests
             {
                 PageScriptWork work = new PageScriptWork();
                 // The script as a WriteControl step runs it: the mapping's function called with the quoted value.
-                work.InChrome(context, "((function(v){document.getElementById('invoice').value=v;})('O\\'Neil & Co'));");
-                Assert.Equal("O'Neil & Co", work.InChrome(context, "document.getElementById('invoice').value"));
+                work.InChrome(context, "((function(v){document.getElementById('customer').value=v;})('O\\'Neil & Co'));");
+                Assert.Equal("O'Neil & Co", work.InChrome(context, "document.getElementById('customer').value"));
             }
         }
 
