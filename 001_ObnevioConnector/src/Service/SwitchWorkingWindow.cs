@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Xml;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Native;
 using Obnevio.Connector.Utils;
@@ -43,7 +42,7 @@ namespace Obnevio.Connector.Service
                 else if (attr.Name == BuiltInConstant.Arguments)
                     _arguments = attr.Value;
                 else if (attr.Name == BuiltInConstant.TimeOut)
-                    _timeout = XmlConvert.ToInt32(attr.Value);
+                    _timeout = Convert.ToInt32(attr.Value);
             }
         }
 
