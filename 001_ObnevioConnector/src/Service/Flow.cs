@@ -41,24 +41,21 @@ namespace Obnevio.Connector.Service
                     works.AddRange(WorkFactory.CreateWork(context, step));
                 works.AddRange(WorkFactory.CreatePostWork(context));
 
-                success = true;
+                bool completed = true;
                 foreach (IWork work in works)
                 {
                     if (context.IsForceTerminated)
-                    {
-                        success = false;
                         break;
-                    }
                     if (!string.IsNullOrEmpty(work.WorkName))
                         context.UpdateLoadingMark(work.WorkName);
                     if (!work.Execute(context))
                     {
                         log.InfoFormat("flow {0} stops after {1}", context.FlowId, work.GetType().Name);
-                        success = false;
+                        completed = false;
                         break;
                     }
                 }
-                success = success && !context.IsForceTerminated;
+                success = completed && !context.IsForceTerminated;
             }
             catch (CALDADORFlowBreakException)
             {
