@@ -24,13 +24,7 @@ namespace Obnevio.Connector.Service.Works
         /// </summary>
         public string InputPath
         {
-            get
-            {
-                if (_workerDef.Attributes == null)
-                    return "";
-                LFCAttributeDef attrib = _workerDef.Attributes.Find(r => r.Name == BuiltInConstant.FilePath);
-                return attrib == null ? "" : attrib.Value;
-            }
+            get { return _workerDef.Attributes?.Find(r => r.Name == BuiltInConstant.FilePath)?.Value ?? ""; }
         }
 
         public string WorkName
