@@ -179,6 +179,16 @@ namespace ObnevioConnector.Tests
         }
 
         [Fact]
+        public void PageIsFoundByItsAddressWithoutScheme()
+        {
+            // The address bar, where the program reads the window's URL, leaves the scheme out.
+            using (FlowContext context = _chromium.CreateContext(_chromium.PageUrl.Substring("file://".Length)))
+            {
+                Assert.Equal("Invoice", new PageScriptWork().InChrome(context, "document.title"));
+            }
+        }
+
+        [Fact]
         public void PageWithoutTabGivesNoChromeTabError()
         {
             using (FlowContext context = _chromium.CreateContext(_chromium.PageUrl.Replace("invoice.html", "other.html")))

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Runtime.Serialization.Json;
+using System.Text.RegularExpressions;
 
 namespace Obnevio.Connector.ChromeRemoteDebugging
 {
@@ -20,7 +21,7 @@ namespace Obnevio.Connector.ChromeRemoteDebugging
         }
 
         /// <summary>
-        /// One debugger per page whose URL matches, ignoring case, escapes and a trailing slash. Other targets
+        /// One debugger per page whose URL matches, ignoring case, escapes, scheme and a trailing slash. Other targets
         /// (workers, browser parts) are left out. Fails when the server can't be reached.
         /// </summary>
         public List<ChromeDebugger> GetDebuggers(string url)
@@ -35,9 +36,18 @@ namespace Obnevio.Connector.ChromeRemoteDebugging
                 .Select(t => new ChromeDebugger(t.id, t.webSocketDebuggerUrl)).ToList();
         }
 
+        /// <summary>
+        /// The address bar of the browser, where the URL of a window is read, leaves out the scheme and "www.", so
+        /// they don't count.
+        /// </summary>
         private static bool DoesUrlMatch(string url1, string url2)
         {
-            return string.Compare(Uri.UnescapeDataString(url1).TrimEnd('/'), Uri.UnescapeDataString(url2).TrimEnd('/'), true) == 0;
+            return string.Compare(Canonic(url1), Canonic(url2), true) == 0;
+        }
+
+        private static string Canonic(string url)
+        {
+            return Regex.Replace(Uri.UnescapeDataString(url), @"^([a-z][a-z0-9+.-]*://)?(www\.)?", string.Empty, RegexOptions.IgnoreCase).TrimEnd('/');
         }
     }
 }
