@@ -70,7 +70,8 @@ namespace ObnevioConnector.Tests
                     Assert.Equal(0, changes);
 
                     File.WriteAllText(Path.Combine(dir, "profile.xml"), "<Profile SchemaVersion=\"2.0\" />");
-                    Thread.Sleep(700);
+                    Assert.True(SpinWait.SpinUntil(() => changes > 0, 10000));
+                    Thread.Sleep(500);
                 }
                 Assert.Equal(1, changes);
             }
