@@ -1,6 +1,5 @@
 using Obnevio.Connector.Utils;
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;

@@ -1,4 +1,3 @@
-using Obnevio.Connector.LocalResources;
 using Obnevio.Connector.Native;
 using Obnevio.Connector.Properties;
 using Obnevio.Connector.Service.Tasks;

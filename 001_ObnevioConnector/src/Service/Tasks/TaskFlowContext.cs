@@ -1,4 +1,3 @@
-using Obnevio.Connector.Models;
 using Obnevio.Connector.Utils;
 using System;
 using System.Collections.Generic;
