@@ -84,6 +84,8 @@ namespace Obnevio.ClientAutomation
 
         internal ClientInstance Instance { get; }
         public IntPtr Hwnd => IntPtr.Zero;
+
+        public RepositoryConnection GetCurrentRepository() => new RepositoryConnection(Instance.Session);
     }
 
     public class DocumentViewer : ClientWindow
@@ -104,8 +106,6 @@ namespace Obnevio.ClientAutomation
 
         internal int CurrentFolderId { get; private set; } = 1;
         private Session Session => Instance.Session;
-
-        public RepositoryConnection GetCurrentRepository() => new RepositoryConnection(Session);
 
         /// <summary>Runs the query on the repository; the ids are returned as a List&lt;int&gt;, best first.</summary>
         public IEnumerable<int> LaunchSearch(SearchOptions options)

@@ -249,7 +249,7 @@ namespace Obnevio.RepositoryAccess
     /// Field values by case-insensitive name, in the order added. Rows are the group rows of a
     /// multi-value field; a field with no rows set reports [0].
     /// </summary>
-    public class FieldValueCollection
+    public class FieldValueCollection : IEnumerable<KeyValuePair<string, object>>
     {
         private readonly List<Slot> items = new List<Slot>();
 
@@ -300,6 +300,10 @@ namespace Obnevio.RepositoryAccess
             item.Type = type ?? item.Type;
             item.Rows = rows;
         }
+
+        public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => items.Select(i => new KeyValuePair<string, object>(i.Name, i.Value)).ToList().GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 
         private Slot Find(string name) => items.Find(i => StoreData.Same(i.Name, name));
 

@@ -263,6 +263,7 @@ namespace Obnevio.RepositoryAccess
         [XmlAttribute] public int Process, Entry;
         [XmlAttribute] public string User;
         [XmlAttribute] public DateTime Time;
+        [XmlElement("Parameter")] public List<StoreAttribute> Parameters = new List<StoreAttribute>();
     }
 
     public class StoreName

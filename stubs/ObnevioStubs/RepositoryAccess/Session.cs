@@ -276,5 +276,27 @@ namespace Obnevio.RepositoryAccess
         {
             return new BusinessProcessInfoReader(EnumAll(session).Where(p => StoreData.Same(p.Name, name)));
         }
+
+        /// <summary>Records a start of the process on each entry with the parameter values; 9507 when the user may not start it, 9001 for a missing entry.</summary>
+        public static void Start(int processId, IEnumerable<int> entryIds, IDictionary<string, List<string>> parameters, Session session)
+        {
+            RepositoryStore.Update(d =>
+            {
+                BusinessProcessInfo process = d.BusinessProcesses.Find(p => p.Id == processId);
+                if (process == null || !process.MayStart(session.Check().UserName))
+                    throw new ObnevioRepositoryException(9507);
+                foreach (int id in entryIds)
+                {
+                    if (d.Entry(id) == null)
+                        throw new ObnevioRepositoryException(9001);
+                    d.ProcessStarts.Add(new StoreProcessStart
+                    {
+                        Process = processId, Entry = id, User = session.UserName, Time = DateTime.Now,
+                        Parameters = parameters.SelectMany(p => p.Value.Select(v => new StoreAttribute { Key = p.Key, Value = v })).ToList()
+                    });
+                }
+                return d.ProcessStarts.Count;
+            });
+        }
     }
 }

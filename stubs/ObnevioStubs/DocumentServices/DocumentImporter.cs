@@ -1,0 +1,65 @@
+// Stand-in for the repository client's document import: files become the pages or the electronic file of a document in RepositoryStore.
+namespace Obnevio.DocumentServices
+{
+    using System;
+    using System.IO;
+    using System.Text;
+    using Obnevio.RepositoryAccess;
+
+    /// <summary>A PDF that holds an /Encrypt dictionary needs a password.</summary>
+    public class PdfPasswordRequiredException : Exception
+    {
+        public PdfPasswordRequiredException() : base("Password needed") { }
+    }
+
+    /// <summary>Imports into one existing document of the session.</summary>
+    public class DocumentImporter
+    {
+        private readonly DocumentInfo document;
+
+        public DocumentImporter(DocumentInfo document)
+        {
+            this.document = document;
+        }
+
+        /// <summary>Adds the image file as one page.</summary>
+        public void ImportImage(string path) => Change(e => e.Pages.Add(new StorePage { Image = File.ReadAllBytes(path) }));
+
+        /// <summary>Adds the text file as one page of text.</summary>
+        public void ImportText(string path) => Change(e => e.Pages.Add(new StorePage { Text = File.ReadAllText(path) }));
+
+        /// <summary>Stores the file as the document's electronic file; extractText also keeps a text page when the file is text.</summary>
+        public void ImportElectronicFile(string path, string fileType, bool extractText)
+        {
+            byte[] bytes = File.ReadAllBytes(path);
+            Change(e =>
+            {
+                e.ElectronicFile = bytes;
+                e.FileType = fileType;
+                if (extractText && Array.IndexOf(bytes, (byte)0) < 0)
+                    e.Pages.Add(new StorePage { Text = Encoding.UTF8.GetString(bytes) });
+            });
+        }
+
+        /// <summary>Stores a PDF as the electronic file; an encrypted one needs a password (not checked further here).</summary>
+        public void ImportPdf(string path, string password)
+        {
+            if (string.IsNullOrEmpty(password) && Encoding.ASCII.GetString(File.ReadAllBytes(path)).Contains("/Encrypt"))
+                throw new PdfPasswordRequiredException();
+            ImportElectronicFile(path, "application/pdf", false);
+        }
+
+        private void Change(Action<StoreEntry> change)
+        {
+            document.Session.Check();
+            RepositoryStore.Update(d =>
+            {
+                StoreEntry e = d.Entry(document.Id);
+                if (e == null || e.Type != EntryType.Document)
+                    throw new ObnevioRepositoryException(9001);
+                change(e);
+                return e;
+            });
+        }
+    }
+}
