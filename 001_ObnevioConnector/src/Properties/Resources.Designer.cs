@@ -218,6 +218,24 @@ namespace Obnevio.Connector.Properties {
             }
         }
         
+        internal static string STR_INFO_StartWorkflow {
+            get {
+                return ResourceManager.GetString("STR_INFO_StartWorkflow", resourceCulture);
+            }
+        }
+        
+        internal static string STR_IMPORTING_DOC {
+            get {
+                return ResourceManager.GetString("STR_IMPORTING_DOC", resourceCulture);
+            }
+        }
+        
+        internal static string STR_STARTING_WORKFLOW {
+            get {
+                return ResourceManager.GetString("STR_STARTING_WORKFLOW", resourceCulture);
+            }
+        }
+        
         internal static string STR_OPENING_CLIENT {
             get {
                 return ResourceManager.GetString("STR_OPENING_CLIENT", resourceCulture);

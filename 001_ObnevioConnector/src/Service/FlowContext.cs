@@ -236,6 +236,12 @@ namespace Obnevio.Connector.Service
                 _workflowStartingEntries.Add(entry);
         }
 
+        public List<WfInstanceEntryData> GetWorkflowStartingEntries()
+        {
+            lock (_sync)
+                return new List<WfInstanceEntryData>(_workflowStartingEntries);
+        }
+
         #region UI
 
         public void ShowBalloonNotification(string notification)

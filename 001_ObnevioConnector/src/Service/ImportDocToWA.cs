@@ -44,7 +44,7 @@ namespace Obnevio.Connector.Service
         /// </summary>
         /// <param name="fileName">fullpath/fileName of a electronic document</param>
         /// <returns>MimeType, otherwise return "application/unknown"</returns>
-        private static string GetMimeType(string fileName)
+        internal static string GetMimeType(string fileName)
         {
             var mimeType = "application/unknown";
             var ext = System.IO.Path.GetExtension(fileName).ToLower();
@@ -62,7 +62,7 @@ namespace Obnevio.Connector.Service
         /// when the file is absent. A file with no extension gives "Electronic". ".lfb" gives
         /// "Briefcase", which has no import branch in ImportEntry, so that case returns -1.
         /// </summary>
-        private static string GetDocumentType(string fullPath)
+        internal static string GetDocumentType(string fullPath)
         {
             var typeArray = ImportConversionList;
             var extension = System.IO.Path.GetExtension(fullPath);

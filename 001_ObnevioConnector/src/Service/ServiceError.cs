@@ -36,3 +36,18 @@ namespace Obnevio.Connector.Service
         public string ServerName { get; set; }
     }
 }
+
+namespace Obnevio.Connector.Service
+{
+    /// <summary>
+    /// The import errors of ImportDocToWA under the program's codes.
+    /// </summary>
+    internal static class CALDADORError
+    {
+        public const int ImportNameMissing = CALDADORServiceErrorCode.EmptyDocName;
+        public const int ImportNameTooLong = CALDADORServiceErrorCode.TooLongDocName;
+        public const int ImportFullPathTooLong = CALDADORServiceErrorCode.TooLongPathName;
+        public const int ImportFieldNameNotExisted = CALDADORServiceErrorCode.FieldNotExisted;
+        public const int ImportSourceNotExists = CALDADORServiceErrorCode.ImportDocumentNotFound;
+    }
+}
