@@ -45,7 +45,7 @@ namespace Obnevio.Connector.Dialogs
                 _form.Controls.Add(_errors);
                 _form.Controls.Add(_summary);
                 _form.Controls.Add(_button);
-                _form.Show(new Win32Window(_context.ContextWindow));
+                _form.Show(_context.ContextWindow == IntPtr.Zero ? null : new Win32Window(_context.ContextWindow));
             });
         }
 

@@ -57,7 +57,7 @@ namespace Obnevio.Connector.Service
                 int failed = 0;
                 foreach (string file in files)
                 {
-                    if (progress.IsCancel || context.IsForceTerminated)
+                    if (context.IsForceTerminated || progress != null && progress.IsCancel)
                         break;
                     SetFileTokens(context, file);
                     try
@@ -88,12 +88,12 @@ namespace Obnevio.Connector.Service
                     {
                         failed++;
                         log.Error("import of " + file, e);
-                        progress.OnImportErrorOccur(new ErrorReportArgs(file, e));
+                        progress?.OnImportErrorOccur(new ErrorReportArgs(file, e));
                     }
-                    progress.OnProgressUpdate(new PercentArgs(100 * (entryIds.Count + failed) / files.Count));
+                    progress?.OnProgressUpdate(new PercentArgs(100 * (entryIds.Count + failed) / files.Count));
                 }
                 PostProcessSources(context, _stepDef, imported, progress);
-                progress.OnComplete(!progress.IsCancel, failed, files.Count);
+                progress?.OnComplete(!progress.IsCancel, failed, files.Count);
                 if (!string.IsNullOrEmpty(BusinessProcessName) && entryIds.Count > 0)
                     StartBusinessProcess(context, session, entryIds);
             }
@@ -132,7 +132,16 @@ namespace Obnevio.Connector.Service
             }
         }
 
+        /// <summary>
+        /// The progress dialog where the flow shows its loading mark; null (no progress shown)
+        /// for a flow without one.
+        /// </summary>
         internal static IProgressDialogProvider CreateProgress(FlowContext context, int count)
+        {
+            return context.LoadingMaskProvider == null ? null : OpenProgress(context, count);
+        }
+
+        private static IProgressDialogProvider OpenProgress(FlowContext context, int count)
         {
             IProgressDialogProvider progress = count > 1 ? new CALDADORProgressDialogViewModel(context) : new CALDADORSingleProgressDialogViewModel(context);
             progress.OnInitialize(context.ContextWindow);
@@ -200,7 +209,7 @@ namespace Obnevio.Connector.Service
                 catch (Exception e)
                 {
                     log.Error("post-processing of " + file, e);
-                    progress.OnPostProcessErrorOccur(new ErrorReportArgs(file, e));
+                    progress?.OnPostProcessErrorOccur(new ErrorReportArgs(file, e));
                 }
             }
         }

@@ -36,15 +36,14 @@ namespace Obnevio.Connector.Service
                 if (!session.HasFeatureRight(FeatureRights.Import))
                     throw new CALDADORServiceException(CALDADORServiceErrorCode.NoImportRight);
                 IProgressDialogProvider progress = ImportToClient.CreateProgress(context, files.Count);
-                progress.CancelImport += (sender, e) => session.CancelImport();
                 ImportDocToWA importer = new ImportDocToWA();
-                importer.ReportPercent += (sender, e) => progress.OnProgressUpdate(new PercentArgs((int)(100 * e.CurrentSize / Math.Max(1, e.TotalSize))));
+                importer.ReportPercent += (sender, e) => progress?.OnProgressUpdate(new PercentArgs((int)(100 * e.CurrentSize / Math.Max(1, e.TotalSize))));
                 List<int> entryIds = new List<int>();
                 List<string> imported = new List<string>();
                 int failed = 0;
                 foreach (string file in files)
                 {
-                    if (progress.IsCancel || context.IsForceTerminated)
+                    if (context.IsForceTerminated || progress != null && progress.IsCancel)
                         break;
                     ImportToClient.SetFileTokens(context, file);
                     importer.PDFPasswordProvider = new PDFPasswordPrompt(file, context);
@@ -59,12 +58,12 @@ namespace Obnevio.Connector.Service
                     {
                         failed++;
                         log.Error("import of " + file, e);
-                        progress.OnImportErrorOccur(new ErrorReportArgs(file, e));
+                        progress?.OnImportErrorOccur(new ErrorReportArgs(file, e));
                     }
-                    progress.OnProgressUpdate(new PercentArgs(100 * (entryIds.Count + failed) / files.Count));
+                    progress?.OnProgressUpdate(new PercentArgs(100 * (entryIds.Count + failed) / files.Count));
                 }
                 ImportToClient.PostProcessSources(context, _stepDef, imported, progress);
-                progress.OnComplete(!progress.IsCancel, failed, files.Count);
+                progress?.OnComplete(!progress.IsCancel, failed, files.Count);
                 if (!string.IsNullOrEmpty(BusinessProcessName) && entryIds.Count > 0)
                     StartBusinessProcess(context, session, entryIds);
             }
