@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Obnevio.Connector.Dialogs;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Properties;
+using Obnevio.Connector.Service.Tasks;
 using Obnevio.Connector.Utils;
 using Obnevio.RepositoryAccess;
 
