@@ -48,6 +48,15 @@ namespace Obnevio.Connector.Service
                 ImportDocSettings settings = ImportDocSettingsFactory.GetUserAtrributes(session);
                 bool retainExtension = StringUtils.GetBooleanValue(Attribute(BuiltInConstant.RetainEdocFileExtension), settings.RetainEdocFileExtensions);
                 bool extractText = StringUtils.GetBooleanValue(Attribute(BuiltInConstant.ExtractEdocText), settings.ExtractEdocTextOnImportFlags);
+                int resolution;
+                PdfImportOptions pdf = new PdfImportOptions
+                {
+                    GeneratePages = StringUtils.GetBooleanValue(Attribute(BuiltInConstant.GeneratePdfPages), settings.GeneratePagesOnPdfImport),
+                    KeepPdf = StringUtils.GetBooleanValue(Attribute(BuiltInConstant.KeepPDFFile), settings.KeepPDFFile),
+                    Monochrome = StringUtils.GetBooleanValue(Attribute(BuiltInConstant.PdfImportMonochrome), settings.PdfImportMonochrome),
+                    ConvertAnnotations = StringUtils.GetBooleanValue(Attribute(BuiltInConstant.ConvertPdfAnnotation), settings.ConvertPdfAnnotsWhenGeneratingPages),
+                    Resolution = int.TryParse(Attribute(BuiltInConstant.PdfImportResolution), out resolution) ? resolution : settings.PdfImportResolution
+                };
                 string name = Attribute(BuiltInConstant.LFDocumentName) ?? FileNameToken;
                 string volume = Attribute(BuiltInConstant.VolumeName);
 
@@ -71,7 +80,7 @@ namespace Obnevio.Connector.Service
                         {
                             try
                             {
-                                Import(context, new DocumentImporter(document), file, type, extractText);
+                                Import(context, new DocumentImporter(document), file, type, extractText, pdf);
                             }
                             catch
                             {
@@ -105,7 +114,7 @@ namespace Obnevio.Connector.Service
         /// Images and text become pages, a PDF (password asked when needed) and any other file the
         /// electronic file.
         /// </summary>
-        private static void Import(FlowContext context, DocumentImporter importer, string file, string type, bool extractText)
+        private static void Import(FlowContext context, DocumentImporter importer, string file, string type, bool extractText, PdfImportOptions pdf)
         {
             if (type == "Image")
                 importer.ImportImage(file);
@@ -120,7 +129,7 @@ namespace Obnevio.Connector.Service
                 {
                     try
                     {
-                        importer.ImportPdf(file, StringUtils.GetStringFromSecureString(password));
+                        importer.ImportPdf(file, StringUtils.GetStringFromSecureString(password), pdf);
                         return;
                     }
                     catch (PdfPasswordRequiredException)

@@ -12,6 +12,13 @@ namespace Obnevio.DocumentServices
         public PdfPasswordRequiredException() : base("Password needed") { }
     }
 
+    /// <summary>How a PDF is imported: pages generated from it (at a resolution, in black and white, with its annotations), the PDF itself kept.</summary>
+    public class PdfImportOptions
+    {
+        public bool GeneratePages, KeepPdf = true, Monochrome, ConvertAnnotations;
+        public int? Resolution;
+    }
+
     /// <summary>Imports into one existing document of the session.</summary>
     public class DocumentImporter
     {
@@ -41,12 +48,27 @@ namespace Obnevio.DocumentServices
             });
         }
 
-        /// <summary>Stores a PDF as the electronic file; an encrypted one needs a password (not checked further here).</summary>
-        public void ImportPdf(string path, string password)
+        /// <summary>
+        /// Keeps the PDF as the electronic file and/or adds one (blank: nothing is rendered here)
+        /// page per "/Type /Page" object; an encrypted PDF needs a password (not checked further).
+        /// </summary>
+        public void ImportPdf(string path, string password, PdfImportOptions options)
         {
-            if (string.IsNullOrEmpty(password) && Encoding.ASCII.GetString(File.ReadAllBytes(path)).Contains("/Encrypt"))
+            byte[] bytes = File.ReadAllBytes(path);
+            string text = Encoding.ASCII.GetString(bytes);
+            if (string.IsNullOrEmpty(password) && text.Contains("/Encrypt"))
                 throw new PdfPasswordRequiredException();
-            ImportElectronicFile(path, "application/pdf", false);
+            int pages = options.GeneratePages ? System.Text.RegularExpressions.Regex.Matches(text, @"/Type\s*/Page\b").Count : 0;
+            Change(e =>
+            {
+                if (options.KeepPdf || pages == 0)
+                {
+                    e.ElectronicFile = bytes;
+                    e.FileType = "application/pdf";
+                }
+                for (int i = 0; i < pages; i++)
+                    e.Pages.Add(new StorePage { Image = new byte[0] });
+            });
         }
 
         private void Change(Action<StoreEntry> change)
