@@ -52,7 +52,7 @@ namespace Obnevio.Connector.Service
                 assign.GetOldFields = true;
                 assign.RemoveFieldsFromTemplate = StringUtils.GetBooleanValue(WorkflowStarter.Attribute(_stepDef, BuiltInConstant.RemoveOldFields), false);
                 assign.AssignTemplateValueMode = string.IsNullOrEmpty(mode) ? AssignTemplateMode.KeepOriginalTemplate : (AssignTemplateMode)Convert.ToInt32(mode);
-                assign.Run(Document.GetDocumentInfo(document.DocumentId, session), context, session, new TokenUtility(context), _stepDef);
+                assign.Run(entry, context, session, new TokenUtility(context), _stepDef);
             }
             context.InvokeOnUIThread(() => RefreshWindow(document.WindowHandle));
             log.InfoFormat("{0} files imported into {1}", files.Count, document.DocumentId);
