@@ -1605,7 +1605,8 @@ namespace Obnevio.Connector.Token
         }
 
         /// <summary>
-        /// Clock tokens use UTC, and Time keeps whole seconds only.
+        /// Date and DateTime are UTC instants; Time is the local time of day, as FormatTime takes
+        /// it. Time keeps whole seconds only.
         /// </summary>
         private object GetSystemTimeProperty(LFCSystemProperty systemProperty)
         {
@@ -1616,7 +1617,8 @@ namespace Obnevio.Connector.Token
                 case LFCSystemProperty.Date:
                     return now;
                 case LFCSystemProperty.Time:
-                    return new TimeOfDay(now.Hour, now.Minute, now.Second);
+                    DateTime local = now.ToLocalTime();
+                    return new TimeOfDay(local.Hour, local.Minute, local.Second);
                 case LFCSystemProperty.DateTime:
                     return now;
                 default:

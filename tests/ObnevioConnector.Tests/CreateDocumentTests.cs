@@ -1,0 +1,64 @@
+using System.Linq;
+using Obnevio.Connector.Models;
+using Obnevio.Connector.Service;
+using Obnevio.RepositoryAccess;
+using Xunit;
+
+namespace ObnevioConnector.Tests
+{
+    /// <summary>CreateDocument as the import works call it, with the step's folder, template and field mappings.</summary>
+    [Collection("RepositoryStore")]
+    public class CreateDocumentTests : StoreTests
+    {
+        private static CALDADORStepDef Step(string template, string field, string value)
+        {
+            var step = new CALDADORStepDef();
+            step.Attributes.Add(new CALDADORAttributeDef { Name = BuiltInConstant.LFFolderPath, Value = @"\Deals\%(Customer)\Q1" });
+            step.Attributes.Add(new CALDADORAttributeDef { Name = BuiltInConstant.LFTemplate, Value = template });
+            foreach (var mapping in new[] { new[] { "Customer", "%(Customer)" }, new[] { field, value } })
+                step.Elements.Add(new CALDADORElementDef { Name = BuiltInConstant.LFFieldMapping, Attributes = { new CALDADORAttributeDef { Name = BuiltInConstant.LFFieldName, Value = mapping[0] }, new CALDADORAttributeDef { Name = BuiltInConstant.LFFieldValue, Value = mapping[1] } } });
+            return step;
+        }
+
+        private static int Create(CALDADORStepDef step)
+        {
+            FlowContext context = NewContext();
+            context.AddOrUpdateToken("%(Customer)", new LFCTokenValue { Name = "%(Customer)", Value = { "ACME" } });
+            using (Session session = LogIn())
+            using (DocumentInfo document = new CreateDocument(step, session).CreateEntry(context, "Invoice %(Customer)", null))
+                return document.Id;
+        }
+
+        private static string[] Values(StoreEntry entry, string field) => entry.Values.Single(v => v.Name == field).Values.ToArray();
+
+        [Fact]
+        public void CreateEntryMakesTheMissingFoldersAndSetsTheTemplateFields()
+        {
+            int id = Create(Step("Invoice", "Amount", "12.5"));
+
+            StoreData data = RepositoryStore.Load();
+            StoreEntry document = data.Entry(id);
+            Assert.Equal(@"\Deals\ACME\Q1\Invoice ACME", data.PathOf(document));
+            Assert.Equal("Invoice", document.Template);
+            Assert.Equal(new[] { "ACME" }, Values(document, "Customer"));
+            Assert.Equal(new[] { "12.5" }, Values(document, "Amount"));
+        }
+
+        [Fact]
+        public void AMissingTemplateIsRefusedBeforeAnyFolderIsMade()
+        {
+            Assert.Equal(CALDADORServiceErrorCode.TemplateNotExisted, Assert.Throws<CALDADORServiceException>(() => Create(Step("Order", "Amount", "1"))).ErrorCode);
+            Assert.Null(RepositoryStore.Load().Find(@"\Deals\ACME"));
+        }
+
+        /// <summary>FieldValuesInitializer refuses text in a number field and an integer out of its range; the new document is dropped.</summary>
+        [Theory]
+        [InlineData("Amount", "twelve")]
+        [InlineData("Count", "65000")]
+        public void AValueOfTheWrongTypeIsRefusedAndTheDocumentDropped(string field, string value)
+        {
+            Assert.Equal(CALDADORServiceErrorCode.InvalidFieldValue, Assert.Throws<CALDADORServiceException>(() => Create(Step("Invoice", field, value))).ErrorCode);
+            Assert.Null(RepositoryStore.Load().Find(@"\Deals\ACME\Q1\Invoice ACME"));
+        }
+    }
+}

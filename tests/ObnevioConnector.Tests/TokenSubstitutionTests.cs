@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Obnevio.Connector.Models;
+using Obnevio.Connector.Service;
+using Obnevio.Connector.Token;
+using Obnevio.Connector.Utils;
+using Obnevio.RepositoryAccess;
+using Xunit;
+
+namespace ObnevioConnector.Tests
+{
+    /// <summary>
+    /// A store in a temp folder: the Windows account (Windows sign-in), fields, the Invoice template,
+    /// folder \Deals (Amount, Due) and document \Deals\Offer (Tags).
+    /// </summary>
+    public abstract class StoreTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "h3t-" + Guid.NewGuid().ToString("N"));
+
+        static StoreTests()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "h3t-registry"));
+        }
+
+        protected StoreTests()
+        {
+            RepositoryStore.Folder = _dir;
+            StoreData data = StoreData.CreateDefault();
+            data.Name = "Repo";
+            data.Users.Add(new StoreUser { Name = Environment.UserName, Rights = FeatureRights.CreateEntries });
+            data.Fields.Add(new FieldInfo { Name = "Customer" });
+            data.Fields.Add(new FieldInfo { Name = "Amount", FieldType = FieldType.Number });
+            data.Fields.Add(new FieldInfo { Name = "Count", FieldType = FieldType.ShortInteger });
+            data.Fields.Add(new FieldInfo { Name = "Due", FieldType = FieldType.Date });
+            data.Fields.Add(new FieldInfo { Name = "Tags", IsMultiValue = true });
+            data.Templates.Add(new TemplateInfo { Name = "Invoice", Members = { new TemplateField { Name = "Customer" }, new TemplateField { Name = "Amount" }, new TemplateField { Name = "Count" } } });
+            data.Entries.Add(new StoreEntry { Id = 2, Parent = 1, Name = "Deals", Type = EntryType.Folder, Values = { new StoreValue { Name = "Amount", Values = { "12345.678" } }, new StoreValue { Name = "Due", Values = { "2026-03-01" } } } });
+            data.Entries.Add(new StoreEntry { Id = 3, Parent = 2, Name = "Offer", Type = EntryType.Document, Values = { new StoreValue { Name = "Tags", Values = { "red", "blue" } } } });
+            data.NextId = 4;
+            RepositoryStore.Save(data);
+        }
+
+        protected static Session LogIn()
+        {
+            var session = new Session();
+            session.LogIn(new RepositoryRegistration("localhost", "Repo", 0, 0));
+            return session;
+        }
+
+        internal static FlowContext NewContext() => new FlowContext(new CALDADORFlowDef { Id = "flow-h3t" }, null);
+
+        public void Dispose()
+        {
+            Directory.Delete(_dir, true);
+        }
+    }
+
+    [CollectionDefinition("MachineTimeZone", DisableParallelization = true)]
+    public class MachineTimeZoneCollection
+    {
+    }
+
+    /// <summary>Changes the machine's time zone for its test, so it runs alone.</summary>
+    [Collection("MachineTimeZone")]
+    public class ClockTokenTests
+    {
+        /// <summary>In a zone behind UTC, so that a UTC time shown as local would differ.</summary>
+        [Fact]
+        public void ClockTokensShowTheLocalDateAndTimeInTheFormatAfterTheSemicolon()
+        {
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                const string pattern = "yyyy-MM-dd|dd.MM.yy HH:mm|HH:mm";
+                string before = DateTime.Now.ToString(pattern);
+                string text = new TokenUtility(StoreTests.NewContext()).SubstituteTokens("%(date;yyyy-MM-dd)|%(datetime;dd.MM.yy HH:mm)|%(time;HH:mm)", true);
+
+                Assert.Contains(text, new[] { before, DateTime.Now.ToString(pattern) });
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+    }
+
+    /// <summary>LFCTokenSubstituter on the fields of an entry: with the entry's context, and as loaded entry tokens of a flow.</summary>
+    [Collection("RepositoryStore")]
+    public class TokenSubstitutionTests : StoreTests
+    {
+        [Fact]
+        public void FieldTokensOfAnEntryAreFormattedByFieldType()
+        {
+            using (Session session = LogIn())
+            using (EntryInfo offer = Entry.GetEntryInfo(3, session))
+            using (var locale = new LFOfflineLocale("en_US", ""))
+            {
+                var substituter = new LFCTokenSubstituter();
+                substituter.RegisterSystemTokens();
+                string text = substituter.SubstituteTokens("%(name) in %(parentname): %(parent:Amount;#,##0.00) / %(parent:Amount) due %(parent:Due;dd.MM.yyyy)",
+                    LFCTokenSubstituter.GetDefaultContext(offer), locale);
+
+                Assert.Equal("Offer in Deals: 12,345.68 / 12345.678 due 01.03.2026", text);
+            }
+        }
+
+        [Fact]
+        public void LoadedEntryTokensAreSubstitutedInFlowText()
+        {
+            FlowContext context = NewContext();
+            using (Session session = LogIn())
+            using (EntryInfo offer = Entry.GetEntryInfo(3, session))
+            {
+                // As LoadEntryTokensCurrentDoc loads them.
+                var resolver = new SessionEntryTokenResolver();
+                resolver.ResetEntry(offer);
+                var tokens = new List<LFCTokenValue>(resolver.GetSystemTokens());
+                tokens.AddRange(resolver.GetFieldTokens());
+                foreach (LFCTokenValue token in tokens)
+                    context.AddOrUpdateToken(token.Name, token);
+            }
+
+            // The part after ';' picks a value by index or keeps what a regular expression matches.
+            Assert.Equal(@"\Deals\Offer: red;blue, blue, r;b",
+                new TokenUtility(context).SubstituteTokens("%(LFCEntryToken_Path): %(LFCEntryToken_Field_Tags), %(LFCEntryToken_Field_Tags;#[1]#), %(LFCEntryToken_Field_Tags;#<^.>#)", true));
+        }
+    }
+}
