@@ -107,14 +107,7 @@ namespace ObnevioConnector.Tests
         [Fact]
         public void BackgroundSearchAsksForCredentialsThenNotifiesItsListenerWithTheHits()
         {
-            RepositoryStore.Folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            RepositoryStore.Update(data =>
-            {
-                data.Users.Add(new StoreUser { Name = "anna", Password = "pw", Rights = FeatureRights.LfAdvancedSearchFull | FeatureRights.VIEW_DOCUMENT_INFORMATION });
-                foreach (var name in new[] { "Invoice 1", "Invoice 2", "Order 3" })
-                    data.Entries.Add(new StoreEntry { Id = data.NextId++, Parent = 1, Name = name, Type = EntryType.Document, Volume = "DEFAULT", Created = DateTime.Now, Uuid = Guid.NewGuid() });
-                return 0;
-            });
+            SeedStore("anna", "pw");
             var flow = new CALDADORFlowDef { Id = "flow-1", Name = "Find invoices" };
             var tracker = new StatusTracker();
             var listener = new Listener();
@@ -139,6 +132,18 @@ namespace ObnevioConnector.Tests
                 task.Stop(true);
             }
             Assert.True(SpinWait.SpinUntil(() => tracker.Statuses.Contains(TaskWorkStatus.ReadyStop), 5000));
+        }
+
+        private static void SeedStore(string user, string password)
+        {
+            RepositoryStore.Folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            RepositoryStore.Update(data =>
+            {
+                data.Users.Add(new StoreUser { Name = user, Password = password, Rights = FeatureRights.LfAdvancedSearchFull | FeatureRights.VIEW_DOCUMENT_INFORMATION });
+                foreach (var name in new[] { "Invoice 1", "Invoice 2", "Order 3" })
+                    data.Entries.Add(new StoreEntry { Id = data.NextId++, Parent = 1, Name = name, Type = EntryType.Document, Volume = "DEFAULT", Created = DateTime.Now, Uuid = Guid.NewGuid() });
+                return 0;
+            });
         }
 
         private class Credentials : ICredentialRequiredHandler
