@@ -60,5 +60,17 @@ namespace Obnevio.Connector.Properties {
                 this["EdgeChromiumRemoteServer"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string TessDataFolder {
+            get {
+                return ((string)(this["TessDataFolder"]));
+            }
+            set {
+                this["TessDataFolder"] = value;
+            }
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using Obnevio.Connector.Service;
 
 namespace Obnevio.Connector.Utils
 {

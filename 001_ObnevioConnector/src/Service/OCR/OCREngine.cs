@@ -31,6 +31,10 @@ namespace Obnevio.Connector.Service.OCR
 
         private OCREngine()
         {
+            // A tessdata folder set in the settings wins over the one beside the program.
+            TessDataFolder = Settings.Default.TessDataFolder;
+            if (!string.IsNullOrEmpty(TessDataFolder))
+                return;
             string svcFolder = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
 
             TessDataFolder = Path.Combine(svcFolder, "tessdata");
@@ -76,7 +80,7 @@ namespace Obnevio.Connector.Service.OCR
                 ImageProcessResult processResult = imgProcessor.Run();
                 // If enhancement fails, the error is logged and OCR goes on with the original
                 // image rather than stopping.
-                if (processResult != ImageProcessResult.Success )
+                if (processResult != ImageProcessResult.OK )
                 {
                     log.Error($"Fail to enhance image. Error Code: {processResult}");
                 }
@@ -100,7 +104,7 @@ namespace Obnevio.Connector.Service.OCR
             }
             using (engine)
             {
-                using (var img = Pix.LoadFromFile(imageFile))
+                using (var img = Tesseract.Pix.LoadFromFile(imageFile))
                 {
                     using (var page = engine.Process(img, (PageSegMode)ocrParamters.PageSegmentMode))
                     {
