@@ -296,6 +296,12 @@ namespace Obnevio.Connector.Properties {
             }
         }
         
+        internal static string STR_TAKING_SCREENSHOT {
+            get {
+                return ResourceManager.GetString("STR_TAKING_SCREENSHOT", resourceCulture);
+            }
+        }
+        
         internal static string STR_TOOLTIP_CANCELFLOW {
             get {
                 return ResourceManager.GetString("STR_TOOLTIP_CANCELFLOW", resourceCulture);

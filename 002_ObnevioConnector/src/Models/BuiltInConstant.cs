@@ -287,7 +287,7 @@ namespace Obnevio.Connector.Models
         /// <summary>
         /// Property of the PDF import step for rectangle area.
         /// </summary>
-        public static string RegionRect = "RegionRect";
+        public const string RegionRect = "RegionRect";
 
         /// <summary>
         /// Property of the url of the current web app
