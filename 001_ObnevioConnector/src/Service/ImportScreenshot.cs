@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Linq;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Service.OCR;
 using Obnevio.Connector.Utils;
@@ -100,15 +99,18 @@ namespace Obnevio.Connector.Service
                     pages.Add(image.Clone(new Rectangle(0, top, image.Width, Math.Min(pageHeight, image.Height - top)), image.PixelFormat));
                 log.InfoFormat("{0} page(s) of {1} rows into {2}", pages.Count, pageHeight, file);
 
-                ImageCodecInfo tiff = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Tiff.Guid);
-                var parameters = new EncoderParameters(1);
-                parameters.Param[0] = new EncoderParameter(Encoder.SaveFlag, (long)EncoderValue.MultiFrame);
-                pages[0].Save(file, tiff, parameters);
-                parameters.Param[0] = new EncoderParameter(Encoder.SaveFlag, (long)EncoderValue.FrameDimensionPage);
-                foreach (Bitmap page in pages.Skip(1))
-                    pages[0].SaveAdd(page, parameters);
-                parameters.Param[0] = new EncoderParameter(Encoder.SaveFlag, (long)EncoderValue.Flush);
-                pages[0].SaveAdd(parameters);
+                // Leptonica writes the pages (GDI+ on Mono cannot add frames to a TIFF).
+                string pageFile = file + ".png";
+                for (int i = 0; i < pages.Count; i++)
+                {
+                    pages[i].Save(pageFile, ImageFormat.Png);
+                    IntPtr pix = LeptonicaApi.pixRead(pageFile);
+                    int rc = pix == IntPtr.Zero ? 1 : LeptonicaApi.pixWriteTiff(file, pix, LeptImageFormat.TiffZip, i == 0 ? "w" : "a");
+                    LeptonicaApi.pixDestroy(ref pix);
+                    if (rc != 0)
+                        throw new CALDADORServiceException(CALDADORServiceErrorCode.FailToTakeScreenshot);
+                }
+                File.Delete(pageFile);
             }
             finally
             {

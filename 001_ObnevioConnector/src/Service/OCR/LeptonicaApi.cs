@@ -55,6 +55,12 @@ namespace Obnevio.Connector.Service.OCR {
         public static extern int pixWrite(string filename, IntPtr handle, LeptImageFormat format);
 
         /// <summary>
+        /// modestr "w" writes a new file, "a" appends the image as a further page.
+        /// </summary>
+        [DllImport("x64\\liblept172.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int pixWriteTiff(string filename, IntPtr pix, LeptImageFormat comptype, string modestr);
+
+        /// <summary>
         /// The extension of filename chooses the file format. A quality of 0 selects the library's
         /// default JPEG quality.
         /// </summary>

@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Obnevio.Connector.Models;
+using Obnevio.Connector.Service;
+using Obnevio.Connector.Service.OCR;
+using Xunit;
+
+namespace ObnevioConnector.Tests
+{
+    public class ScreenshotTests
+    {
+        /// <summary>
+        /// Rows that never repeat, so only the true overlap matches exactly.
+        /// </summary>
+        private static Bitmap Page(int width, int height)
+        {
+            var page = new Bitmap(width, height, PixelFormat.Format32bppArgb);
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                    page.SetPixel(x, y, Color.FromArgb(255, (x * 7 + y * 13) % 256, (y * 31) % 256, (x * 3) % 256));
+            return page;
+        }
+
+        private static List<ScrollingScreenshotInfo> Screenshots(Bitmap page, params int[] tops)
+        {
+            var screenshots = new List<ScrollingScreenshotInfo>();
+            foreach (int top in tops)
+                screenshots.Add(new ScrollingScreenshotInfo { VerticalIndex = screenshots.Count, Screenshot = page.Clone(new Rectangle(0, top, page.Width, 200), page.PixelFormat) });
+            return screenshots;
+        }
+
+        [Fact]
+        public void TwoScreenshotsAreJoinedWhereTheyOverlap()
+        {
+            using (var page = Page(120, 330))
+            {
+                // 200 rows each, the second scrolled by 130: they share 70 rows.
+                using (Bitmap stitched = TakeScreenshot.Stitch(new FlowContext(new CALDADORFlowDef(), null), Screenshots(page, 0, 130), false))
+                {
+                    Assert.Equal(new Size(120, 330), stitched.Size);
+                    for (int y = 0; y < 330; y++)
+                        for (int x = 0; x < 120; x += 17)
+                            Assert.Equal(page.GetPixel(x, y), stitched.GetPixel(x, y));
+                }
+            }
+        }
+
+        [Fact]
+        public void OnlyTheAdvancedAlgorithmJoinsScreenshotsThatDifferInAPixelOfTheOverlap()
+        {
+            using (var page = Page(120, 330))
+            {
+                var exact = Screenshots(page, 0, 130);
+                exact[1].Screenshot.SetPixel(5, 10, Color.Black);
+                var advanced = Screenshots(page, 0, 130);
+                advanced[1].Screenshot.SetPixel(5, 10, Color.Black);
+                var context = new FlowContext(new CALDADORFlowDef(), null);
+
+                using (Bitmap appended = TakeScreenshot.Stitch(context, exact, false))
+                using (Bitmap joined = TakeScreenshot.Stitch(context, advanced, true))
+                {
+                    Assert.Equal(400, appended.Height);
+                    Assert.Equal(330, joined.Height);
+                }
+            }
+        }
+
+        [Fact]
+        public void FullScreenScreenshotIsStoredAndSavedAsPagesOfTheStepsHeight()
+        {
+            var step = new CALDADORStepDef { Type = "TakeScreenshot" };
+            step.Attributes.Add(new CALDADORAttributeDef { Name = "CaptureMode", Value = "FullScreen" });
+            step.Attributes.Add(new CALDADORAttributeDef { Name = "SeparateIntoLFPages", Value = "true" });
+            step.Attributes.Add(new CALDADORAttributeDef { Name = "ImageHeightOfEachPage", Value = "100" });
+            var context = new FlowContext(new CALDADORFlowDef(), null);
+            Color color = Color.FromArgb(255, 10, 200, 30);
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".tif");
+            using (var form = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(0, 0, 200, 200), BackColor = color })
+            {
+                form.Show();
+                for (int i = 0; i < 20; i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(25);
+                }
+
+                Assert.True(new TakeScreenshot(step).Execute(context));
+            }
+            try
+            {
+                var info = (ScreenshotInfo)context.GetObjectProperty(TakeScreenshot.ScreenshotProperty);
+                Bitmap image = info.WindowScreenshot.CapturedWindowImage;
+                Assert.Equal(SystemInformation.VirtualScreen.Size, image.Size);
+                Assert.Equal(color.ToArgb(), image.GetPixel(100, 100).ToArgb());
+
+                ImportScreenshot.SavePages(info, file);
+                using (var saved = Image.FromFile(file))
+                    Assert.Equal((image.Height + 99) / 100, saved.GetFrameCount(FrameDimension.Page));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
