@@ -2,13 +2,18 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Threading;
+using System.Windows.Forms;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Properties;
+using Obnevio.Connector.Service;
 using Obnevio.Connector.Service.OCR;
 using Xunit;
 
 namespace ObnevioConnector.Tests
 {
+    // Tests that put a window on the screen and read it back run one at a time.
+    [Collection("Screen")]
     public class OcrTests
     {
         /// <summary>
@@ -46,6 +51,34 @@ namespace ObnevioConnector.Tests
             {
                 Directory.Delete(dir, true);
             }
+        }
+
+        [Fact]
+        public void OcrRegionStepReadsItsScreenRegionOnlyWhenItsTokenIsNeeded()
+        {
+            Settings.Default.TessDataFolder = TessData;
+            var element = new CALDADORElementDef { Name = "%(Invoice)" };
+            element.Attributes.Add(new CALDADORAttributeDef { Name = "RegionRect", Value = "0,0,700,120" });
+            var work = new OCRRegion(element);
+            var context = new FlowContext(new CALDADORFlowDef(), null);
+            var id = new DeferredExecutionIdentifier(DeferredExecutionIdentifier.Category_ReadToken, "%(Invoice)");
+            using (var form = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(0, 0, 900, 200), BackColor = Color.White })
+            {
+                form.Controls.Add(new Label { Text = "Invoice number 67890", Font = new Font(FontFamily.GenericSansSerif, 32), ForeColor = Color.Black, AutoSize = true, Location = new Point(20, 30) });
+                form.Show();
+                for (int i = 0; i < 20; i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(25);
+                }
+
+                Assert.True(work.Execute(context));
+                Assert.False(context.TryGetToken("%(Invoice)", out _));
+                Assert.True(context.ExecuteWork(id));
+            }
+
+            Assert.True(context.TryGetToken("%(Invoice)", out LFCTokenValue token));
+            Assert.Equal(new[] { "Invoice", "number", "67890" }, Assert.Single(token.Value).Split(new char[0], StringSplitOptions.RemoveEmptyEntries));
         }
     }
 }

@@ -12,6 +12,8 @@ using Xunit;
 
 namespace ObnevioConnector.Tests
 {
+    // Tests that put a window on the screen and read it back run one at a time.
+    [Collection("Screen")]
     public class ScreenshotTests
     {
         /// <summary>
