@@ -16,6 +16,11 @@ namespace ObnevioConnector.Tests
     [Collection("Screen")]
     public class OcrTests
     {
+        static OcrTests()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "h8-registry"));
+        }
+
         /// <summary>
         /// Debian's tesseract-ocr-eng puts eng.traineddata here.
         /// </summary>

@@ -16,6 +16,11 @@ namespace ObnevioConnector.Tests
     [Collection("Screen")]
     public class ScreenshotTests
     {
+        static ScreenshotTests()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "h8-registry"));
+        }
+
         /// <summary>
         /// Rows that never repeat, so only the true overlap matches exactly.
         /// </summary>

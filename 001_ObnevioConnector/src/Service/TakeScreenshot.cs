@@ -161,6 +161,11 @@ namespace Obnevio.Connector.Service
             }
             else
             {
+                // Only a browser page scrolls by itself to its end; LoadWindowTokens, run before
+                // every flow, leaves the page's address in %(WindowUrl).
+                LFCTokenValue url;
+                if (!context.TryGetToken("%(WindowUrl)", out url) || url.Value.TrueForAll(string.IsNullOrEmpty))
+                    throw new CALDADORServiceException(CALDADORServiceErrorCode.AutoScrollingNotSupported);
                 hwnd = new IntPtr(context.WorkingWindow);
                 WindowManageUtil.ForceForegroundWindow(hwnd);
                 System.Windows.Rect rect = Methods.GetWindowRect(hwnd);
