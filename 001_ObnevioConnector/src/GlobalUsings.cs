@@ -33,3 +33,5 @@ global using CALDADORTokenValue = Obnevio.Connector.Models.LFCTokenValue;
 global using CALDADORWindowToken = Obnevio.Connector.Service.LFCWindowToken;
 global using LFCProfileOverride = Obnevio.Connector.Models.CALDADORProfileOverride;
 global using LFCProfileOverrideSettingDef = Obnevio.Connector.Models.CALDADORProfileOverrideSettingDef;
+// Other names of one thing
+global using ResourceUtil = Obnevio.Connector.Utils.LFCSR;

@@ -9,7 +9,8 @@ namespace Obnevio.Connector.Service
 {
     /// <summary>
     /// Substitutes the tokens of a flow and the system tokens in text. A flow token "%(X)" takes
-    /// the values of the context's token "%(X)", after the deferred work that reads it has run.
+    /// the values of the context's token "%(X)" (or "X", as given on the command line), after the
+    /// deferred work that reads it has run.
     /// </summary>
     public sealed class TokenUtility
     {
@@ -35,8 +36,8 @@ namespace Obnevio.Connector.Service
             // Registered as well as looked up, so that LFCReStr formulas can count their values.
             foreach (string name in context.GetAllTokenNames())
             {
-                if (name.StartsWith("%(") && name.EndsWith(")"))
-                    TokenSubstituter.RegisterToken(FlowTokenDefinition(name.Substring(2, name.Length - 3)));
+                bool percent = name.StartsWith("%(") && name.EndsWith(")");
+                TokenSubstituter.RegisterToken(FlowTokenDefinition(percent ? name.Substring(2, name.Length - 3) : name));
             }
             TokenSubstituter.OnProcessingToken += OnProcessingToken;
         }
@@ -130,11 +131,10 @@ namespace Obnevio.Connector.Service
         /// </summary>
         private LFCTokenDefinition OnProcessingToken(string tokenName, ILFCTokenSubstitutionContext context, LFCTokenDefinition existingTokenDefinition)
         {
-            string name = string.Format("%({0})", tokenName);
-            _context.ExecuteWork(new DeferredExecutionIdentifier(DeferredExecutionIdentifier.Category_ReadToken, name));
+            _context.ExecuteWork(new DeferredExecutionIdentifier(DeferredExecutionIdentifier.Category_ReadToken, string.Format("%({0})", tokenName)));
 
             LFCTokenValue token;
-            if (!_context.TryGetToken(name, out token))
+            if (!TryGetFlowToken(tokenName, out token))
                 return null;
             if (_substituteTokenIfTypeIsNotString || token.Type == LFCTokenType.String)
                 return FlowTokenDefinition(tokenName);
@@ -143,7 +143,6 @@ namespace Obnevio.Connector.Service
 
         private LFCTokenDefinition FlowTokenDefinition(string tokenName)
         {
-            string name = string.Format("%({0})", tokenName);
             LFCTokenDefinition definition = new LFCTokenDefinition();
             definition.Format = LFCTokenFormat.PercentSign;
             definition.SourceLocation = LFCTokenSource.Delegate;
@@ -151,9 +150,14 @@ namespace Obnevio.Connector.Service
             definition.CustomCallback = (t, p) =>
             {
                 LFCTokenValue token;
-                return _context.TryGetToken(name, out token) ? token.Value : null;
+                return TryGetFlowToken(tokenName, out token) ? token.Value : null;
             };
             return definition;
+        }
+
+        private bool TryGetFlowToken(string tokenName, out LFCTokenValue token)
+        {
+            return _context.TryGetToken(string.Format("%({0})", tokenName), out token) || _context.TryGetToken(tokenName, out token);
         }
     }
 }
