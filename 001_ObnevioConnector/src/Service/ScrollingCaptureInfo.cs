@@ -12,7 +12,7 @@ namespace Obnevio.Connector.Service
     }
 
     /// <summary>
-    /// One screenshot of a scrolling capture: its column and row, and the scroll position it shows.
+    /// One screenshot of a scrolling capture: its column and row, and the corner of the region it shows.
     /// </summary>
     public class ScrollingScreenshotInfo
     {
