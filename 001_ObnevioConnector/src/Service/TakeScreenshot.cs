@@ -192,7 +192,7 @@ namespace Obnevio.Connector.Service
                     captureInfo.AllScreenshots.Add(new ScrollingScreenshotInfo() { VerticalIndex = row, Left = region.Left, Top = region.Top, Screenshot = frame });
                     previous = frame;
                     Methods.SetCursorPos(screenOrigin.X + region.X + region.Width / 2, screenOrigin.Y + region.Y + region.Height / 2);
-                    Methods.mouse_event(MOUSEEVENTF_WHEEL, 0, 0, -WHEEL_DELTA * WheelNotches, UIntPtr.Zero);
+                    Methods.mouse_event(MOUSEEVENTF_WHEEL, 0, 0, unchecked((uint)(-WHEEL_DELTA * WheelNotches)), UIntPtr.Zero);
                     Thread.Sleep(_captureInterval);
                 }
             }

@@ -8,13 +8,20 @@ namespace Obnevio.Connector.Utils
         private const int SW_RESTORE = 9;
 
         /// <summary>
-        /// Restores the window when minimised and brings it to the front.
+        /// Brings the window to the front even when another process owns the foreground: the input of the
+        /// foreground thread is attached to this thread for the time of the switch.
         /// </summary>
         public static void ForceForegroundWindow(IntPtr hwnd)
         {
             if (Methods.IsIconic(hwnd))
                 Methods.ShowWindow(hwnd, SW_RESTORE);
+            int processId;
+            uint foregroundThread = Methods.GetWindowThreadProcessId(Methods.GetForegroundWindow(), out processId);
+            uint thisThread = Methods.GetCurrentThreadId();
+            bool attached = foregroundThread != thisThread && Methods.AttachThreadInput(thisThread, foregroundThread, true);
             Methods.SetForegroundWindow(hwnd);
+            if (attached)
+                Methods.AttachThreadInput(thisThread, foregroundThread, false);
         }
     }
 }
