@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Service;
 using Obnevio.Connector.Service.OCR;
+using Obnevio.RepositoryAccess;
 using Xunit;
 
 namespace ObnevioConnector.Tests
@@ -113,6 +114,61 @@ namespace ObnevioConnector.Tests
             {
                 File.Delete(file);
             }
+        }
+    }
+
+    /// <summary>
+    /// The screenshot steps of a flow against the repository stand-in, over a store in a temp folder.
+    /// </summary>
+    [Collection("RepositoryStore")]
+    public class ScreenshotImportTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "h8-" + Guid.NewGuid().ToString("N"));
+
+        static ScreenshotImportTests()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "h8-registry"));
+        }
+
+        public ScreenshotImportTests()
+        {
+            RepositoryStore.Folder = Path.Combine(_dir, "store");
+            StoreData data = StoreData.CreateDefault();
+            data.Name = "Repo";
+            data.Users.Add(new StoreUser { Name = Environment.UserName, Rights = FeatureRights.CreateEntries | FeatureRights.RWAClientCompatibility });
+            data.Templates.Add(new TemplateInfo { Name = "Screenshot" });
+            RepositoryStore.Save(data);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_dir, true);
+        }
+
+        private static CALDADORStepDef Step(string type, params string[] attributes)
+        {
+            var step = new CALDADORStepDef { Type = type };
+            for (int i = 0; i < attributes.Length; i += 2)
+                step.Attributes.Add(new CALDADORAttributeDef { Name = attributes[i], Value = attributes[i + 1] });
+            return step;
+        }
+
+        [Fact]
+        public void ScreenshotIsImportedAsOneDocumentWithAPageForEachPageHeight()
+        {
+            var context = new FlowContext(new CALDADORFlowDef(), null);
+            Assert.True(new TakeScreenshot(Step("TakeScreenshot", "CaptureMode", "FullScreen", "SeparateIntoLFPages", "True", "ImageHeightOfEachPage", "400")).Execute(context));
+
+            // The import step as the screenshot wizard saves it: retyped, its own type in TakeAction.
+            Assert.True(new ImportScreenshot(Step("ImportScreenshot", "LFServer", "localhost", "LFRepository", "Repo", "WindowsAuth", "True",
+                "LFFolderPath", "\\Shots", "LFDocumentName", "Screen", "LFTemplate", "Screenshot", "TakeAction", "ImportDoc")).Execute(context));
+
+            StoreEntry document = RepositoryStore.Load().Find("\\Shots\\Screen");
+            Size screen = SystemInformation.VirtualScreen.Size;
+            Assert.Equal((screen.Height + 399) / 400, document.Pages.Count);
+            using (var first = Image.FromStream(new MemoryStream(document.Pages[0].Image)))
+                Assert.Equal(new Size(screen.Width, 400), first.Size);
+            Assert.Null(context.ImportSourceFiles);
         }
     }
 }

@@ -2,7 +2,11 @@
 namespace Obnevio.DocumentServices
 {
     using System;
+    using System.Collections.Generic;
+    using System.Drawing;
+    using System.Drawing.Imaging;
     using System.IO;
+    using System.Linq;
     using System.Text;
     using Obnevio.RepositoryAccess;
 
@@ -29,8 +33,29 @@ namespace Obnevio.DocumentServices
             this.document = document;
         }
 
-        /// <summary>Adds the image file as one page.</summary>
-        public void ImportImage(string path) => Change(e => e.Pages.Add(new StorePage { Image = File.ReadAllBytes(path) }));
+        /// <summary>Adds the image file as one page, a multi-page TIFF as a page per frame (PNG).</summary>
+        public void ImportImage(string path) => Change(e => e.Pages.AddRange(ImageFrames(path).Select(image => new StorePage { Image = image })));
+
+        private static List<byte[]> ImageFrames(string path)
+        {
+            var frames = new List<byte[]>();
+            using (Image image = Image.FromFile(path))
+            {
+                int count = image.FrameDimensionsList.Contains(FrameDimension.Page.Guid) ? image.GetFrameCount(FrameDimension.Page) : 1;
+                if (count <= 1)
+                    return new List<byte[]> { File.ReadAllBytes(path) };
+                for (int i = 0; i < count; i++)
+                {
+                    image.SelectActiveFrame(FrameDimension.Page, i);
+                    using (var stream = new MemoryStream())
+                    {
+                        image.Save(stream, ImageFormat.Png);
+                        frames.Add(stream.ToArray());
+                    }
+                }
+            }
+            return frames;
+        }
 
         /// <summary>Adds the text file as one page of text.</summary>
         public void ImportText(string path) => Change(e => e.Pages.Add(new StorePage { Text = File.ReadAllText(path) }));
