@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Threading;
 using System.Windows.Forms;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Properties;
@@ -70,12 +69,7 @@ namespace ObnevioConnector.Tests
             using (var form = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(0, 0, 900, 200), BackColor = Color.White })
             {
                 form.Controls.Add(new Label { Text = "Invoice number 67890", Font = new Font(FontFamily.GenericSansSerif, 32), ForeColor = Color.Black, AutoSize = true, Location = new Point(20, 30) });
-                form.Show();
-                for (int i = 0; i < 20; i++)
-                {
-                    Application.DoEvents();
-                    Thread.Sleep(25);
-                }
+                ScreenshotTests.ShowOnScreen(form);
 
                 Assert.True(work.Execute(context));
                 Assert.False(context.TryGetToken("%(Invoice)", out _));

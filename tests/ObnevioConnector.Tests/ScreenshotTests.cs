@@ -23,6 +23,30 @@ namespace ObnevioConnector.Tests
         }
 
         /// <summary>
+        /// Shows the form and waits until the screen shows it (X draws later than WinForms paints).
+        /// </summary>
+        internal static void ShowOnScreen(Form form)
+        {
+            form.Show();
+            using (var pixel = new Bitmap(1, 1))
+            using (var g = Graphics.FromImage(pixel))
+            {
+                for (int i = 0; i < 200; i++)
+                {
+                    form.Refresh();
+                    Application.DoEvents();
+                    g.CopyFromScreen(form.Left + 2, form.Top + 2, 0, 0, new Size(1, 1));
+                    if (pixel.GetPixel(0, 0).ToArgb() == form.BackColor.ToArgb())
+                        break;
+                    Thread.Sleep(25);
+                }
+            }
+            form.Refresh();
+            Application.DoEvents();
+            Thread.Sleep(100);
+        }
+
+        /// <summary>
         /// Rows that never repeat, so only the true overlap matches exactly.
         /// </summary>
         private static Bitmap Page(int width, int height)
@@ -90,12 +114,7 @@ namespace ObnevioConnector.Tests
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".tif");
             using (var form = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(0, 0, 200, 200), BackColor = color })
             {
-                form.Show();
-                for (int i = 0; i < 20; i++)
-                {
-                    Application.DoEvents();
-                    Thread.Sleep(25);
-                }
+                ShowOnScreen(form);
 
                 Assert.True(new TakeScreenshot(step).Execute(context));
             }
