@@ -314,9 +314,9 @@ namespace Obnevio.Connector.Properties {
             }
         }
         
-        internal static string STR_WA_SIGNIN {
+        internal static string STR_TAKING_SCREENSHOT {
             get {
-                return ResourceManager.GetString("STR_WA_SIGNIN", resourceCulture);
+                return ResourceManager.GetString("STR_TAKING_SCREENSHOT", resourceCulture);
             }
         }
         
@@ -365,6 +365,12 @@ namespace Obnevio.Connector.Properties {
         internal static string STR_TOOLTIP_CONTINUEFLOW {
             get {
                 return ResourceManager.GetString("STR_TOOLTIP_CONTINUEFLOW", resourceCulture);
+            }
+        }
+        
+        internal static string STR_WA_SIGNIN {
+            get {
+                return ResourceManager.GetString("STR_WA_SIGNIN", resourceCulture);
             }
         }
     }

@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Obnevio.Connector.Models;
+using Obnevio.Connector.Service;
+using Obnevio.Connector.Service.OCR;
+using Obnevio.RepositoryAccess;
+using Xunit;
+
+namespace ObnevioConnector.Tests
+{
+    // Tests that put a window on the screen and read it back run one at a time.
+    [Collection("Screen")]
+    public class ScreenshotTests
+    {
+        static ScreenshotTests()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "h8-registry"));
+        }
+
+        /// <summary>
+        /// Shows the form and waits until the screen shows it (X draws later than WinForms paints).
+        /// </summary>
+        internal static void ShowOnScreen(Form form)
+        {
+            form.Show();
+            using (var pixel = new Bitmap(1, 1))
+            using (var g = Graphics.FromImage(pixel))
+            {
+                for (int i = 0; i < 200; i++)
+                {
+                    form.Refresh();
+                    Application.DoEvents();
+                    g.CopyFromScreen(form.Left + 2, form.Top + 2, 0, 0, new Size(1, 1));
+                    if (pixel.GetPixel(0, 0).ToArgb() == form.BackColor.ToArgb())
+                        break;
+                    Thread.Sleep(25);
+                }
+            }
+            form.Refresh();
+            Application.DoEvents();
+            Thread.Sleep(100);
+        }
+
+        /// <summary>
+        /// Rows that never repeat, so only the true overlap matches exactly.
+        /// </summary>
+        private static Bitmap Page(int width, int height)
+        {
+            var page = new Bitmap(width, height, PixelFormat.Format32bppArgb);
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                    page.SetPixel(x, y, Color.FromArgb(255, (x * 7 + y * 13) % 256, (y * 31) % 256, (x * 3) % 256));
+            return page;
+        }
+
+        private static List<ScrollingScreenshotInfo> Screenshots(Bitmap page, params int[] tops)
+        {
+            var screenshots = new List<ScrollingScreenshotInfo>();
+            foreach (int top in tops)
+                screenshots.Add(new ScrollingScreenshotInfo { VerticalIndex = screenshots.Count, Screenshot = page.Clone(new Rectangle(0, top, page.Width, 200), page.PixelFormat) });
+            return screenshots;
+        }
+
+        [Fact]
+        public void TwoScreenshotsAreJoinedWhereTheyOverlap()
+        {
+            using (var page = Page(120, 330))
+            {
+                // 200 rows each, the second scrolled by 130: they share 70 rows.
+                using (Bitmap stitched = TakeScreenshot.Stitch(new FlowContext(new CALDADORFlowDef(), null), Screenshots(page, 0, 130), false))
+                {
+                    Assert.Equal(new Size(120, 330), stitched.Size);
+                    for (int y = 0; y < 330; y++)
+                        for (int x = 0; x < 120; x += 17)
+                            Assert.Equal(page.GetPixel(x, y), stitched.GetPixel(x, y));
+                }
+            }
+        }
+
+        [Fact]
+        public void OnlyTheAdvancedAlgorithmJoinsScreenshotsThatDifferInAPixelOfTheOverlap()
+        {
+            using (var page = Page(120, 330))
+            {
+                var exact = Screenshots(page, 0, 130);
+                exact[1].Screenshot.SetPixel(5, 10, Color.Black);
+                var advanced = Screenshots(page, 0, 130);
+                advanced[1].Screenshot.SetPixel(5, 10, Color.Black);
+                var context = new FlowContext(new CALDADORFlowDef(), null);
+
+                using (Bitmap appended = TakeScreenshot.Stitch(context, exact, false))
+                using (Bitmap joined = TakeScreenshot.Stitch(context, advanced, true))
+                {
+                    Assert.Equal(400, appended.Height);
+                    Assert.Equal(330, joined.Height);
+                }
+            }
+        }
+
+        [Fact]
+        public void FullScreenScreenshotIsStoredAndSavedAsPagesOfTheStepsHeight()
+        {
+            var step = new CALDADORStepDef { Type = "TakeScreenshot" };
+            step.Attributes.Add(new CALDADORAttributeDef { Name = "CaptureMode", Value = "FullScreen" });
+            step.Attributes.Add(new CALDADORAttributeDef { Name = "SeparateIntoLFPages", Value = "true" });
+            step.Attributes.Add(new CALDADORAttributeDef { Name = "ImageHeightOfEachPage", Value = "100" });
+            var context = new FlowContext(new CALDADORFlowDef(), null);
+            Color color = Color.FromArgb(255, 10, 200, 30);
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".tif");
+            using (var form = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(0, 0, 200, 200), BackColor = color })
+            {
+                ShowOnScreen(form);
+
+                Assert.True(new TakeScreenshot(step).Execute(context));
+            }
+            try
+            {
+                var info = (ScreenshotInfo)context.GetObjectProperty(TakeScreenshot.ScreenshotProperty);
+                Bitmap image = info.WindowScreenshot.CapturedWindowImage;
+                Assert.Equal(SystemInformation.VirtualScreen.Size, image.Size);
+                Assert.Equal(color.ToArgb(), image.GetPixel(100, 100).ToArgb());
+
+                ImportScreenshot.SavePages(info, file);
+                using (var saved = Image.FromFile(file))
+                    Assert.Equal((image.Height + 99) / 100, saved.GetFrameCount(FrameDimension.Page));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The screenshot steps of a flow against the repository stand-in, over a store in a temp folder.
+    /// </summary>
+    [Collection("RepositoryStore")]
+    public class ScreenshotImportTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "h8-" + Guid.NewGuid().ToString("N"));
+
+        static ScreenshotImportTests()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "h8-registry"));
+        }
+
+        public ScreenshotImportTests()
+        {
+            RepositoryStore.Folder = Path.Combine(_dir, "store");
+            StoreData data = StoreData.CreateDefault();
+            data.Name = "Repo";
+            data.Users.Add(new StoreUser { Name = Environment.UserName, Rights = FeatureRights.CreateEntries | FeatureRights.RWAClientCompatibility });
+            data.Templates.Add(new TemplateInfo { Name = "Screenshot" });
+            RepositoryStore.Save(data);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_dir, true);
+        }
+
+        private static CALDADORStepDef Step(string type, params string[] attributes)
+        {
+            var step = new CALDADORStepDef { Type = type };
+            for (int i = 0; i < attributes.Length; i += 2)
+                step.Attributes.Add(new CALDADORAttributeDef { Name = attributes[i], Value = attributes[i + 1] });
+            return step;
+        }
+
+        [Fact]
+        public void ScreenshotIsImportedAsOneDocumentWithAPageForEachPageHeight()
+        {
+            var context = new FlowContext(new CALDADORFlowDef(), null);
+            Assert.True(new TakeScreenshot(Step("TakeScreenshot", "CaptureMode", "FullScreen", "SeparateIntoLFPages", "True", "ImageHeightOfEachPage", "400")).Execute(context));
+
+            // The import step as the screenshot wizard saves it: retyped, its own type in TakeAction.
+            Assert.True(new ImportScreenshot(Step("ImportScreenshot", "LFServer", "localhost", "LFRepository", "Repo", "WindowsAuth", "True",
+                "LFFolderPath", "\\Shots", "LFDocumentName", "Screen", "LFTemplate", "Screenshot", "TakeAction", "ImportDoc")).Execute(context));
+
+            StoreEntry document = RepositoryStore.Load().Find("\\Shots\\Screen");
+            Size screen = SystemInformation.VirtualScreen.Size;
+            Assert.Equal((screen.Height + 399) / 400, document.Pages.Count);
+            using (var first = Image.FromStream(new MemoryStream(document.Pages[0].Image)))
+                Assert.Equal(new Size(screen.Width, 400), first.Size);
+            Assert.Null(context.ImportSourceFiles);
+        }
+    }
+}
