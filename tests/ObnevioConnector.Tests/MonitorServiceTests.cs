@@ -134,6 +134,36 @@ namespace ObnevioConnector.Tests
             Assert.True(SpinWait.SpinUntil(() => tracker.Statuses.Contains(TaskWorkStatus.ReadyStop), 5000));
         }
 
+        [Fact]
+        public void BackgroundFlowRunByThePoolSearchesTheRepositoryAndNotifiesItsListener()
+        {
+            SeedStore(Environment.UserName, null);
+            var step = new CALDADORStepDef { Type = BuiltInConstant.Convert(CALDADORBuiltInStep.OpenLFClient) };
+            step.Attributes.Add(new CALDADORAttributeDef { Name = BuiltInConstant.LFServer, Value = "localhost" });
+            step.Attributes.Add(new CALDADORAttributeDef { Name = BuiltInConstant.LFRepository, Value = "Repository" });
+            step.Attributes.Add(new CALDADORAttributeDef { Name = BuiltInConstant.WindowsAuth, Value = "True" });
+            step.Attributes.Add(new CALDADORAttributeDef { Name = BuiltInConstant.LFQuery, Value = "{LF:Name=\"Invoice*\"}" });
+            var flow = new CALDADORFlowDef { Id = "flow-2", Name = "Find invoices", AutomaticallyBackgroundRun = true };
+            flow.Steps.Add(step);
+            var tracker = new StatusTracker();
+            var listener = new Listener();
+            var pool = new TaskFlowPool(tracker, null, null);
+            try
+            {
+                var task = pool.CreateTaskOperator(flow, 0, "flow-2|0");
+                Assert.Same(task, pool.CreateTaskOperator(flow, 0, "flow-2|0"));
+                task.AddOrUpdateTaskNotificationListener(listener);
+
+                var result = (SearchResultNotification)listener.WaitFor(n => n is SearchResultNotification);
+                Assert.Equal(2, result.SearchResultCount);
+                Assert.IsType<OpenClientSearchCommand>(result.GetAssociatedCommand());
+            }
+            finally
+            {
+                pool.Clear();
+            }
+        }
+
         private static void SeedStore(string user, string password)
         {
             RepositoryStore.Folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
