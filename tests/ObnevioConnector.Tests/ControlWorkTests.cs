@@ -1,11 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using System.Windows.Threading;
+using System.Xml;
 using Obnevio.Connector.FirefoxRemoteDebugging;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Properties;
@@ -79,23 +80,6 @@ namespace ObnevioConnector.Tests
             {
             }
         }
-
-        /// <summary>
-        /// The context of a flow started on the browser window, as the monitor service sets it up, with the page
-        /// that the window shows.
-        /// </summary>
-        public FlowContext CreateContext(string url)
-        {
-            const int hwnd = 0x10010;
-            return new FlowContext(new CALDADORFlowDef { Id = "flow-1", PreferWeb = true }, Dispatcher.CurrentDispatcher)
-            {
-                SourceWindow = hwnd,
-                WorkingWindow = hwnd,
-                ContextWindow = new IntPtr(hwnd),
-                PreferWeb = true,
-                BrowserUrl = url
-            };
-        }
     }
 
     public class ChromiumFixture : BrowserFixture
@@ -135,7 +119,46 @@ namespace ObnevioConnector.Tests
     }
 
     /// <summary>
-    /// The control works' way into a page of the working window.
+    /// Flows of control steps as the wizard writes them, run on a browser window as MonitorService.CreateFlow starts
+    /// them. The analysis of the window (ControlTreeToXml: its type, the address bar's URL and the control tree) runs
+    /// on UI Automation only, so the context holds what it leaves: a ReadControl step then reuses the tree.
+    /// </summary>
+    internal static class PageFlows
+    {
+        public static CALDADORStepDef Read(params string[] tokenAndScript)
+        {
+            CALDADORStepDef step = RepositoryWorkTests.Step(CALDADORBuiltInStep.ReadControl);
+            for (int i = 0; i < tokenAndScript.Length; i += 2)
+                step.Elements.Add(new CALDADORElementDef { Name = tokenAndScript[i], Attributes = { new CALDADORAttributeDef { Name = "Condition", Value = "/Root[1]/Document[1]" },
+                    new CALDADORAttributeDef { Name = "Javascript", Value = tokenAndScript[i + 1] } } });
+            return step;
+        }
+
+        public static FlowContext Run(LFCWindowType type, string url, params CALDADORStepDef[] steps)
+        {
+            // ContextWindow, the owner of the error box, stays zero: Mono's MessageBox fails on a foreign owner.
+            const int hwnd = 0x10010;
+            var flow = new CALDADORFlowDef { Id = "flow-7", PreferWeb = true, Steps = new List<CALDADORStepDef>(steps) };
+            var context = new FlowContext(flow, null) { SourceWindow = hwnd, WorkingWindow = hwnd, PreferWeb = flow.PreferWeb };
+            var tree = new XmlDocument();
+            tree.LoadXml("<Root><Document /></Root>");
+            context.SetControlTree(tree);
+            context.WorkingWindowType = type;
+            context.BrowserUrl = url;
+            return RepositoryWorkTests.Run(context);
+        }
+
+        public static string[] Token(FlowContext context, string name)
+        {
+            Assert.True(context.RunSuccess);
+            Assert.True(context.TryGetToken(name, out LFCTokenValue token));
+            return token.Value.ToArray();
+        }
+    }
+
+    /// <summary>
+    /// A WriteControl step analyses the window afresh (PushDataToControl: ControlTreeConverter.PreProcessingRoot, UI
+    /// Automation only), so its script is run here as the step runs it for a page.
     /// </summary>
     internal class PageScriptWork : ControlWork
     {
@@ -144,10 +167,10 @@ namespace ObnevioConnector.Tests
         public override bool Execute(FlowContext context) => true;
 
         public string InChrome(FlowContext context, string script) => EvaluateChromeScript(context, script);
-
-        public string InFirefox(FlowContext context, string script) => EvaluateFirefoxScript(context, script);
     }
 
+    // The error box is answered one at a time with the other flows' dialogs.
+    [Collection("RepositoryStore")]
     public class ChromePageTests : IClassFixture<ChromiumFixture>
     {
         private readonly ChromiumFixture _chromium;
@@ -158,44 +181,37 @@ namespace ObnevioConnector.Tests
         }
 
         [Fact]
-        public void ReadsTheValueOfAFieldOfThePage()
+        public void ReadControlStepPutsTheFieldIntoAToken()
         {
-            using (FlowContext context = _chromium.CreateContext(_chromium.PageUrl))
-            {
-                Assert.Equal("INV-4711", new PageScriptWork().InChrome(context, "document.getElementById('invoice').value"));
-            }
+            // The address bar, where the analysis reads the window's URL, leaves the scheme out.
+            FlowContext context = PageFlows.Run(LFCWindowType.Chrome, _chromium.PageUrl.Substring("file://".Length),
+                PageFlows.Read("%(Invoice)", "document.getElementById('invoice').value"));
+
+            Assert.Equal(new[] { "INV-4711" }, PageFlows.Token(context, "%(Invoice)"));
         }
 
         [Fact]
         public void ValueWrittenIntoAFieldIsReadBack()
         {
-            using (FlowContext context = _chromium.CreateContext(_chromium.PageUrl))
-            {
-                PageScriptWork work = new PageScriptWork();
-                // The script as a WriteControl step runs it: the mapping's function called with the quoted value.
-                work.InChrome(context, "((function(v){document.getElementById('customer').value=v;})('O\\'Neil & Co'));");
-                Assert.Equal("O'Neil & Co", work.InChrome(context, "document.getElementById('customer').value"));
-            }
+            var written = new FlowContext(new CALDADORFlowDef(), null) { WorkingWindow = 0x10010, BrowserUrl = _chromium.PageUrl };
+            // The script as a WriteControl step runs it: the mapping's function called with the quoted value.
+            new PageScriptWork().InChrome(written, "((function(v){document.getElementById('customer').value=v;})('O\\'Neil & Co'));");
+
+            FlowContext context = PageFlows.Run(LFCWindowType.Chrome, _chromium.PageUrl, PageFlows.Read("%(Customer)", "document.getElementById('customer').value"));
+
+            Assert.Equal(new[] { "O'Neil & Co" }, PageFlows.Token(context, "%(Customer)"));
         }
 
         [Fact]
-        public void PageIsFoundByItsAddressWithoutScheme()
+        public void PageWithoutTabEndsTheFlowWithTheProgramsError()
         {
-            // The address bar, where the program reads the window's URL, leaves the scheme out.
-            using (FlowContext context = _chromium.CreateContext(_chromium.PageUrl.Substring("file://".Length)))
-            {
-                Assert.Equal("Invoice", new PageScriptWork().InChrome(context, "document.title"));
-            }
-        }
+            FlowContext context;
+            var answerer = new DialogAnswerer();
+            using (answerer)
+                context = PageFlows.Run(LFCWindowType.Chrome, _chromium.PageUrl.Replace("invoice.html", "other.html"), PageFlows.Read("%(Invoice)", "1"));
 
-        [Fact]
-        public void PageWithoutTabGivesNoChromeTabError()
-        {
-            using (FlowContext context = _chromium.CreateContext(_chromium.PageUrl.Replace("invoice.html", "other.html")))
-            {
-                var error = Assert.Throws<CALDADORServiceException>(() => new PageScriptWork().InChrome(context, "1"));
-                Assert.Equal(CALDADORServiceErrorCode.NoChromeTabWithURL, error.ErrorCode);
-            }
+            Assert.False(context.RunSuccess);
+            Assert.Contains("CALDADOR Error Code: " + CALDADORServiceErrorCode.NoChromeTabWithURL, answerer.Texts);
         }
     }
 
@@ -209,23 +225,13 @@ namespace ObnevioConnector.Tests
         }
 
         [Fact]
-        public void ReadsTheValueOfAFieldOfThePage()
+        public void ReadControlStepReadsThePageThroughFirefox()
         {
-            using (FlowContext context = _firefox.CreateContext(_firefox.PageUrl))
-            {
-                Assert.Equal("INV-4711", new PageScriptWork().InFirefox(context, "document.getElementById('invoice').value"));
-            }
-        }
+            FlowContext context = PageFlows.Run(LFCWindowType.Mozilla, _firefox.PageUrl,
+                PageFlows.Read("%(Invoice)", "document.getElementById('invoice').value", "%(Notes)", "'0123456789'.repeat(3000)"));
 
-        [Fact]
-        public void LongValueComesBackWhole()
-        {
-            using (FlowContext context = _firefox.CreateContext(_firefox.PageUrl))
-            {
-                string value = new PageScriptWork().InFirefox(context, "'0123456789'.repeat(3000)");
-                Assert.Equal(30000, value.Length);
-                Assert.Equal(string.Concat(Enumerable.Repeat("0123456789", 3000)), value);
-            }
+            Assert.Equal(new[] { "INV-4711" }, PageFlows.Token(context, "%(Invoice)"));
+            Assert.Equal(string.Concat(Enumerable.Repeat("0123456789", 3000)), PageFlows.Token(context, "%(Notes)").Single());
         }
     }
 }

@@ -129,9 +129,11 @@ namespace ObnevioConnector.Tests
             Step(type, new[] { "LFServer", "localhost", "LFRepository", "Repo", "WindowsAuth", "True" }.Concat(attributes).ToArray());
 
         /// <summary>Runs the flow as MonitorService.CreateFlow does, without a UI dispatcher.</summary>
-        internal static FlowContext Run(params CALDADORStepDef[] steps)
+        internal static FlowContext Run(params CALDADORStepDef[] steps) =>
+            Run(new FlowContext(new CALDADORFlowDef { Id = "flow-h6", Name = "Repository", Steps = new List<CALDADORStepDef>(steps) }, null));
+
+        internal static FlowContext Run(FlowContext context)
         {
-            var context = new FlowContext(new CALDADORFlowDef { Id = "flow-h6", Name = "Repository", Steps = new List<CALDADORStepDef>(steps) }, null);
             new Flow().Execute(context);
             for (int i = 0; i < 300 && !context.IsComplete; i++)
                 Thread.Sleep(100);
