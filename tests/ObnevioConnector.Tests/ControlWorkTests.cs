@@ -46,7 +46,7 @@ namespace ObnevioConnector.Tests
             _browser.BeginOutputReadLine();
         }
 
-        protected static void WaitFor(Func<bool> ready)
+        protected void WaitFor(Func<bool> ready)
         {
             for (DateTime end = DateTime.Now.AddSeconds(60); DateTime.Now < end; Thread.Sleep(500))
             {
@@ -59,6 +59,8 @@ namespace ObnevioConnector.Tests
                 {
                 }
             }
+            // xunit disposes no fixture whose constructor throws.
+            Dispose();
             throw new TimeoutException("the browser did not come up");
         }
 
