@@ -61,23 +61,25 @@ namespace ObnevioConnector.Tests
         public void OcrRegionStepReadsItsScreenRegionOnlyWhenItsTokenIsNeeded()
         {
             Settings.Default.TessDataFolder = TessData;
-            var element = new CALDADORElementDef { Name = "%(Invoice)" };
-            element.Attributes.Add(new CALDADORAttributeDef { Name = "RegionRect", Value = "0,0,700,120" });
-            var work = new OCRRegion(element);
-            var context = new FlowContext(new CALDADORFlowDef(), null);
-            var id = new DeferredExecutionIdentifier(DeferredExecutionIdentifier.Category_ReadToken, "%(Invoice)");
+            var ocr = new CALDADORStepDef { Type = CALDADORBuiltInStep.OcrRegion.ToString() };
+            ocr.Elements.Add(new CALDADORElementDef { Name = "%(Invoice)", Attributes = { new CALDADORAttributeDef { Name = "RegionRect", Value = "0,0,700,120" } } });
+            string output = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            FlowContext unread, read;
             using (var form = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(0, 0, 900, 200), BackColor = Color.White })
             {
                 form.Controls.Add(new Label { Text = "Invoice number 67890", Font = new Font(FontFamily.GenericSansSerif, 32), ForeColor = Color.Black, AutoSize = true, Location = new Point(20, 30) });
                 ScreenshotTests.ShowOnScreen(form);
 
-                Assert.True(work.Execute(context));
-                Assert.False(context.TryGetToken("%(Invoice)", out _));
-                Assert.True(context.ExecuteWork(id));
+                unread = RepositoryWorkTests.Run(ocr);
+                read = RepositoryWorkTests.Run(ocr, RepositoryWorkTests.Step(CALDADORBuiltInStep.Output, "FilePath", output));
             }
 
-            Assert.True(context.TryGetToken("%(Invoice)", out LFCTokenValue token));
-            Assert.Equal(new[] { "Invoice", "number", "67890" }, Assert.Single(token.Value).Split(new char[0], StringSplitOptions.RemoveEmptyEntries));
+            Assert.True(unread.RunSuccess && read.RunSuccess);
+            Assert.False(unread.TryGetToken("%(Invoice)", out _));
+            var written = (LFCInputOutput)CALDADORSerializer.Deserialize(output, typeof(LFCInputOutput));
+            File.Delete(output);
+            string text = Assert.Single(Assert.Single(written.TokenValues, t => t.Name == "%(Invoice)").Value);
+            Assert.Equal(new[] { "Invoice", "number", "67890" }, text.Split(new char[0], StringSplitOptions.RemoveEmptyEntries));
         }
     }
 }

@@ -13,7 +13,14 @@ using Xunit;
 
 namespace ObnevioConnector.Tests
 {
-    // Tests that put a window on the screen and read it back run one at a time.
+    // Tests that put a window on the screen and read it back run one at a time, and apart from the
+    // other collections, whose flows show windows too (Mono's fonts and X fail when two threads make
+    // windows at once).
+    [CollectionDefinition("Screen", DisableParallelization = true)]
+    public class ScreenCollection
+    {
+    }
+
     [Collection("Screen")]
     public class ScreenshotTests
     {
@@ -101,39 +108,6 @@ namespace ObnevioConnector.Tests
                 }
             }
         }
-
-        [Fact]
-        public void FullScreenScreenshotIsStoredAndSavedAsPagesOfTheStepsHeight()
-        {
-            var step = new CALDADORStepDef { Type = "TakeScreenshot" };
-            step.Attributes.Add(new CALDADORAttributeDef { Name = "CaptureMode", Value = "FullScreen" });
-            step.Attributes.Add(new CALDADORAttributeDef { Name = "SeparateIntoLFPages", Value = "true" });
-            step.Attributes.Add(new CALDADORAttributeDef { Name = "ImageHeightOfEachPage", Value = "100" });
-            var context = new FlowContext(new CALDADORFlowDef(), null);
-            Color color = Color.FromArgb(255, 10, 200, 30);
-            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".tif");
-            using (var form = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(0, 0, 200, 200), BackColor = color })
-            {
-                ShowOnScreen(form);
-
-                Assert.True(new TakeScreenshot(step).Execute(context));
-            }
-            try
-            {
-                var info = (ScreenshotInfo)context.GetObjectProperty(TakeScreenshot.ScreenshotProperty);
-                Bitmap image = info.WindowScreenshot.CapturedWindowImage;
-                Assert.Equal(SystemInformation.VirtualScreen.Size, image.Size);
-                Assert.Equal(color.ToArgb(), image.GetPixel(100, 100).ToArgb());
-
-                ImportScreenshot.SavePages(info, file);
-                using (var saved = Image.FromFile(file))
-                    Assert.Equal((image.Height + 99) / 100, saved.GetFrameCount(FrameDimension.Page));
-            }
-            finally
-            {
-                File.Delete(file);
-            }
-        }
     }
 
     /// <summary>
@@ -164,29 +138,31 @@ namespace ObnevioConnector.Tests
             Directory.Delete(_dir, true);
         }
 
-        private static CALDADORStepDef Step(string type, params string[] attributes)
-        {
-            var step = new CALDADORStepDef { Type = type };
-            for (int i = 0; i < attributes.Length; i += 2)
-                step.Attributes.Add(new CALDADORAttributeDef { Name = attributes[i], Value = attributes[i + 1] });
-            return step;
-        }
-
         [Fact]
-        public void ScreenshotIsImportedAsOneDocumentWithAPageForEachPageHeight()
+        public void ScreenshotFlowImportsTheScreenAsOneDocumentWithAPageForEachPageHeight()
         {
-            var context = new FlowContext(new CALDADORFlowDef(), null);
-            Assert.True(new TakeScreenshot(Step("TakeScreenshot", "CaptureMode", "FullScreen", "SeparateIntoLFPages", "True", "ImageHeightOfEachPage", "400")).Execute(context));
+            // The steps as the screenshot wizard saves them: the import step retyped, its own type in TakeAction.
+            var take = RepositoryWorkTests.Step(CALDADORBuiltInStep.TakeScreenshot, "CaptureMode", "FullScreen", "ImageHeightOfEachPage", "400", "SeparateIntoLFPages", "True");
+            var import = RepositoryWorkTests.Step(CALDADORBuiltInStep.ImportScreenshot, "LFServer", "localhost", "LFRepository", "Repo", "WindowsAuth", "True",
+                "LFFolderPath", "\\Shots", "LFDocumentName", "Screen", "LFTemplate", "Screenshot", "TakeAction", "ImportDoc");
+            Color color = Color.FromArgb(255, 10, 200, 30);
+            FlowContext context;
+            using (var form = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(0, 0, 200, 200), BackColor = color })
+            {
+                ScreenshotTests.ShowOnScreen(form);
+                context = RepositoryWorkTests.Run(take, import);
+            }
 
-            // The import step as the screenshot wizard saves it: retyped, its own type in TakeAction.
-            Assert.True(new ImportScreenshot(Step("ImportScreenshot", "LFServer", "localhost", "LFRepository", "Repo", "WindowsAuth", "True",
-                "LFFolderPath", "\\Shots", "LFDocumentName", "Screen", "LFTemplate", "Screenshot", "TakeAction", "ImportDoc")).Execute(context));
-
+            Assert.True(context.RunSuccess);
             StoreEntry document = RepositoryStore.Load().Find("\\Shots\\Screen");
+            Assert.Equal("Screenshot", document.Template);
             Size screen = SystemInformation.VirtualScreen.Size;
             Assert.Equal((screen.Height + 399) / 400, document.Pages.Count);
-            using (var first = Image.FromStream(new MemoryStream(document.Pages[0].Image)))
+            using (var first = new Bitmap(new MemoryStream(document.Pages[0].Image)))
+            {
                 Assert.Equal(new Size(screen.Width, 400), first.Size);
+                Assert.Equal(color.ToArgb(), first.GetPixel(100, 100).ToArgb());
+            }
             Assert.Null(context.ImportSourceFiles);
         }
     }
