@@ -104,7 +104,6 @@ namespace Obnevio.ClientAutomation
     {
         internal MainWindow(ClientInstance instance) : base(instance) { }
 
-        internal int CurrentFolderId { get; private set; } = 1;
         private Session Session => Instance.Session;
 
         /// <summary>Runs the query on the repository; the ids are returned as a List&lt;int&gt;, best first.</summary>
@@ -143,7 +142,6 @@ namespace Obnevio.ClientAutomation
         {
             if (Folder.GetFolderInfo(id, Session).EntryType != EntryType.Folder)
                 throw new ObnevioRepositoryException(9001);
-            CurrentFolderId = id;
         }
 
         public void SetFocus() { }

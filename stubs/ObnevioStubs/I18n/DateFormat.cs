@@ -8,7 +8,6 @@ namespace Obnevio.I18n
 {
     public enum DateFormatStyle
     {
-        Full,
         Long,
         Medium,
         Short

@@ -9,7 +9,7 @@ namespace Obnevio.RepositoryAccess
     public enum EntryType
     {
         Folder = 0, Document = 1, Shortcut = 2, Error = 3,
-        EntryTypeFolder = Folder, EntryTypeDocument = Document, EntryTypeShortcut = Shortcut
+        EntryTypeDocument = Document, EntryTypeShortcut = Shortcut
     }
 
     public enum EntryNameOption { GenerateUniqueNameAndAlias, GenerateUniqueNameOrError }

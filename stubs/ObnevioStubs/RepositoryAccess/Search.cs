@@ -9,13 +9,13 @@ namespace Obnevio.RepositoryAccess
 
     public enum SystemColumn { EntryId, EntryType, EntryTypeName, Name, FullPath, TemplateName, CreationDate, Relevance }
 
-    public enum SortDirection { Ascending, Descending }
+    public enum SortDirection { Descending }
 
     public enum EntryTypeFilter { EntryTypeFilterAll }
 
     public enum ComparisonCollationRule { Default, CaseSensitive }
 
-    public enum FuzzyType { None, Percentage, NumberOfLetters }
+    public enum FuzzyType { None }
 
     public class ColumnSpecifier
     {

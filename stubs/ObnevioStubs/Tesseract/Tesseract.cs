@@ -4,30 +4,15 @@ using System.Runtime.InteropServices;
 
 namespace Tesseract
 {
+    /// <summary>
+    /// Tesseract's own numbers, as the OCR parameters file holds them; no caller names a member.
+    /// </summary>
     public enum EngineMode
     {
-        TesseractOnly = 0,
-        LstmOnly = 1,
-        TesseractAndLstm = 2,
-        Default = 3
     }
 
     public enum PageSegMode
     {
-        OsdOnly = 0,
-        AutoOsd = 1,
-        AutoOnly = 2,
-        Auto = 3,
-        SingleColumn = 4,
-        SingleBlockVertText = 5,
-        SingleBlock = 6,
-        SingleLine = 7,
-        SingleWord = 8,
-        CircleWord = 9,
-        SingleChar = 10,
-        SparseText = 11,
-        SparseTextOsd = 12,
-        RawLine = 13
     }
 
     /// <summary>

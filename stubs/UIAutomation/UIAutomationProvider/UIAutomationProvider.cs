@@ -18,10 +18,6 @@ namespace System.Windows.Automation.Provider
     public enum ProviderOptions
     {
         ClientSideProvider = 1,
-        ServerSideProvider = 2,
-        NonClientAreaProvider = 4,
-        OverrideProvider = 8,
-        ProviderOwnsSetFocus = 16,
         UseComThreading = 32
     }
 

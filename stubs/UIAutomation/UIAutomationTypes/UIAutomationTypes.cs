@@ -113,7 +113,6 @@ namespace System.Windows.Automation
 
     public enum WindowInteractionState
     {
-        Running = 0,
         Closing = 1,
         ReadyForUserInteraction = 2,
         BlockedByModalWindow = 3,
@@ -122,26 +121,18 @@ namespace System.Windows.Automation
 
     public enum SupportedTextSelection
     {
-        None = 0,
-        Single = 1,
-        Multiple = 2
     }
 
     public enum ToggleState
     {
         Off = 0,
-        On = 1,
-        Indeterminate = 2
+        On = 1
     }
 
     [Flags]
     public enum TreeScope
     {
-        Element = 1,
-        Children = 2,
         Descendants = 4,
-        Parent = 8,
-        Ancestors = 16,
         Subtree = 7
     }
 }
@@ -150,18 +141,9 @@ namespace System.Windows.Automation.Text
 {
     public enum TextPatternRangeEndpoint
     {
-        Start = 0,
-        End = 1
     }
 
     public enum TextUnit
     {
-        Character = 0,
-        Format = 1,
-        Word = 2,
-        Line = 3,
-        Paragraph = 4,
-        Page = 5,
-        Document = 6
     }
 }
