@@ -1,4 +1,4 @@
-// Stand-in for the maker's workflow client library: the data classes the program hands around.
+// Stand-in for the maker's workflow client library: the data classes the program hands around and the workflow server's start of a workflow.
 namespace LFC.Workflow.ClientLib
 {
     /// <summary>
