@@ -57,6 +57,8 @@ namespace Obnevio.WebAccessServer
 
         private static T ById<T>(List<T> items, int id, int error) => id > 0 && id <= items.Count ? items[id - 1] : throw new ObnevioRepositoryException(error);
 
+        public string GetWebAccessVersion() => Version;
+
         public LoginInfo Login(string repositoryName, string userName, string password, string connectorVersion)
         {
             var session = new Session { ApplicationName = "Web Access" };
@@ -79,6 +81,8 @@ namespace Obnevio.WebAccessServer
             Token = null;
         }
 
+        public LFServerInfo GetLFServerInfo(string repositoryName) => new LFServerInfo { serverName = Load(repositoryName).Server, serverVersion = Version };
+
         public WATemplateInfo[] GetAllTemplates(string repositoryName) =>
             Load(repositoryName).Templates.Select((t, i) => new WATemplateInfo { id = i + 1, name = t.Name }).ToArray();
 
@@ -89,6 +93,18 @@ namespace Obnevio.WebAccessServer
         }
 
         public FieldDefinition[] GetAllFieldDefinitions(string repositoryName) => Load(repositoryName).Fields.Select(Definition).ToArray();
+
+        public FieldDefinition[] GetFieldDefinitions(string repositoryName, int[] fieldIds)
+        {
+            StoreData data = Load(repositoryName);
+            return fieldIds.Select(id => Definition(ById(data.Fields, id, 9016))).ToArray();
+        }
+
+        public FieldDefinition[] GetFieldDefinitionsByName(string repositoryName, string[] fieldNames)
+        {
+            StoreData data = Load(repositoryName);
+            return fieldNames.Select(name => Definition(data.Field(name) ?? throw new ObnevioRepositoryException(9016))).ToArray();
+        }
 
         private static FieldDefinition Definition(FieldInfo field) => new FieldDefinition
         {
@@ -245,6 +261,10 @@ namespace Obnevio.WebAccessServer
             file.Write(fileData ?? new byte[0], 0, fileData?.Length ?? 0);
             return fileToken;
         }
+
+        public string UploadFile(string repositoryName, byte[] fileData) => UploadFileChunk(repositoryName, null, fileData);
+
+        public bool RemoveUploadedFile(string repositoryName, string fileToken) => Current(repositoryName).Uploads.Remove(fileToken ?? "");
 
         private byte[] Take(string repositoryName, string fileToken)
         {
