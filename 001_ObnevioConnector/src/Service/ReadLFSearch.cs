@@ -18,10 +18,8 @@ namespace Obnevio.Connector.Service
         public ReadLFSearch(LFCStepDef stepDef) : base(stepDef)
         {
             _stepDef = stepDef;
-            LFCAttributeDef attribute = stepDef.Attributes.Find(a => a.Name == BuiltInConstant.LFQuery);
-            Query = attribute == null ? null : attribute.Value;
-            attribute = stepDef.Attributes.Find(a => a.Name == BuiltInConstant.TimeOut);
-            Timeout = attribute == null ? 0 : Convert.ToInt32(attribute.Value);
+            Query = WorkflowStarter.Attribute(stepDef, BuiltInConstant.LFQuery);
+            Timeout = Convert.ToInt32(WorkflowStarter.Attribute(stepDef, BuiltInConstant.TimeOut));
         }
 
         public string Query { get; private set; }
