@@ -13,7 +13,7 @@ namespace Obnevio.Connector.Service
     /// The state of one running flow: its tokens, deferred works, windows, control trees and the
     /// providers that reach the UI. The works of the flow share it on the flow's thread.
     /// </summary>
-    public sealed partial class FlowContext : IDisposable
+    public sealed class FlowContext : IDisposable
     {
         private static readonly LogWrapper log = LogWrapper.GetLogger("Svc.FlowContext");
 
@@ -71,6 +71,10 @@ namespace Obnevio.Connector.Service
         public int SourceWindow { get; set; }
 
         public int WorkingWindow { get; set; }
+
+        public LFCWindowType WorkingWindowType { get; set; }
+
+        public IStartingWindowStateProvider WindowStateProvider { get; set; }
 
         public IntPtr ContextWindow { get; set; }
 
