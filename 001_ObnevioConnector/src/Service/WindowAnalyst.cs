@@ -18,7 +18,6 @@ namespace Obnevio.Connector.Service
     /// </summary>
     internal class WindowAnalyst : IWindowAnalyst, IDisposable
     {
-        private static readonly LogWrapper log = LogWrapper.GetLogger("Svc.WindowAnalyst");
         private const string RootCondition = "/Root[1]";
 
         private IntPtr _handle;
