@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Xml;
 using Obnevio.Connector.FirefoxRemoteDebugging;
@@ -20,14 +19,11 @@ namespace ObnevioConnector.Tests
     /// </summary>
     public abstract class BrowserFixture : IDisposable
     {
-        protected readonly string Folder = Path.Combine(Path.GetTempPath(), "lfc-browser-" + Guid.NewGuid().ToString("N"));
+        protected readonly string Folder = Test.NewFolder();
         private Process _browser;
 
         protected BrowserFixture()
         {
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH")))
-                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Folder, "registry"));
-            Directory.CreateDirectory(Folder);
             string page = Path.Combine(Folder, "invoice.html");
             File.WriteAllText(page, "<html><head><title>Invoice</title></head><body><input id=\"invoice\" value=\"INV-4711\"><input id=\"customer\"></body></html>");
             PageUrl = new Uri(page).AbsoluteUri;
@@ -88,10 +84,7 @@ namespace ObnevioConnector.Tests
     {
         public ChromiumFixture()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = Test.FreePort();
             Settings.Default.ChromeRemoteServer = "http://127.0.0.1:" + port;
             Start("chromium", "--headless --no-sandbox --disable-gpu --no-first-run --disable-background-networking --disable-component-update "
                 + $"--disable-sync --remote-allow-origins=localhost --user-data-dir={Path.Combine(Folder, "profile")} --remote-debugging-port={port} {PageUrl}");
@@ -102,7 +95,7 @@ namespace ObnevioConnector.Tests
     public class FirefoxFixture : BrowserFixture
     {
         /// <summary>
-        /// The program reaches Firefox's debugger server on its default port 6000.
+        /// The program reaches Firefox's debugger server on its fixed port 6000 (no setting names another).
         /// </summary>
         public FirefoxFixture()
         {
@@ -129,10 +122,9 @@ namespace ObnevioConnector.Tests
     {
         public static CALDADORStepDef Read(params string[] tokenAndScript)
         {
-            CALDADORStepDef step = RepositoryWorkTests.Step(CALDADORBuiltInStep.ReadControl);
+            CALDADORStepDef step = Test.Step(CALDADORBuiltInStep.ReadControl);
             for (int i = 0; i < tokenAndScript.Length; i += 2)
-                step.Elements.Add(new CALDADORElementDef { Name = tokenAndScript[i], Attributes = { new CALDADORAttributeDef { Name = "Condition", Value = "/Root[1]/Document[1]" },
-                    new CALDADORAttributeDef { Name = "Javascript", Value = tokenAndScript[i + 1] } } });
+                step.With(tokenAndScript[i], "Condition", "/Root[1]/Document[1]", "Javascript", tokenAndScript[i + 1]);
             return step;
         }
 
@@ -147,7 +139,7 @@ namespace ObnevioConnector.Tests
             context.SetControlTree(tree);
             context.WorkingWindowType = type;
             context.BrowserUrl = url;
-            return RepositoryWorkTests.Run(context);
+            return Test.Run(context);
         }
 
         public static string[] Token(FlowContext context, string name)
@@ -171,8 +163,6 @@ namespace ObnevioConnector.Tests
         public string InChrome(FlowContext context, string script) => EvaluateChromeScript(context, script);
     }
 
-    // The error box is answered one at a time with the other flows' dialogs.
-    [Collection("RepositoryStore")]
     public class ChromePageTests : IClassFixture<ChromiumFixture>
     {
         private readonly ChromiumFixture _chromium;

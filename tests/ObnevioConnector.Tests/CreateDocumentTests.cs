@@ -7,24 +7,20 @@ using Xunit;
 namespace ObnevioConnector.Tests
 {
     /// <summary>CreateDocument as the import works call it, with the step's folder, template and field mappings.</summary>
-    [Collection("RepositoryStore")]
     public class CreateDocumentTests : StoreTests
     {
         private static CALDADORStepDef Step(string template, string field, string value)
         {
-            var step = new CALDADORStepDef();
-            step.Attributes.Add(new CALDADORAttributeDef { Name = BuiltInConstant.LFFolderPath, Value = @"\Deals\%(Customer)\Q1" });
-            step.Attributes.Add(new CALDADORAttributeDef { Name = BuiltInConstant.LFTemplate, Value = template });
-            foreach (var mapping in new[] { new[] { "Customer", "%(Customer)" }, new[] { field, value } })
-                step.Elements.Add(new CALDADORElementDef { Name = BuiltInConstant.LFFieldMapping, Attributes = { new CALDADORAttributeDef { Name = BuiltInConstant.LFFieldName, Value = mapping[0] }, new CALDADORAttributeDef { Name = BuiltInConstant.LFFieldValue, Value = mapping[1] } } });
-            return step;
+            return Test.Step(null, BuiltInConstant.LFFolderPath, @"\Deals\%(Customer)\Q1", BuiltInConstant.LFTemplate, template)
+                .With(BuiltInConstant.LFFieldMapping, BuiltInConstant.LFFieldName, "Customer", BuiltInConstant.LFFieldValue, "%(Customer)")
+                .With(BuiltInConstant.LFFieldMapping, BuiltInConstant.LFFieldName, field, BuiltInConstant.LFFieldValue, value);
         }
 
         private static int Create(CALDADORStepDef step)
         {
             FlowContext context = NewContext();
-            context.AddOrUpdateToken("%(Customer)", new LFCTokenValue { Name = "%(Customer)", Value = { "ACME" } });
-            using (Session session = LogIn())
+            context.AddOrUpdateToken("%(Customer)", Test.Token("%(Customer)", "ACME"));
+            using (Session session = Test.LogIn())
             using (DocumentInfo document = new CreateDocument(step, session).CreateEntry(context, "Invoice %(Customer)", null))
                 return document.Id;
         }

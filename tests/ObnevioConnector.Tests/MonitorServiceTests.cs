@@ -19,15 +19,8 @@ using Xunit;
 
 namespace ObnevioConnector.Tests
 {
-    [Collection("RepositoryStore")]
-    public class MonitorServiceTests
+    public class MonitorServiceTests : TempFolderTests
     {
-        static MonitorServiceTests()
-        {
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH")))
-                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "obnevio-test-registry"));
-        }
-
         [Fact]
         public void WindowMatchesOnlyTheApplicationDefinitionsOfItsProcessClassTitleAndUrl()
         {
@@ -56,29 +49,22 @@ namespace ObnevioConnector.Tests
         [Fact]
         public void PollingWatcherReportsAChangedProfileOnce()
         {
-            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            try
+            File.WriteAllText(Path.Combine(Dir, "profile.xml"), "<Profile />");
+            int changes = 0;
+            using (var watcher = new FileIntervalWatcher(Dir, 100))
             {
-                File.WriteAllText(Path.Combine(dir, "profile.xml"), "<Profile />");
-                int changes = 0;
-                using (var watcher = new FileIntervalWatcher(dir, 100))
-                {
-                    watcher.ProfileChanged += (s, e) => Interlocked.Increment(ref changes);
-                    File.WriteAllText(Path.Combine(dir, "notes.txt"), "not a profile");
-                    Thread.Sleep(500);
-                    Assert.Equal(0, changes);
+                watcher.ProfileChanged += (s, e) => Interlocked.Increment(ref changes);
+                // Five polls see no change: a file that is no profile does not count.
+                File.WriteAllText(Path.Combine(Dir, "notes.txt"), "not a profile");
+                Thread.Sleep(500);
+                Assert.Equal(0, changes);
 
-                    File.WriteAllText(Path.Combine(dir, "profile.xml"), "<Profile SchemaVersion=\"2.0\" />");
-                    Assert.True(SpinWait.SpinUntil(() => changes > 0, 10000));
-                    Thread.Sleep(500);
-                }
-                Assert.Equal(1, changes);
+                File.WriteAllText(Path.Combine(Dir, "profile.xml"), "<Profile SchemaVersion=\"2.0\" />");
+                Assert.True(SpinWait.SpinUntil(() => changes > 0, 10000));
+                // Five more polls report it no second time.
+                Thread.Sleep(500);
             }
-            finally
-            {
-                Directory.Delete(dir, true);
-            }
+            Assert.Equal(1, changes);
         }
 
         [Fact]
@@ -104,6 +90,7 @@ namespace ObnevioConnector.Tests
             Assert.Equal(1, fired);
             Assert.Same(flowIds, tag);
         }
+
         [Fact]
         public void BackgroundSearchAsksForCredentialsThenNotifiesItsListenerWithTheHits()
         {
@@ -138,13 +125,8 @@ namespace ObnevioConnector.Tests
         public void BackgroundFlowRunByThePoolSearchesTheRepositoryAndNotifiesItsListener()
         {
             SeedStore(Environment.UserName, null);
-            var step = new CALDADORStepDef { Type = BuiltInConstant.Convert(CALDADORBuiltInStep.OpenLFClient) };
-            step.Attributes.Add(new CALDADORAttributeDef { Name = BuiltInConstant.LFServer, Value = "localhost" });
-            step.Attributes.Add(new CALDADORAttributeDef { Name = BuiltInConstant.LFRepository, Value = "Repository" });
-            step.Attributes.Add(new CALDADORAttributeDef { Name = BuiltInConstant.WindowsAuth, Value = "True" });
-            step.Attributes.Add(new CALDADORAttributeDef { Name = BuiltInConstant.LFQuery, Value = "{LF:Name=\"Invoice*\"}" });
             var flow = new CALDADORFlowDef { Id = "flow-2", Name = "Find invoices", AutomaticallyBackgroundRun = true };
-            flow.Steps.Add(step);
+            flow.Steps.Add(Test.Connected(CALDADORBuiltInStep.OpenLFClient, BuiltInConstant.LFQuery, "{LF:Name=\"Invoice*\"}"));
             var tracker = new StatusTracker();
             var listener = new Listener();
             var pool = new TaskFlowPool(tracker, null, null);
@@ -164,37 +146,30 @@ namespace ObnevioConnector.Tests
             }
         }
 
-        private static void SeedStore(string user, string password)
+        private void SeedStore(string user, string password)
         {
-            RepositoryStore.Folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            RepositoryStore.Update(data =>
+            Test.SeedStore(Dir, data =>
             {
                 data.Users.Add(new StoreUser { Name = user, Password = password, Rights = FeatureRights.LfAdvancedSearchFull | FeatureRights.VIEW_DOCUMENT_INFORMATION });
                 foreach (var name in new[] { "Invoice 1", "Invoice 2", "Order 3" })
-                    data.Entries.Add(new StoreEntry { Id = data.NextId++, Parent = 1, Name = name, Type = EntryType.Document, Volume = "DEFAULT", Created = DateTime.Now, Uuid = Guid.NewGuid() });
-                return 0;
+                    data.Add(new StoreEntry { Parent = 1, Name = name, Type = EntryType.Document, Volume = "DEFAULT", Created = DateTime.Now, Uuid = Guid.NewGuid() });
             });
         }
 
         private class Credentials : ICredentialRequiredHandler
         {
-            private readonly RepositoryRegistration _repository = new RepositoryRegistration("localhost", "Repository", 0, 0);
+            private readonly RepositoryRegistration _repository = new RepositoryRegistration("localhost", "Repo", 0, 0);
             public bool IsSSL => false;
             public string LFServer => "localhost";
             public SecureString Password => null;
             public int Port => 0;
-            public string Repository => "Repository";
+            public string Repository => "Repo";
             public string UserName => "anna";
             public bool IsCloud => false;
             public bool LFDSAuth => false;
             public bool WindowsAuth => true;
 
-            public Session GetAutoLoginSession()
-            {
-                var session = new Session();
-                session.LogIn(_repository);
-                return session;
-            }
+            public Session GetAutoLoginSession() => Test.LogIn();
 
             public bool TryGetSession(out Session session, out string samlToken, out string cloudServerHost)
             {

@@ -11,15 +11,8 @@ using Xunit;
 
 namespace ObnevioConnector.Tests
 {
-    // Tests that put a window on the screen and read it back run one at a time.
-    [Collection("Screen")]
-    public class OcrTests
+    public class OcrTests : TempFolderTests
     {
-        static OcrTests()
-        {
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "h8-registry"));
-        }
-
         /// <summary>
         /// Debian's tesseract-ocr-eng puts eng.traineddata here.
         /// </summary>
@@ -29,55 +22,44 @@ namespace ObnevioConnector.Tests
         public void WordsDrawnIntoAnImageAreReadBackAfterTheImageIsCleaned()
         {
             Settings.Default.TessDataFolder = TessData;
-            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(dir);
-            try
+            string file = Path.Combine(Dir, "words.png");
+            using (var image = new Bitmap(900, 160))
+            using (var g = Graphics.FromImage(image))
+            using (var font = new Font(FontFamily.GenericSansSerif, 32))
             {
-                string file = Path.Combine(dir, "words.png");
-                using (var image = new Bitmap(900, 160))
-                using (var g = Graphics.FromImage(image))
-                using (var font = new Font(FontFamily.GenericSansSerif, 32))
-                {
-                    g.Clear(Color.White);
-                    g.DrawString("Invoice number 12345", font, Brushes.Black, 20, 40);
-                    image.Save(file, ImageFormat.Png);
-                }
-                var options = new OCROutputOptions { Part = OCROutputPart.Text | OCROutputPart.Confidence, WorkDirectory = dir };
-
-                OCROutput output = OCREngine.Load().Run(new ImageFileOCRSource(file), options, new LFCOCRParameters());
-
-                Assert.Equal(new[] { "Invoice", "number", "12345" }, output.Text.Split(new char[0], StringSplitOptions.RemoveEmptyEntries));
-                Assert.True(output.MeanConfidence > 0.5);
-                // The default parameters clean the image with Leptonica first and OCR the cleaned copy.
-                Assert.True(File.Exists(Path.Combine(dir, "words_enhanced.png")));
+                g.Clear(Color.White);
+                g.DrawString("Invoice number 12345", font, Brushes.Black, 20, 40);
+                image.Save(file, ImageFormat.Png);
             }
-            finally
-            {
-                Directory.Delete(dir, true);
-            }
+            var options = new OCROutputOptions { Part = OCROutputPart.Text | OCROutputPart.Confidence, WorkDirectory = Dir };
+
+            OCROutput output = OCREngine.Load().Run(new ImageFileOCRSource(file), options, new LFCOCRParameters());
+
+            Assert.Equal(new[] { "Invoice", "number", "12345" }, output.Text.Split(new char[0], StringSplitOptions.RemoveEmptyEntries));
+            Assert.True(output.MeanConfidence > 0.5);
+            // The default parameters clean the image with Leptonica first and OCR the cleaned copy.
+            Assert.True(File.Exists(Path.Combine(Dir, "words_enhanced.png")));
         }
 
         [Fact]
         public void OcrRegionStepReadsItsScreenRegionOnlyWhenItsTokenIsNeeded()
         {
             Settings.Default.TessDataFolder = TessData;
-            var ocr = new CALDADORStepDef { Type = CALDADORBuiltInStep.OcrRegion.ToString() };
-            ocr.Elements.Add(new CALDADORElementDef { Name = "%(Invoice)", Attributes = { new CALDADORAttributeDef { Name = "RegionRect", Value = "0,0,700,120" } } });
-            string output = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            var ocr = Test.Step(CALDADORBuiltInStep.OcrRegion).With("%(Invoice)", "RegionRect", "0,0,700,120");
+            string output = Path.Combine(Dir, "tokens.xml");
             FlowContext unread, read;
             using (var form = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(0, 0, 900, 200), BackColor = Color.White })
             {
                 form.Controls.Add(new Label { Text = "Invoice number 67890", Font = new Font(FontFamily.GenericSansSerif, 32), ForeColor = Color.Black, AutoSize = true, Location = new Point(20, 30) });
                 ScreenshotTests.ShowOnScreen(form);
 
-                unread = RepositoryWorkTests.Run(ocr);
-                read = RepositoryWorkTests.Run(ocr, RepositoryWorkTests.Step(CALDADORBuiltInStep.Output, "FilePath", output));
+                unread = Test.Run(ocr);
+                read = Test.Run(ocr, Test.Step(CALDADORBuiltInStep.Output, "FilePath", output));
             }
 
             Assert.True(unread.RunSuccess && read.RunSuccess);
             Assert.False(unread.TryGetToken("%(Invoice)", out _));
             var written = (LFCInputOutput)CALDADORSerializer.Deserialize(output, typeof(LFCInputOutput));
-            File.Delete(output);
             string text = Assert.Single(Assert.Single(written.TokenValues, t => t.Name == "%(Invoice)").Value);
             Assert.Equal(new[] { "Invoice", "number", "67890" }, text.Split(new char[0], StringSplitOptions.RemoveEmptyEntries));
         }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -7,28 +6,13 @@ using System.Threading;
 using System.Windows.Forms;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Service;
-using Obnevio.Connector.Service.OCR;
 using Obnevio.RepositoryAccess;
 using Xunit;
 
 namespace ObnevioConnector.Tests
 {
-    // Tests that put a window on the screen and read it back run one at a time, and apart from the
-    // other collections, whose flows show windows too (Mono's fonts and X fail when two threads make
-    // windows at once).
-    [CollectionDefinition("Screen", DisableParallelization = true)]
-    public class ScreenCollection
+    public class ScreenshotTests : TempFolderTests
     {
-    }
-
-    [Collection("Screen")]
-    public class ScreenshotTests
-    {
-        static ScreenshotTests()
-        {
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "h8-registry"));
-        }
-
         /// <summary>
         /// Shows the form and waits until the screen shows it (X draws later than WinForms paints).
         /// </summary>
@@ -108,49 +92,25 @@ namespace ObnevioConnector.Tests
                 }
             }
         }
-    }
 
-    /// <summary>
-    /// The screenshot steps of a flow against the repository stand-in, over a store in a temp folder.
-    /// </summary>
-    [Collection("RepositoryStore")]
-    public class ScreenshotImportTests : IDisposable
-    {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "h8-" + Guid.NewGuid().ToString("N"));
-
-        static ScreenshotImportTests()
-        {
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "h8-registry"));
-        }
-
-        public ScreenshotImportTests()
-        {
-            RepositoryStore.Folder = Path.Combine(_dir, "store");
-            StoreData data = StoreData.CreateDefault();
-            data.Name = "Repo";
-            data.Users.Add(new StoreUser { Name = Environment.UserName, Rights = FeatureRights.CreateEntries | FeatureRights.RWAClientCompatibility });
-            data.Templates.Add(new TemplateInfo { Name = "Screenshot" });
-            RepositoryStore.Save(data);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_dir, true);
-        }
-
+        /// <summary>The screenshot steps of a flow against the repository stand-in.</summary>
         [Fact]
         public void ScreenshotFlowImportsTheScreenAsOneDocumentWithAPageForEachPageHeight()
         {
+            Test.SeedStore(Dir, data =>
+            {
+                data.Users.Add(Test.WindowsUser(FeatureRights.CreateEntries | FeatureRights.RWAClientCompatibility));
+                data.Templates.Add(Test.Template("Screenshot"));
+            });
             // The steps as the screenshot wizard saves them: the import step retyped, its own type in TakeAction.
-            var take = RepositoryWorkTests.Step(CALDADORBuiltInStep.TakeScreenshot, "CaptureMode", "FullScreen", "ImageHeightOfEachPage", "400", "SeparateIntoLFPages", "True");
-            var import = RepositoryWorkTests.Step(CALDADORBuiltInStep.ImportScreenshot, "LFServer", "localhost", "LFRepository", "Repo", "WindowsAuth", "True",
-                "LFFolderPath", "\\Shots", "LFDocumentName", "Screen", "LFTemplate", "Screenshot", "TakeAction", "ImportDoc");
+            var take = Test.Step(CALDADORBuiltInStep.TakeScreenshot, "CaptureMode", "FullScreen", "ImageHeightOfEachPage", "400", "SeparateIntoLFPages", "True");
+            var import = Test.Connected(CALDADORBuiltInStep.ImportScreenshot, "LFFolderPath", "\\Shots", "LFDocumentName", "Screen", "LFTemplate", "Screenshot", "TakeAction", "ImportDoc");
             Color color = Color.FromArgb(255, 10, 200, 30);
             FlowContext context;
             using (var form = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(0, 0, 200, 200), BackColor = color })
             {
-                ScreenshotTests.ShowOnScreen(form);
-                context = RepositoryWorkTests.Run(take, import);
+                ShowOnScreen(form);
+                context = Test.Run(take, import);
             }
 
             Assert.True(context.RunSuccess);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Service;
 using Obnevio.Connector.Token;
@@ -14,55 +13,28 @@ namespace ObnevioConnector.Tests
     /// A store in a temp folder: the Windows account (Windows sign-in), fields, the Invoice template,
     /// folder \Deals (Amount, Due) and document \Deals\Offer (Tags).
     /// </summary>
-    public abstract class StoreTests : IDisposable
+    public abstract class StoreTests : TempFolderTests
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "h3t-" + Guid.NewGuid().ToString("N"));
-
-        static StoreTests()
-        {
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "h3t-registry"));
-        }
-
         protected StoreTests()
         {
-            RepositoryStore.Folder = _dir;
-            StoreData data = StoreData.CreateDefault();
-            data.Name = "Repo";
-            data.Users.Add(new StoreUser { Name = Environment.UserName, Rights = FeatureRights.CreateEntries });
-            data.Fields.Add(new FieldInfo { Name = "Customer" });
-            data.Fields.Add(new FieldInfo { Name = "Amount", FieldType = FieldType.Number });
-            data.Fields.Add(new FieldInfo { Name = "Count", FieldType = FieldType.ShortInteger });
-            data.Fields.Add(new FieldInfo { Name = "Due", FieldType = FieldType.Date });
-            data.Fields.Add(new FieldInfo { Name = "Tags", IsMultiValue = true });
-            data.Templates.Add(new TemplateInfo { Name = "Invoice", Members = { new TemplateField { Name = "Customer" }, new TemplateField { Name = "Amount" }, new TemplateField { Name = "Count" } } });
-            data.Entries.Add(new StoreEntry { Id = 2, Parent = 1, Name = "Deals", Type = EntryType.Folder, Values = { new StoreValue { Name = "Amount", Values = { "12345.678" } }, new StoreValue { Name = "Due", Values = { "2026-03-01" } } } });
-            data.Entries.Add(new StoreEntry { Id = 3, Parent = 2, Name = "Offer", Type = EntryType.Document, Values = { new StoreValue { Name = "Tags", Values = { "red", "blue" } } } });
-            data.NextId = 4;
-            RepositoryStore.Save(data);
-        }
-
-        protected static Session LogIn()
-        {
-            var session = new Session();
-            session.LogIn(new RepositoryRegistration("localhost", "Repo", 0, 0));
-            return session;
+            Test.SeedStore(Dir, data =>
+            {
+                data.Users.Add(Test.WindowsUser(FeatureRights.CreateEntries));
+                data.Fields.Add(new FieldInfo { Name = "Customer" });
+                data.Fields.Add(new FieldInfo { Name = "Amount", FieldType = FieldType.Number });
+                data.Fields.Add(new FieldInfo { Name = "Count", FieldType = FieldType.ShortInteger });
+                data.Fields.Add(new FieldInfo { Name = "Due", FieldType = FieldType.Date });
+                data.Fields.Add(new FieldInfo { Name = "Tags", IsMultiValue = true });
+                data.Templates.Add(Test.Template("Invoice", "Customer", "Amount", "Count"));
+                data.Add(new StoreEntry { Parent = 1, Name = "Deals", Type = EntryType.Folder, Values = { new StoreValue { Name = "Amount", Values = { "12345.678" } }, new StoreValue { Name = "Due", Values = { "2026-03-01" } } } });
+                data.Add(new StoreEntry { Parent = 2, Name = "Offer", Type = EntryType.Document, Values = { new StoreValue { Name = "Tags", Values = { "red", "blue" } } } });
+            });
         }
 
         internal static FlowContext NewContext() => new FlowContext(new CALDADORFlowDef { Id = "flow-h3t" }, null);
-
-        public void Dispose()
-        {
-            Directory.Delete(_dir, true);
-        }
     }
 
-    [CollectionDefinition("MachineTimeZone", DisableParallelization = true)]
-    public class MachineTimeZoneCollection
-    {
-    }
-
-    /// <summary>Changes the machine's time zone for its test, so it runs alone.</summary>
-    [Collection("MachineTimeZone")]
+    /// <summary>Changes the machine's time zone for its test (the tests run one at a time).</summary>
     public class ClockTokenTests
     {
         /// <summary>In a zone behind UTC, so that a UTC time shown as local would differ.</summary>
@@ -89,13 +61,12 @@ namespace ObnevioConnector.Tests
     }
 
     /// <summary>LFCTokenSubstituter on the fields of an entry: with the entry's context, and as loaded entry tokens of a flow.</summary>
-    [Collection("RepositoryStore")]
     public class TokenSubstitutionTests : StoreTests
     {
         [Fact]
         public void FieldTokensOfAnEntryAreFormattedByFieldType()
         {
-            using (Session session = LogIn())
+            using (Session session = Test.LogIn())
             using (EntryInfo offer = Entry.GetEntryInfo(3, session))
             using (var locale = new LFOfflineLocale("en_US", ""))
             {
@@ -112,7 +83,7 @@ namespace ObnevioConnector.Tests
         public void LoadedEntryTokensAreSubstitutedInFlowText()
         {
             FlowContext context = NewContext();
-            using (Session session = LogIn())
+            using (Session session = Test.LogIn())
             using (EntryInfo offer = Entry.GetEntryInfo(3, session))
             {
                 // As LoadEntryTokensCurrentDoc loads them.

@@ -4,8 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Obnevio.RepositoryAccess;
 using Obnevio.WebAccess.ClientLib;
 using Obnevio.WebAccess.ClientLib.WebAccess;
@@ -21,29 +19,24 @@ namespace ObnevioConnector.Tests
 
         public WebAccessServerFixture()
         {
-            Dir = Path.Combine(Path.GetTempPath(), "wa-" + Guid.NewGuid().ToString("N"));
-            RepositoryStore.Folder = Dir;
-            StoreData data = StoreData.CreateDefault();
-            data.Name = "Repo";
-            data.Users.Add(new StoreUser { Name = "anna", Password = "secret", Attributes = { new StoreAttribute { Key = "[WebAccess]FeatureRights", Value = "Search Import AssignTemplate" } } });
-            data.Fields.Add(new FieldInfo { Name = "Customer", Names = { new StoreName { Culture = "de-DE", Text = "Kunde" } } });
-            data.Fields.Add(new FieldInfo { Name = "Amount", FieldType = FieldType.Number });
-            data.Fields.Add(new FieldInfo { Name = "Tags", IsMultiValue = true });
-            data.Templates.Add(new TemplateInfo { Name = "Invoice", Members = { new TemplateField { Name = "Customer" }, new TemplateField { Name = "Amount" } } });
-            data.Templates.Add(new TemplateInfo { Name = "Contract", Members = { new TemplateField { Name = "Customer" } } });
-            data.Volumes.Add(new VolumeInfo { Name = "Scans" });
-            data.BusinessProcesses.Add(new BusinessProcessInfo { Id = 7, Name = "Approve" });
-            data.BusinessProcesses.Add(new BusinessProcessInfo { Id = 8, Name = "Retired", Flags = 2 });
-            RepositoryStore.Save(data);
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            Test.SeedStore(Dir, data =>
+            {
+                data.Users.Add(new StoreUser { Name = "anna", Password = "secret", Attributes = { new StoreAttribute { Key = "[WebAccess]FeatureRights", Value = "Search Import AssignTemplate" } } });
+                data.Fields.Add(new FieldInfo { Name = "Customer", Names = { new StoreName { Culture = "de-DE", Text = "Kunde" } } });
+                data.Fields.Add(new FieldInfo { Name = "Amount", FieldType = FieldType.Number });
+                data.Fields.Add(new FieldInfo { Name = "Tags", IsMultiValue = true });
+                data.Templates.Add(Test.Template("Invoice", "Customer", "Amount"));
+                data.Templates.Add(Test.Template("Contract", "Customer"));
+                data.Volumes.Add(new VolumeInfo { Name = "Scans" });
+                data.BusinessProcesses.Add(new BusinessProcessInfo { Id = 7, Name = "Approve" });
+                data.BusinessProcesses.Add(new BusinessProcessInfo { Id = 8, Name = "Retired", Flags = 2 });
+            });
+            int port = Test.FreePort();
             server = new Obnevio.WebAccessServer.WebAccessServer(port);
             Url = "http://127.0.0.1:" + port + "/webaccess/app_services/ConnectorIntegrationService.asmx";
         }
 
-        public string Dir { get; }
+        public string Dir { get; } = Test.NewFolder();
         public string Url { get; }
 
         public WebAccessClientLib SignIn()
@@ -60,13 +53,7 @@ namespace ObnevioConnector.Tests
         }
     }
 
-    [CollectionDefinition("RepositoryStore")]
-    public class RepositoryStoreCollection
-    {
-    }
-
     /// <summary>WebAccessClientLib as 001 uses it (ImportDocToWA, SearchRepositoryFromWATaskWork, AssignTemplateFieldsThroughWA) against the stand-in.</summary>
-    [Collection("RepositoryStore")]
     public class WebAccessClientLibTests : IClassFixture<WebAccessServerFixture>
     {
         private readonly WebAccessServerFixture wa;

@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
+using Obnevio.Connector.Models;
+using Obnevio.Connector.Service;
+using Obnevio.RepositoryAccess;
+using Xunit;
+using BindingFlags = System.Reflection.BindingFlags;
+
+namespace System.Runtime.CompilerServices
+{
+    // net48 lacks the attribute; the compiler takes one the assembly declares.
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
+    }
+}
+
+namespace ObnevioConnector.Tests
+{
+    /// <summary>The setup that tests share: settings, temp folders, the repository store, steps and flow runs.</summary>
+    internal static class Test
+    {
+        /// <summary>Mono keeps the registry the program's settings use in a temp folder, set before any test runs.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Init() => Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "obnevio-test-registry"));
+
+        internal static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "obnevio-test-" + Guid.NewGuid().ToString("N"))).FullName;
+
+        internal static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        /// <summary>Makes a store named Repo in the folder the current one, filled by fill.</summary>
+        internal static void SeedStore(string folder, Action<StoreData> fill)
+        {
+            RepositoryStore.Folder = folder;
+            StoreData data = StoreData.CreateDefault();
+            data.Name = "Repo";
+            fill(data);
+            RepositoryStore.Save(data);
+        }
+
+        internal static StoreUser WindowsUser(FeatureRights rights) => new StoreUser { Name = Environment.UserName, Rights = rights };
+
+        internal static TemplateInfo Template(string name, params string[] fields)
+        {
+            var template = new TemplateInfo { Name = name };
+            template.Members.AddRange(fields.Select(f => new TemplateField { Name = f }));
+            return template;
+        }
+
+        internal static Session LogIn()
+        {
+            var session = new Session();
+            session.LogIn(new RepositoryRegistration("localhost", "Repo", 0, 0));
+            return session;
+        }
+
+        internal static LFCTokenValue Token(string name, params string[] values)
+        {
+            var token = new LFCTokenValue { Name = name };
+            token.Value.AddRange(values);
+            return token;
+        }
+
+        /// <summary>A step with attributes given as name, value, name, value ...</summary>
+        internal static CALDADORStepDef Step(string type, params string[] attributes)
+        {
+            var step = new CALDADORStepDef { Type = type };
+            step.Attributes.AddRange(Attributes(attributes));
+            return step;
+        }
+
+        internal static CALDADORStepDef Step(CALDADORBuiltInStep type, params string[] attributes) => Step(BuiltInConstant.Convert(type), attributes);
+
+        /// <summary>A step signed in to the repository stand-in with the Windows account.</summary>
+        internal static CALDADORStepDef Connected(CALDADORBuiltInStep type, params string[] attributes) =>
+            Step(type, new[] { "LFServer", "localhost", "LFRepository", "Repo", "WindowsAuth", "True" }.Concat(attributes).ToArray());
+
+        internal static CALDADORStepDef With(this CALDADORStepDef step, string element, params string[] attributes)
+        {
+            var def = new CALDADORElementDef { Name = element };
+            def.Attributes.AddRange(Attributes(attributes));
+            step.Elements.Add(def);
+            return step;
+        }
+
+        private static CALDADORAttributeDef[] Attributes(string[] pairs) =>
+            Enumerable.Range(0, pairs.Length / 2).Select(i => new CALDADORAttributeDef { Name = pairs[2 * i], Value = pairs[2 * i + 1] }).ToArray();
+
+        /// <summary>Runs the flow as MonitorService.CreateFlow does, without a UI dispatcher.</summary>
+        internal static FlowContext Run(params CALDADORStepDef[] steps) =>
+            Run(new FlowContext(new CALDADORFlowDef { Id = "flow-test", Name = "Test", Steps = steps.ToList() }, null));
+
+        internal static FlowContext Run(FlowContext context)
+        {
+            new Flow().Execute(context);
+            Assert.True(SpinWait.SpinUntil(() => context.IsComplete, 30000));
+            return context;
+        }
+    }
+
+    /// <summary>A temp folder of its own for each test, deleted after it.</summary>
+    public abstract class TempFolderTests : IDisposable
+    {
+        protected readonly string Dir = Test.NewFolder();
+
+        public void Dispose()
+        {
+            Directory.Delete(Dir, true);
+        }
+    }
+
+    /// <summary>
+    /// Answers the dialogs a flow opens (sign-in prompt with the given user, Yes/OK otherwise)
+    /// and keeps their texts: a message box's text, the lines of a report window.
+    /// </summary>
+    internal sealed class DialogAnswerer : IDisposable
+    {
+        private readonly Thread _thread;
+        private volatile bool _stop;
+        public readonly List<string> Texts = new List<string>();
+
+        public DialogAnswerer(string user = null, string password = null)
+        {
+            _thread = new Thread(() =>
+            {
+                var seen = new HashSet<Form>();
+                while (!_stop)
+                {
+                    Thread.Sleep(100);
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        if (!form.Modal)
+                        {
+                            lock (Texts)
+                                Texts.AddRange(Controls(form).OfType<ListBox>().SelectMany(l => l.Items.Cast<object>()).Select(i => i.ToString()).Where(t => !Texts.Contains(t)));
+                            continue;
+                        }
+                        if (!seen.Add(form))
+                            continue;
+                        System.Reflection.FieldInfo message = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                        lock (Texts)
+                            Texts.Add(message != null ? (string)message.GetValue(form) : form.Text);
+                        form.BeginInvoke((Action)(() =>
+                        {
+                            var boxes = Controls(form).OfType<TextBox>().ToList();
+                            if (boxes.Count == 2)
+                            {
+                                boxes[0].Text = user;
+                                boxes[1].Text = password;
+                            }
+                            form.DialogResult = Controls(form).OfType<Button>().Any(b => b.DialogResult == DialogResult.Yes) || message != null ? DialogResult.Yes : DialogResult.OK;
+                        }));
+                    }
+                }
+            });
+            _thread.IsBackground = true;
+            _thread.Start();
+        }
+
+        /// <summary>Waits until a kept text matches (a report window shows its lines after the flow ends).</summary>
+        public bool WaitFor(Func<string, bool> text) => SpinWait.SpinUntil(() => { lock (Texts) return Texts.Any(text); }, 10000);
+
+        private static IEnumerable<System.Windows.Forms.Control> Controls(System.Windows.Forms.Control parent) =>
+            parent.Controls.Cast<System.Windows.Forms.Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
+
+        public void Dispose()
+        {
+            _stop = true;
+            _thread.Join();
+        }
+    }
+}
