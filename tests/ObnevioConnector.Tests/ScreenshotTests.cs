@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Obnevio.Connector.Models;
@@ -14,27 +15,23 @@ namespace ObnevioConnector.Tests
     public class ScreenshotTests : TempFolderTests
     {
         /// <summary>
-        /// Shows the form and waits until the screen shows it (X draws later than WinForms paints).
+        /// Shows the form and waits until the screen shows its background and something drawn on each of its controls
+        /// (X draws later than WinForms paints).
         /// </summary>
         internal static void ShowOnScreen(Form form)
         {
             form.Show();
-            using (var pixel = new Bitmap(1, 1))
-            using (var g = Graphics.FromImage(pixel))
-            {
-                for (int i = 0; i < 200; i++)
+            int back = form.BackColor.ToArgb();
+            using (var shown = new Bitmap(form.Width, form.Height))
+            using (var g = Graphics.FromImage(shown))
+                Assert.True(SpinWait.SpinUntil(() =>
                 {
                     form.Refresh();
                     Application.DoEvents();
-                    g.CopyFromScreen(form.Left + 2, form.Top + 2, 0, 0, new Size(1, 1));
-                    if (pixel.GetPixel(0, 0).ToArgb() == form.BackColor.ToArgb())
-                        break;
-                    Thread.Sleep(25);
-                }
-            }
-            form.Refresh();
-            Application.DoEvents();
-            Thread.Sleep(100);
+                    g.CopyFromScreen(form.Location, Point.Empty, form.Size);
+                    return shown.GetPixel(2, 2).ToArgb() == back && form.Controls.Cast<System.Windows.Forms.Control>().All(c =>
+                        Enumerable.Range(c.Left, c.Width).Any(x => Enumerable.Range(c.Top, c.Height).Any(y => shown.GetPixel(x, y).ToArgb() != back)));
+                }, 5000));
         }
 
         /// <summary>
