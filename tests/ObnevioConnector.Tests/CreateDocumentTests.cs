@@ -18,7 +18,7 @@ namespace ObnevioConnector.Tests
 
         private static int Create(CALDADORStepDef step)
         {
-            FlowContext context = NewContext();
+            FlowContext context = Test.Context();
             context.AddOrUpdateToken("%(Customer)", Test.Token("%(Customer)", "ACME"));
             using (Session session = Test.LogIn())
             using (DocumentInfo document = new CreateDocument(step, session).CreateEntry(context, "Invoice %(Customer)", null))

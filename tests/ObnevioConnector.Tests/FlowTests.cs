@@ -127,13 +127,13 @@ namespace ObnevioConnector.Tests
         public void InputStepReadsWhatOutputStepWrote()
         {
             string file = Path.Combine(Dir, "io", "tokens.xml");
-            var first = new FlowContext(new CALDADORFlowDef { Id = "flow-1" }, null);
+            var first = Test.Context();
             LFCTokenValue total = Test.Token("%(Total)", "1.5", "2");
             total.Type = LFCTokenType.Number;
             first.AddOrUpdateToken("%(Total)", total);
             Assert.True(new OutputTokens(Test.Step("Output", "FilePath", file)).Execute(first));
 
-            var second = new FlowContext(new CALDADORFlowDef { Id = "flow-2" }, null);
+            var second = Test.Context();
             Assert.True(new InputTokens(Test.Step("Input", "FilePath", file)).Execute(second));
 
             Assert.True(second.TryGetToken("%(Total)", out total));
@@ -163,7 +163,7 @@ namespace ObnevioConnector.Tests
         [Fact]
         public void DeferredWorkRunsWhenItsTokenIsNeeded()
         {
-            var context = new FlowContext(new CALDADORFlowDef { Id = "flow-1" }, null);
+            var context = Test.Context();
             var work = new ReadLater();
             context.AddOrUpdateDeferredWork(new DeferredExecutionIdentifier(DeferredExecutionIdentifier.Category_ReadToken, "%(Amount)"), work);
             var tokens = new TokenUtility(context);

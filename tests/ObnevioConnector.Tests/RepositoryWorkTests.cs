@@ -116,7 +116,7 @@ namespace ObnevioConnector.Tests
         [Fact]
         public void StartBusinessProcessOnSearchStartsTheNamedProcessOnTheHits()
         {
-            var context = new FlowContext(new CALDADORFlowDef { Id = "flow-bp", Steps = { StartOnSearch("approve") } }, null);
+            var context = Test.Context(StartOnSearch("approve"));
             context.AddOrUpdateToken("%(Who)", Test.Token("%(Who)", "Eve"));
             using (new DialogAnswerer())
                 Test.Run(context);

@@ -60,7 +60,7 @@ namespace ObnevioConnector.Tests
             using (var page = Page(120, 330))
             {
                 // 200 rows each, the second scrolled by 130: they share 70 rows.
-                using (Bitmap stitched = TakeScreenshot.Stitch(new FlowContext(new CALDADORFlowDef(), null), Screenshots(page, 0, 130), false))
+                using (Bitmap stitched = TakeScreenshot.Stitch(Test.Context(), Screenshots(page, 0, 130), false))
                 {
                     Assert.Equal(new Size(120, 330), stitched.Size);
                     for (int y = 0; y < 330; y++)
@@ -79,7 +79,7 @@ namespace ObnevioConnector.Tests
                 exact[1].Screenshot.SetPixel(5, 10, Color.Black);
                 var advanced = Screenshots(page, 0, 130);
                 advanced[1].Screenshot.SetPixel(5, 10, Color.Black);
-                var context = new FlowContext(new CALDADORFlowDef(), null);
+                var context = Test.Context();
 
                 using (Bitmap appended = TakeScreenshot.Stitch(context, exact, false))
                 using (Bitmap joined = TakeScreenshot.Stitch(context, advanced, true))

@@ -99,9 +99,11 @@ namespace ObnevioConnector.Tests
         private static CALDADORAttributeDef[] Attributes(string[] pairs) =>
             Enumerable.Range(0, pairs.Length / 2).Select(i => new CALDADORAttributeDef { Name = pairs[2 * i], Value = pairs[2 * i + 1] }).ToArray();
 
+        /// <summary>The context of a flow of the steps, without a UI dispatcher.</summary>
+        internal static FlowContext Context(params CALDADORStepDef[] steps) => new FlowContext(new CALDADORFlowDef { Id = "flow-test", Name = "Test", Steps = steps.ToList() }, null);
+
         /// <summary>Runs the flow as MonitorService.CreateFlow does, without a UI dispatcher.</summary>
-        internal static FlowContext Run(params CALDADORStepDef[] steps) =>
-            Run(new FlowContext(new CALDADORFlowDef { Id = "flow-test", Name = "Test", Steps = steps.ToList() }, null));
+        internal static FlowContext Run(params CALDADORStepDef[] steps) => Run(Context(steps));
 
         internal static FlowContext Run(FlowContext context)
         {

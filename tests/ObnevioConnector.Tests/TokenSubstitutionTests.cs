@@ -30,8 +30,6 @@ namespace ObnevioConnector.Tests
                 data.Add(new StoreEntry { Parent = 2, Name = "Offer", Type = EntryType.Document, Values = { new StoreValue { Name = "Tags", Values = { "red", "blue" } } } });
             });
         }
-
-        internal static FlowContext NewContext() => new FlowContext(new CALDADORFlowDef { Id = "flow-h3t" }, null);
     }
 
     /// <summary>Changes the machine's time zone for its test (the tests run one at a time).</summary>
@@ -48,7 +46,7 @@ namespace ObnevioConnector.Tests
             {
                 const string pattern = "yyyy-MM-dd|dd.MM.yy HH:mm|HH:mm";
                 string before = DateTime.Now.ToString(pattern);
-                string text = new TokenUtility(StoreTests.NewContext()).SubstituteTokens("%(date;yyyy-MM-dd)|%(datetime;dd.MM.yy HH:mm)|%(time;HH:mm)", true);
+                string text = new TokenUtility(Test.Context()).SubstituteTokens("%(date;yyyy-MM-dd)|%(datetime;dd.MM.yy HH:mm)|%(time;HH:mm)", true);
 
                 Assert.Contains(text, new[] { before, DateTime.Now.ToString(pattern) });
             }
@@ -82,7 +80,7 @@ namespace ObnevioConnector.Tests
         [Fact]
         public void LoadedEntryTokensAreSubstitutedInFlowText()
         {
-            FlowContext context = NewContext();
+            FlowContext context = Test.Context();
             using (Session session = Test.LogIn())
             using (EntryInfo offer = Entry.GetEntryInfo(3, session))
             {
