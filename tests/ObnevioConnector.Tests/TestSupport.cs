@@ -142,29 +142,36 @@ namespace ObnevioConnector.Tests
                 while (!_stop)
                 {
                     Thread.Sleep(100);
-                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    try
                     {
-                        if (!form.Modal)
+                        foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                         {
-                            lock (Texts)
-                                Texts.AddRange(Controls(form).OfType<ListBox>().SelectMany(l => l.Items.Cast<object>()).Select(i => i.ToString()).Where(t => !Texts.Contains(t)));
-                            continue;
-                        }
-                        if (!seen.Add(form))
-                            continue;
-                        System.Reflection.FieldInfo message = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                        lock (Texts)
-                            Texts.Add(message != null ? (string)message.GetValue(form) : form.Text);
-                        form.BeginInvoke((Action)(() =>
-                        {
-                            var boxes = Controls(form).OfType<TextBox>().ToList();
-                            if (boxes.Count == 2)
+                            if (!form.Modal)
                             {
-                                boxes[0].Text = user;
-                                boxes[1].Text = password;
+                                lock (Texts)
+                                    Texts.AddRange(Controls(form).OfType<ListBox>().SelectMany(l => l.Items.Cast<object>()).Select(i => i.ToString()).Where(t => !Texts.Contains(t)));
+                                continue;
                             }
-                            form.DialogResult = Controls(form).OfType<Button>().Any(b => b.DialogResult == DialogResult.Yes) || message != null ? DialogResult.Yes : DialogResult.OK;
-                        }));
+                            if (!seen.Add(form))
+                                continue;
+                            System.Reflection.FieldInfo message = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                            lock (Texts)
+                                Texts.Add(message != null ? (string)message.GetValue(form) : form.Text);
+                            form.BeginInvoke((Action)(() =>
+                            {
+                                var boxes = Controls(form).OfType<TextBox>().ToList();
+                                if (boxes.Count == 2)
+                                {
+                                    boxes[0].Text = user;
+                                    boxes[1].Text = password;
+                                }
+                                form.DialogResult = Controls(form).OfType<Button>().Any(b => b.DialogResult == DialogResult.Yes) || message != null ? DialogResult.Yes : DialogResult.OK;
+                            }));
+                        }
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // The windows' thread changed a list of forms or lines meanwhile: it is read again on the next round.
                     }
                 }
             });
