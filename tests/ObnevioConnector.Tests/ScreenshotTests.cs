@@ -1,56 +1,37 @@
-using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Service;
-using Obnevio.Connector.Service.OCR;
 using Obnevio.RepositoryAccess;
 using Xunit;
 
 namespace ObnevioConnector.Tests
 {
-    // Tests that put a window on the screen and read it back run one at a time, and apart from the
-    // other collections, whose flows show windows too (Mono's fonts and X fail when two threads make
-    // windows at once).
-    [CollectionDefinition("Screen", DisableParallelization = true)]
-    public class ScreenCollection
+    public class ScreenshotTests : TempFolderTests
     {
-    }
-
-    [Collection("Screen")]
-    public class ScreenshotTests
-    {
-        static ScreenshotTests()
-        {
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "h8-registry"));
-        }
-
         /// <summary>
-        /// Shows the form and waits until the screen shows it (X draws later than WinForms paints).
+        /// Shows the form and waits until the screen shows its background and something drawn on each of its controls
+        /// (X draws later than WinForms paints).
         /// </summary>
         internal static void ShowOnScreen(Form form)
         {
             form.Show();
-            using (var pixel = new Bitmap(1, 1))
-            using (var g = Graphics.FromImage(pixel))
-            {
-                for (int i = 0; i < 200; i++)
+            int back = form.BackColor.ToArgb();
+            using (var shown = new Bitmap(form.Width, form.Height))
+            using (var g = Graphics.FromImage(shown))
+                Assert.True(SpinWait.SpinUntil(() =>
                 {
                     form.Refresh();
                     Application.DoEvents();
-                    g.CopyFromScreen(form.Left + 2, form.Top + 2, 0, 0, new Size(1, 1));
-                    if (pixel.GetPixel(0, 0).ToArgb() == form.BackColor.ToArgb())
-                        break;
-                    Thread.Sleep(25);
-                }
-            }
-            form.Refresh();
-            Application.DoEvents();
-            Thread.Sleep(100);
+                    g.CopyFromScreen(form.Location, Point.Empty, form.Size);
+                    return shown.GetPixel(2, 2).ToArgb() == back && form.Controls.Cast<System.Windows.Forms.Control>().All(c =>
+                        Enumerable.Range(c.Left, c.Width).Any(x => Enumerable.Range(c.Top, c.Height).Any(y => shown.GetPixel(x, y).ToArgb() != back)));
+                }, 5000));
         }
 
         /// <summary>
@@ -79,7 +60,7 @@ namespace ObnevioConnector.Tests
             using (var page = Page(120, 330))
             {
                 // 200 rows each, the second scrolled by 130: they share 70 rows.
-                using (Bitmap stitched = TakeScreenshot.Stitch(new FlowContext(new CALDADORFlowDef(), null), Screenshots(page, 0, 130), false))
+                using (Bitmap stitched = TakeScreenshot.Stitch(Test.Context(), Screenshots(page, 0, 130), false))
                 {
                     Assert.Equal(new Size(120, 330), stitched.Size);
                     for (int y = 0; y < 330; y++)
@@ -98,7 +79,7 @@ namespace ObnevioConnector.Tests
                 exact[1].Screenshot.SetPixel(5, 10, Color.Black);
                 var advanced = Screenshots(page, 0, 130);
                 advanced[1].Screenshot.SetPixel(5, 10, Color.Black);
-                var context = new FlowContext(new CALDADORFlowDef(), null);
+                var context = Test.Context();
 
                 using (Bitmap appended = TakeScreenshot.Stitch(context, exact, false))
                 using (Bitmap joined = TakeScreenshot.Stitch(context, advanced, true))
@@ -108,49 +89,25 @@ namespace ObnevioConnector.Tests
                 }
             }
         }
-    }
 
-    /// <summary>
-    /// The screenshot steps of a flow against the repository stand-in, over a store in a temp folder.
-    /// </summary>
-    [Collection("RepositoryStore")]
-    public class ScreenshotImportTests : IDisposable
-    {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "h8-" + Guid.NewGuid().ToString("N"));
-
-        static ScreenshotImportTests()
-        {
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "h8-registry"));
-        }
-
-        public ScreenshotImportTests()
-        {
-            RepositoryStore.Folder = Path.Combine(_dir, "store");
-            StoreData data = StoreData.CreateDefault();
-            data.Name = "Repo";
-            data.Users.Add(new StoreUser { Name = Environment.UserName, Rights = FeatureRights.CreateEntries | FeatureRights.RWAClientCompatibility });
-            data.Templates.Add(new TemplateInfo { Name = "Screenshot" });
-            RepositoryStore.Save(data);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_dir, true);
-        }
-
+        /// <summary>The screenshot steps of a flow against the repository stand-in.</summary>
         [Fact]
         public void ScreenshotFlowImportsTheScreenAsOneDocumentWithAPageForEachPageHeight()
         {
+            Test.SeedStore(Dir, data =>
+            {
+                data.Users.Add(Test.WindowsUser(FeatureRights.CreateEntries | FeatureRights.RWAClientCompatibility));
+                data.Templates.Add(Test.Template("Screenshot"));
+            });
             // The steps as the screenshot wizard saves them: the import step retyped, its own type in TakeAction.
-            var take = RepositoryWorkTests.Step(CALDADORBuiltInStep.TakeScreenshot, "CaptureMode", "FullScreen", "ImageHeightOfEachPage", "400", "SeparateIntoLFPages", "True");
-            var import = RepositoryWorkTests.Step(CALDADORBuiltInStep.ImportScreenshot, "LFServer", "localhost", "LFRepository", "Repo", "WindowsAuth", "True",
-                "LFFolderPath", "\\Shots", "LFDocumentName", "Screen", "LFTemplate", "Screenshot", "TakeAction", "ImportDoc");
+            var take = Test.Step(CALDADORBuiltInStep.TakeScreenshot, "CaptureMode", "FullScreen", "ImageHeightOfEachPage", "400", "SeparateIntoLFPages", "True");
+            var import = Test.Connected(CALDADORBuiltInStep.ImportScreenshot, "LFFolderPath", "\\Shots", "LFDocumentName", "Screen", "LFTemplate", "Screenshot", "TakeAction", "ImportDoc");
             Color color = Color.FromArgb(255, 10, 200, 30);
             FlowContext context;
             using (var form = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(0, 0, 200, 200), BackColor = color })
             {
-                ScreenshotTests.ShowOnScreen(form);
-                context = RepositoryWorkTests.Run(take, import);
+                ShowOnScreen(form);
+                context = Test.Run(take, import);
             }
 
             Assert.True(context.RunSuccess);
