@@ -8,6 +8,4 @@ namespace Obnevio.Connector.Services { }
 namespace Obnevio.Connector.UIAutomation { }
 namespace Obnevio.Connector.Utils.Serialization { }
 namespace Obnevio.Connector.Workflow { }
-namespace Obnevio.Connector.Wpf { }
 namespace Obnevio.Connector.Wpf.Converter { }
-namespace Obnevio.Connector.Service.Works { }
