@@ -5,6 +5,7 @@ namespace Obnevio.WebAccessServer
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using Obnevio.DocumentServices;
     using Obnevio.RepositoryAccess;
     using Obnevio.WebAccess.ClientLib.WebAccess;
     using WAFeatureRights = Obnevio.WebAccess.ClientLib.WebAccess.FeatureRights;
@@ -187,9 +188,20 @@ namespace Obnevio.WebAccessServer
         public int ImportUploadedEdoc(string repositoryName, string name, string path, bool createPath, int volumeId, int templateId, WAFieldValue[] fieldValues, string mimeType, string fileToken) =>
             ImportEdoc(repositoryName, name, path, createPath, volumeId, templateId, fieldValues, mimeType, Take(repositoryName, fileToken));
 
-        /// <summary>The PDF is kept as the electronic file; the stand-in does not open it, so the password is not used.</summary>
-        public int ImportPdf(string repositoryName, string name, string path, bool createPath, int volumeId, int templateId, WAFieldValue[] fieldValues, byte[] edocData, string pdfPassword) =>
-            ImportEdoc(repositoryName, name, path, createPath, volumeId, templateId, fieldValues, "application/pdf", edocData);
+        /// <summary>
+        /// The PDF is kept as the electronic file and each of its pages becomes a page with its text;
+        /// an encrypted PDF without its password is refused ("Password needed", "Invalid password").
+        /// </summary>
+        public int ImportPdf(string repositoryName, string name, string path, bool createPath, int volumeId, int templateId, WAFieldValue[] fieldValues, byte[] edocData, string pdfPassword)
+        {
+            List<StorePage> pages = DocumentImporter.PdfPages(edocData, pdfPassword);
+            return Create(repositoryName, name, path, createPath, volumeId, templateId, fieldValues, e =>
+            {
+                e.ElectronicFile = edocData;
+                e.FileType = "application/pdf";
+                e.Pages.AddRange(pages);
+            });
+        }
 
         public int ImportUploadedPdf(string repositoryName, string name, string path, bool createPath, int volumeId, int templateId, WAFieldValue[] fieldValues, string uploadedFile, string pdfPassword) =>
             ImportPdf(repositoryName, name, path, createPath, volumeId, templateId, fieldValues, Take(repositoryName, uploadedFile), pdfPassword);

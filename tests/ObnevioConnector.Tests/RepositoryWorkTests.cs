@@ -60,6 +60,48 @@ namespace ObnevioConnector.Tests
             Assert.Equal(new[] { "c.log" }, Directory.GetFiles(source).Select(Path.GetFileName));
         }
 
+        [Fact]
+        public void ImportToClientAsksAgainAfterAWrongPdfPasswordThenImportsThePages()
+        {
+            string file = Path.Combine(Dir, "locked.pdf");
+            Test.Pdf(file, "right", "first page", "second page");
+
+            FlowContext context;
+            var answerer = new DialogAnswerer(null, null, "wrong", "right");
+            using (answerer)
+                context = Test.Run(Test.Connected(CALDADORBuiltInStep.ImportDoc, "SourceFilePath", file, "LFFolderPath", "\\In", "LFDocumentName", "%(FileName)"));
+
+            Assert.True(context.RunSuccess);
+            Assert.Equal(2, answerer.Texts.Count(t => t == "Password"));
+            Assert.Equal(new[] { "first page", "second page" }, Find("\\In\\locked").Pages.Select(p => p.Text));
+        }
+
+        [Fact]
+        public void ReadLFSearchFindsImportedDocumentsByTheWordsOfTheirPagesUpToTheUsersLimit()
+        {
+            RepositoryStore.Update(d =>
+            {
+                d.Users[0].Attributes.Add(new StoreAttribute { Key = "[Settings]SearchFullTextResultLimit", Value = "1" });
+                return d;
+            });
+            string source = Path.Combine(Dir, "source");
+            Directory.CreateDirectory(source);
+            Test.Pdf(Path.Combine(source, "report.pdf"), null, "quarterly figures");
+            File.WriteAllText(Path.Combine(source, "memo.txt"), "quarterly memo");
+
+            FlowContext context;
+            using (new DialogAnswerer())
+                context = Test.Run(Test.Connected(CALDADORBuiltInStep.ImportDoc, "SourceFilePath", source, "LFFolderPath", "\\In", "LFDocumentName", "%(FileName)"),
+                    Test.Connected(CALDADORBuiltInStep.ReadLFSearch, "LFQuery", "figures").With("Column", "ColName", "Name", "Token", "%(Figures)"),
+                    Test.Connected(CALDADORBuiltInStep.ReadLFSearch, "LFQuery", "quarterly").With("Column", "ColName", "Name", "Token", "%(Quarterly)"));
+
+            Assert.True(context.RunSuccess);
+            Assert.True(context.TryGetToken("%(Figures)", out LFCTokenValue figures));
+            Assert.Equal("report", figures.Value.Single());
+            Assert.True(context.TryGetToken("%(Quarterly)", out LFCTokenValue quarterly));
+            Assert.Single(quarterly.Value);
+        }
+
         private static CALDADORStepDef AssignAmount(string amount) =>
             Test.Connected(CALDADORBuiltInStep.AssignField, "LFQuery", "Order", "AssignTemplateMode", "2", "NewTemplate", "Invoice")
                 .With("LFFieldMapping", "LFField", "Amount", "LFValue", amount);
@@ -189,6 +231,23 @@ namespace ObnevioConnector.Tests
             Assert.Equal("web " + Path.GetFileNameWithoutExtension(file), entry.Values.Single(v => v.Name == "Customer").Values.Single());
             Assert.Equal("hello", entry.Pages.Single().Text);
             Assert.False(File.Exists(file));
+        }
+
+        [Fact]
+        public void ImportToWAAsksAgainAfterAWrongPdfPasswordThenImportsThePages()
+        {
+            string file = Path.Combine(_wa.Dir, "locked-" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".pdf");
+            Test.Pdf(file, "right", "first page", "second page");
+
+            FlowContext context;
+            var answerer = new DialogAnswerer("anna", "secret", "wrong", "right");
+            using (answerer)
+                context = Test.Run(Step(CALDADORBuiltInStep.ImportToWA, "SourceFilePath", file, "LFFolderPath", "\\WA\\Pdf", "LFDocumentName", "%(FileName)"));
+
+            Assert.True(context.RunSuccess);
+            Assert.Equal(2, answerer.Texts.Count(t => t == "Password"));
+            StoreEntry entry = RepositoryStore.Load().Find("\\WA\\Pdf\\" + Path.GetFileName(file));
+            Assert.Equal(new[] { "first page", "second page" }, entry.Pages.Select(p => p.Text));
         }
 
         [Fact]

@@ -41,6 +41,27 @@ namespace ObnevioConnector.Tests
             return port;
         }
 
+        /// <summary>A PDF with a page per text (PdfPig), encrypted with the user password when one is given (PDFsharp).</summary>
+        internal static void Pdf(string path, string password, params string[] pages)
+        {
+            var builder = new UglyToad.PdfPig.Writer.PdfDocumentBuilder();
+            var font = builder.AddStandard14Font(UglyToad.PdfPig.Fonts.Standard14Fonts.Standard14Font.Helvetica);
+            foreach (string text in pages)
+                builder.AddPage(UglyToad.PdfPig.Content.PageSize.A4).AddText(text, 12, new UglyToad.PdfPig.Core.PdfPoint(50, 700), font);
+            byte[] pdf = builder.Build();
+            if (password == null)
+            {
+                File.WriteAllBytes(path, pdf);
+                return;
+            }
+            using (var document = PdfSharp.Pdf.IO.PdfReader.Open(new MemoryStream(pdf), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Modify))
+            {
+                document.SecuritySettings.UserPassword = password;
+                document.SecuritySettings.OwnerPassword = "owner " + password;
+                document.Save(path);
+            }
+        }
+
         /// <summary>Makes a store named Repo in the folder the current one, filled by fill.</summary>
         internal static void SeedStore(string folder, Action<StoreData> fill)
         {
@@ -125,8 +146,9 @@ namespace ObnevioConnector.Tests
     }
 
     /// <summary>
-    /// Answers the dialogs a flow opens (sign-in prompt with the given user, Yes/OK otherwise)
-    /// and keeps their texts: a message box's text, the lines of a report window.
+    /// Answers the dialogs a flow opens (sign-in prompt with the given user, a one-box prompt
+    /// such as a PDF's password with the next typed text, Yes/OK otherwise) and keeps their texts:
+    /// a message box's text, a dialog's title, the lines of a report window.
     /// </summary>
     internal sealed class DialogAnswerer : IDisposable
     {
@@ -134,8 +156,9 @@ namespace ObnevioConnector.Tests
         private volatile bool _stop;
         public readonly List<string> Texts = new List<string>();
 
-        public DialogAnswerer(string user = null, string password = null)
+        public DialogAnswerer(string user = null, string password = null, params string[] typed)
         {
+            var answers = new Queue<string>(typed);
             _thread = new Thread(() =>
             {
                 var seen = new HashSet<Form>();
@@ -165,6 +188,8 @@ namespace ObnevioConnector.Tests
                                     boxes[0].Text = user;
                                     boxes[1].Text = password;
                                 }
+                                else if (boxes.Count == 1 && answers.Count > 0)
+                                    boxes[0].Text = answers.Dequeue();
                                 form.DialogResult = Controls(form).OfType<Button>().Any(b => b.DialogResult == DialogResult.Yes) || message != null ? DialogResult.Yes : DialogResult.OK;
                             }));
                         }

@@ -1,4 +1,4 @@
-// Stand-in for the repository client's document import: files become the pages or the electronic file of a document in RepositoryStore.
+// Stand-in for the repository client's document import: files become the pages or the electronic file of a document in RepositoryStore (PDFs read by PdfPig).
 namespace Obnevio.DocumentServices
 {
     using System;
@@ -9,11 +9,13 @@ namespace Obnevio.DocumentServices
     using System.Linq;
     using System.Text;
     using Obnevio.RepositoryAccess;
+    using UglyToad.PdfPig;
+    using UglyToad.PdfPig.Exceptions;
 
-    /// <summary>A PDF that holds an /Encrypt dictionary needs a password.</summary>
+    /// <summary>An encrypted PDF opened with no password ("Password needed") or a wrong one ("Invalid password").</summary>
     public class PdfPasswordRequiredException : Exception
     {
-        public PdfPasswordRequiredException() : base("Password needed") { }
+        internal PdfPasswordRequiredException(bool passwordGiven) : base(passwordGiven ? "Invalid password" : "Password needed") { }
     }
 
     /// <summary>How a PDF is imported: pages generated from it (at a resolution, in black and white, with its annotations), the PDF itself kept.</summary>
@@ -73,27 +75,40 @@ namespace Obnevio.DocumentServices
             });
         }
 
-        /// <summary>
-        /// Keeps the PDF as the electronic file and/or adds one (blank: nothing is rendered here)
-        /// page per "/Type /Page" object; an encrypted PDF needs a password (not checked further).
-        /// </summary>
+        /// <summary>Keeps the PDF as the electronic file and/or adds its pages (with their text); see PdfPages for the password.</summary>
         public void ImportPdf(string path, string password, PdfImportOptions options)
         {
             byte[] bytes = File.ReadAllBytes(path);
-            string text = Encoding.ASCII.GetString(bytes);
-            if (string.IsNullOrEmpty(password) && text.Contains("/Encrypt"))
-                throw new PdfPasswordRequiredException();
-            int pages = options.GeneratePages ? System.Text.RegularExpressions.Regex.Matches(text, @"/Type\s*/Page\b").Count : 0;
+            List<StorePage> pages = PdfPages(bytes, password);
+            if (!options.GeneratePages)
+                pages.Clear();
             Change(e =>
             {
-                if (options.KeepPdf || pages == 0)
+                if (options.KeepPdf || pages.Count == 0)
                 {
                     e.ElectronicFile = bytes;
                     e.FileType = "application/pdf";
                 }
-                for (int i = 0; i < pages; i++)
-                    e.Pages.Add(new StorePage { Image = new byte[0] });
+                e.Pages.AddRange(pages);
             });
+        }
+
+        /// <summary>
+        /// Each page of the PDF as a page with its text (nothing is rendered here), read by PdfPig;
+        /// the web-access server stand-in imports PDFs through it too. An encrypted PDF opens with
+        /// its user or owner password only.
+        /// </summary>
+        public static List<StorePage> PdfPages(byte[] pdf, string password)
+        {
+            try
+            {
+                using (PdfDocument document = PdfDocument.Open(pdf, new ParsingOptions { Password = password ?? "" }))
+                    return document.GetPages().Select(page => new StorePage { Text = page.Text }).ToList();
+            }
+            catch (PdfDocumentEncryptedException)
+            {
+                throw new PdfPasswordRequiredException(!string.IsNullOrEmpty(password));
+            }
         }
 
         private void Change(Action<StoreEntry> change)

@@ -1,4 +1,4 @@
-// Stand-in for the repository client's search: a small query language run over RepositoryStore.
+// Stand-in for the repository client's search: a small query language run over RepositoryStore (stemming, fuzziness and context hits are not done).
 namespace Obnevio.RepositoryAccess
 {
     using System;
@@ -56,10 +56,10 @@ namespace Obnevio.RepositoryAccess
 
     /// <summary>
     /// Query language (a subset): terms side by side must all match, "|" separates alternatives.
-    /// A word or "phrase" (wildcards * and ?) is found in the entry name (relevance 2) or in a field
-    /// value (1). {LF:Name="pattern"} matches the whole name; {[Template]} the template ({[]} any
-    /// template); {[Template]:[Field]="pattern", [Field2]="pattern"} field values as stored text
-    /// ({[]:[Field]="..."} with any template). Other braces give error 9020.
+    /// A word or "phrase" (wildcards * and ?) is found in the entry name (relevance 2), in a field
+    /// value or in the text of a page (1). {LF:Name="pattern"} matches the whole name; {[Template]}
+    /// the template ({[]} any template); {[Template]:[Field]="pattern", [Field2]="pattern"} field
+    /// values as stored text ({[]:[Field]="..."} with any template). Other braces give error 9020.
     /// </summary>
     public class Search : IDisposable
     {
@@ -77,7 +77,7 @@ namespace Obnevio.RepositoryAccess
             this.query = query;
         }
 
-        /// <summary>Only the collation and WillIncludeShortcuts change the result here.</summary>
+        /// <summary>Only the collation, WillIncludeShortcuts and FullTextSearchResultLimit (the best hits kept; 0: all) change the result here.</summary>
         public ComparisonCollationRule ComparisonCollationRule;
         public int ContextHitLength, FullTextSearchResultLimit, FuzzyFactor;
         public FuzzyType FuzzyType;
@@ -132,7 +132,7 @@ namespace Obnevio.RepositoryAccess
                 if (best > 0)
                     found.Add(e, best);
             }
-            return found;
+            return FullTextSearchResultLimit > 0 ? found.OrderByDescending(h => h.Value).ThenBy(h => h.Key.Id).Take(FullTextSearchResultLimit).ToDictionary(h => h.Key, h => h.Value) : found;
         }
 
         private List<List<Func<StoreEntry, int>>> Parse()
@@ -150,7 +150,7 @@ namespace Obnevio.RepositoryAccess
                 else if (text[0] != '{')
                 {
                     Regex word = Pattern("*" + text.Trim('"') + "*");
-                    terms.Add(e => word.IsMatch(e.Name) ? 2 : e.Values.Any(v => v.Values.Any(word.IsMatch)) ? 1 : 0);
+                    terms.Add(e => word.IsMatch(e.Name) ? 2 : e.Values.Any(v => v.Values.Any(word.IsMatch)) || e.Pages.Any(p => p.Text != null && word.IsMatch(p.Text)) ? 1 : 0);
                 }
                 else if (name.Success)
                 {
