@@ -576,6 +576,37 @@ namespace Obnevio.Connector.Service
             return count;
         }
 
+        /// <summary>
+        /// The definitions of the follow-up flows that wait to be continued.
+        /// </summary>
+        public List<CALDADORFlowDef> GetPendingFlows()
+        {
+            var flows = new List<CALDADORFlowDef>();
+            foreach (string flowId in _pendingFlows.Keys)
+            {
+                CALDADORFlowDef flow;
+                if (_allDefinedFlows.TryGetValue(flowId, out flow))
+                    flows.Add(flow);
+            }
+            return flows;
+        }
+
+        /// <summary>
+        /// Puts the overlay buttons of a profile back where the profile places them: the user's
+        /// dragged positions (the profile override) are dropped and the profiles reloaded.
+        /// </summary>
+        public void ResetButtonPositions(CALDADORProfile profile)
+        {
+            lock (_options)
+            {
+                foreach (CALDADORAppDef appDef in profile.ApplicationDefs)
+                {
+                    if (appDef.Flows.Count > 0) _options.OverrideSettings.RemoveById(appDef.Flows[0].Id);
+                }
+            }
+            ReloadProfile();
+        }
+
         private void WindowManager_WindowActivated(object sender, WindowActivatedEventArgs e)
         {
             _activatedHWnd = e.ActivatedHWnd;

@@ -70,6 +70,25 @@ namespace Obnevio.Connector.Utils
 
 
         /// <summary>
+        /// Turns a loaded profile on or off for the current user. A shared profile (all users or
+        /// custom folder) gets the flow switch of its first flow, which the profile loading reads;
+        /// any other profile is written back to its file with its disabled attribute.
+        /// </summary>
+        public static void Switch(CALDADORProfile profile, bool on)
+        {
+            CALDADORAppDef appDef = profile.ApplicationDefs[0];
+            if (appDef.Scope == CALDADORAppScope.AllUsers || appDef.Scope == CALDADORAppScope.Custom)
+            {
+                Write(appDef.Flows[0].Id, new LFCFlowSwitch { On = on });
+            }
+            else
+            {
+                profile.Disabled = !on;
+                CALDADORSerializer.Serialize(profile, appDef.Path);
+            }
+        }
+
+        /// <summary>
         /// Checks existence only; Read can still return null for an unreadable file.
         /// </summary>
         public static bool Contains(string publicFlowId)

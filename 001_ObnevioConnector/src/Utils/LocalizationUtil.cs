@@ -43,6 +43,14 @@ namespace Obnevio.Connector.Utils
         }
 
         /// <summary>
+        /// Keeps the display language chosen in the options; the next start uses it.
+        /// </summary>
+        public static void SetCurrentLanguageToRegistry(string culture)
+        {
+            RegistryUtil.SetCaldadorOptionsValueString(LanguageIsoName, culture);
+        }
+
+        /// <summary>
         /// Null for a null, empty or unknown name.
         /// </summary>
         private static CultureInfo FindCulture(string culture)

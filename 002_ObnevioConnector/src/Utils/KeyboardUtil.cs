@@ -54,6 +54,34 @@ namespace Obnevio.Connector.Utils
         }
 
         /// <summary>
+        /// The text of a hotkey as it is shown, e.g. "Ctrl+Shift+F8"; empty when it is none or not
+        /// valid.
+        /// </summary>
+        public static string GetDisplayText(CALDADORHotkey hotkey)
+        {
+            if (hotkey == null || !hotkey.Valid)
+                return string.Empty;
+            string text = string.Empty;
+            if ((hotkey.Modifiers & ModifierKeys.Control) != 0) text += "Ctrl+";
+            if ((hotkey.Modifiers & ModifierKeys.Alt) != 0) text += "Alt+";
+            if ((hotkey.Modifiers & ModifierKeys.Shift) != 0) text += "Shift+";
+            if ((hotkey.Modifiers & ModifierKeys.Windows) != 0) text += "Win+";
+            return text + GetDescription(hotkey.Key);
+        }
+
+        /// <summary>
+        /// Stores the user's own hotkey of a shared flow, in a hidden Hotkeys folder; the profile
+        /// loading puts it in place of the profile's. Write errors reach the caller.
+        /// </summary>
+        public static void WriteHotkey(string flowId, CALDADORHotkey hotkey)
+        {
+            string dirPath = Path.Combine(IOUtil.GetPersonalAppDataFolder(), HotkeyFolderName);
+            if (!Directory.Exists(dirPath))
+                Directory.CreateDirectory(dirPath).Attributes = FileAttributes.Hidden | FileAttributes.Directory;
+            CALDADORSerializer.Serialize(hotkey, Path.Combine(dirPath, flowId));
+        }
+
+        /// <summary>
         /// The user's own hotkey of a shared flow; null when the user has none or it can't be read.
         /// </summary>
         public static CALDADORHotkey ReadHotkey(string flowId)

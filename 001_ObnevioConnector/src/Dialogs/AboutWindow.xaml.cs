@@ -1,0 +1,28 @@
+using Obnevio.Connector.Utils;
+using System.Reflection;
+using System.Windows;
+
+namespace Obnevio.Connector.Dialogs
+{
+    /// <summary>
+    /// The program's version and licence: the licensed company and serial, or that the program is
+    /// not licensed.
+    /// </summary>
+    internal partial class AboutWindow : Window
+    {
+        public AboutWindow()
+        {
+            InitializeComponent();
+            lbVersion.Content = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            var license = new LicenseUtil();
+            license.CheckLicense();
+            lbLicense.Content = license.Validated ? license.Company : LFCSR.GetString("STR_UNLICENSED");
+            lbSerial.Content = license.Serial;
+        }
+
+        private void Close_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+    }
+}
