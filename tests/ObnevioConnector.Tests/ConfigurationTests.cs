@@ -59,7 +59,7 @@ namespace ObnevioConnector.Tests
         }
 
         [Fact]
-        public void FlowTurnedOffIsDisabledAfterReloadShareOneByItsSwitchPersonalOneInItsFile()
+        public void FlowTurnedOffIsDisabledAfterReloadSharedOneByItsSwitchPersonalOneInItsFile()
         {
             WriteProfiles();
             Dictionary<string, CALDADORProfile> loaded = Load();
