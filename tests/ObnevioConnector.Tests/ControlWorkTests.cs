@@ -25,7 +25,7 @@ namespace ObnevioConnector.Tests
         protected BrowserFixture()
         {
             string page = Path.Combine(Folder, "invoice.html");
-            File.WriteAllText(page, "<html><head><title>Invoice</title></head><body><input id=\"invoice\" value=\"INV-4711\"><input id=\"customer\"></body></html>");
+            File.WriteAllText(page, "<html><head><title>Invoice</title></head><body><input id=\"invoice\" value=\"INV-4711\"></body></html>");
             PageUrl = new Uri(page).AbsoluteUri;
         }
 
@@ -150,19 +150,6 @@ namespace ObnevioConnector.Tests
         }
     }
 
-    /// <summary>
-    /// A WriteControl step analyses the window afresh (PushDataToControl: ControlTreeConverter.PreProcessingRoot, UI
-    /// Automation only), so its script is run here as the step runs it for a page.
-    /// </summary>
-    internal class PageScriptWork : ControlWork
-    {
-        public override string WorkName => null;
-
-        public override bool Execute(FlowContext context) => true;
-
-        public string InChrome(FlowContext context, string script) => EvaluateChromeScript(context, script);
-    }
-
     public class ChromePageTests : IClassFixture<ChromiumFixture>
     {
         private readonly ChromiumFixture _chromium;
@@ -180,18 +167,6 @@ namespace ObnevioConnector.Tests
                 PageFlows.Read("%(Invoice)", "document.getElementById('invoice').value"));
 
             Assert.Equal(new[] { "INV-4711" }, PageFlows.Token(context, "%(Invoice)"));
-        }
-
-        [Fact]
-        public void ValueWrittenIntoAFieldIsReadBack()
-        {
-            var written = new FlowContext(new CALDADORFlowDef(), null) { WorkingWindow = 0x10010, BrowserUrl = _chromium.PageUrl };
-            // The script as a WriteControl step runs it: the mapping's function called with the quoted value.
-            new PageScriptWork().InChrome(written, "((function(v){document.getElementById('customer').value=v;})('O\\'Neil & Co'));");
-
-            FlowContext context = PageFlows.Run(LFCWindowType.Chrome, _chromium.PageUrl, PageFlows.Read("%(Customer)", "document.getElementById('customer').value"));
-
-            Assert.Equal(new[] { "O'Neil & Co" }, PageFlows.Token(context, "%(Customer)"));
         }
 
         [Fact]

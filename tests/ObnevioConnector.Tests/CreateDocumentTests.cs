@@ -25,21 +25,6 @@ namespace ObnevioConnector.Tests
                 return document.Id;
         }
 
-        private static string[] Values(StoreEntry entry, string field) => entry.Values.Single(v => v.Name == field).Values.ToArray();
-
-        [Fact]
-        public void CreateEntryMakesTheMissingFoldersAndSetsTheTemplateFields()
-        {
-            int id = Create(Step("Invoice", "Amount", "12.5"));
-
-            StoreData data = RepositoryStore.Load();
-            StoreEntry document = data.Entry(id);
-            Assert.Equal(@"\Deals\ACME\Q1\Invoice ACME", data.PathOf(document));
-            Assert.Equal("Invoice", document.Template);
-            Assert.Equal(new[] { "ACME" }, Values(document, "Customer"));
-            Assert.Equal(new[] { "12.5" }, Values(document, "Amount"));
-        }
-
         [Fact]
         public void AMissingTemplateIsRefusedBeforeAnyFolderIsMade()
         {

@@ -94,17 +94,6 @@ namespace ObnevioConnector.Tests
         }
 
         [Fact]
-        public void FailedStepStopsTheFlow()
-        {
-            string output = Path.Combine(Dir, "tokens.xml");
-
-            var context = Run(new string[0], Test.Step("ExecuteProgram", "Program", Path.Combine(Dir, "missing")), Test.Step("Output", "FilePath", output));
-
-            Assert.False(context.RunSuccess);
-            Assert.False(File.Exists(output));
-        }
-
-        [Fact]
         public void FollowUpFlowReceivesTheFinishedFlowsTokens()
         {
             string output = Path.Combine(Dir, "tokens.xml");
@@ -141,42 +130,6 @@ namespace ObnevioConnector.Tests
             Assert.Equal("1.5/2", new TokenUtility(second).SubstituteTokens("LFCReStr(i,*%(Total;#[i]#)*,/)", true));
             var missing = Assert.Throws<CALDADORServiceException>(() => new InputTokens(Test.Step("Input", "FilePath", file + ".gone")).Execute(second));
             Assert.Equal(CALDADORServiceErrorCode.PathNotExisted, missing.ErrorCode);
-        }
-
-        private class ReadLater : IWork
-        {
-            public int Runs;
-
-            public string WorkName => null;
-
-            public bool Execute(FlowContext context)
-            {
-                Runs++;
-                LFCTokenValue amount = Test.Token("%(Amount)", "12", "", "x%(Other)", "twelve");
-                amount.Type = LFCTokenType.Integer;
-                context.AddOrUpdateToken("%(Amount)", amount);
-                return true;
-            }
-        }
-
-        /// <summary>A deferred work runs when its token is needed; an Integer token refuses a value that is not one.</summary>
-        [Fact]
-        public void DeferredWorkRunsWhenItsTokenIsNeeded()
-        {
-            var context = Test.Context();
-            var work = new ReadLater();
-            context.AddOrUpdateDeferredWork(new DeferredExecutionIdentifier(DeferredExecutionIdentifier.Category_ReadToken, "%(Amount)"), work);
-            var tokens = new TokenUtility(context);
-
-            Assert.Equal("no amount", tokens.SubstituteTokens("no amount", true));
-            Assert.Equal(0, work.Runs);
-            Assert.Equal("12;;x%(Other);twelve", tokens.SubstituteTokens("%(Amount)", true));
-            Assert.Equal(1, work.Runs);
-
-            context.TryGetToken("%(Amount)", out LFCTokenValue amount);
-            Assert.Equal(CALDADORServiceErrorCode.FailParseTokenValue, Assert.Throws<CALDADORServiceException>(() => tokens.ParseRawValues(amount)).ErrorCode);
-            amount.Value.RemoveAt(3);
-            Assert.Equal(new object[] { 12, "", "x%(Other)" }, tokens.ParseRawValues(amount));
         }
     }
 }

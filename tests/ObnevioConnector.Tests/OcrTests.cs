@@ -1,12 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Properties;
 using Obnevio.Connector.Service;
-using Obnevio.Connector.Service.OCR;
 using Xunit;
 
 namespace ObnevioConnector.Tests
@@ -18,29 +19,10 @@ namespace ObnevioConnector.Tests
         /// </summary>
         internal const string TessData = "/usr/share/tesseract-ocr/5/tessdata";
 
-        [Fact]
-        public void WordsDrawnIntoAnImageAreReadBackAfterTheImageIsCleaned()
-        {
-            Settings.Default.TessDataFolder = TessData;
-            string file = Path.Combine(Dir, "words.png");
-            using (var image = new Bitmap(900, 160))
-            using (var g = Graphics.FromImage(image))
-            using (var font = new Font(FontFamily.GenericSansSerif, 32))
-            {
-                g.Clear(Color.White);
-                g.DrawString("Invoice number 12345", font, Brushes.Black, 20, 40);
-                image.Save(file, ImageFormat.Png);
-            }
-            var options = new OCROutputOptions { Part = OCROutputPart.Text | OCROutputPart.Confidence, WorkDirectory = Dir };
-
-            OCROutput output = OCREngine.Load().Run(new ImageFileOCRSource(file), options, new LFCOCRParameters());
-
-            Assert.Equal(new[] { "Invoice", "number", "12345" }, output.Text.Split(new char[0], StringSplitOptions.RemoveEmptyEntries));
-            Assert.True(output.MeanConfidence > 0.5);
-            // The default parameters clean the image with Leptonica first and OCR the cleaned copy.
-            Assert.True(File.Exists(Path.Combine(Dir, "words_enhanced.png")));
-        }
-
+        /// <summary>
+        /// The default parameters clean the region's image with Leptonica first and OCR the cleaned copy, written beside
+        /// the screenshot into the OCR source's own temp folder (deleted when the source is collected).
+        /// </summary>
         [Fact]
         public void OcrRegionStepReadsItsScreenRegionOnlyWhenItsTokenIsNeeded()
         {
@@ -48,16 +30,25 @@ namespace ObnevioConnector.Tests
             var ocr = Test.Step(CALDADORBuiltInStep.OcrRegion).With("%(Invoice)", "RegionRect", "0,0,700,120");
             string output = Path.Combine(Dir, "tokens.xml");
             FlowContext unread, read;
+            bool cleaned = false;
             using (var form = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(0, 0, 900, 200), BackColor = Color.White })
             {
                 form.Controls.Add(new Label { Text = "Invoice number 67890", Font = new Font(FontFamily.GenericSansSerif, 32), ForeColor = Color.Black, AutoSize = true, Location = new Point(20, 30) });
                 ScreenshotTests.ShowOnScreen(form);
 
                 unread = Test.Run(ocr);
-                read = Test.Run(ocr, Test.Step(CALDADORBuiltInStep.Output, "FilePath", output));
+                var before = new HashSet<string>(Directory.GetDirectories(Path.GetTempPath()));
+                read = Test.Context(ocr, Test.Step(CALDADORBuiltInStep.Output, "FilePath", output));
+                new Flow().Execute(read);
+                Assert.True(SpinWait.SpinUntil(() =>
+                {
+                    cleaned = cleaned || Directory.GetDirectories(Path.GetTempPath()).Any(d => !before.Contains(d) && File.Exists(Path.Combine(d, "screenshot_enhanced.png")));
+                    return read.IsComplete;
+                }, 30000));
             }
 
             Assert.True(unread.RunSuccess && read.RunSuccess);
+            Assert.True(cleaned);
             Assert.False(unread.TryGetToken("%(Invoice)", out _));
             var written = (LFCInputOutput)CALDADORSerializer.Deserialize(output, typeof(LFCInputOutput));
             string text = Assert.Single(Assert.Single(written.TokenValues, t => t.Name == "%(Invoice)").Value);

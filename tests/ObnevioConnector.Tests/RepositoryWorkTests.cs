@@ -48,12 +48,14 @@ namespace ObnevioConnector.Tests
             using (new DialogAnswerer())
                 context = Test.Run(Test.Connected(CALDADORBuiltInStep.ImportDoc, "SourceFilePath", source, "Pattern", "*.txt",
                     "LFFolderPath", "\\In\\%(FileName)", "LFDocumentName", "Doc %(FileName)", "LFTemplate", "Invoice",
-                    "PostAction", "Move", "DestinationFolder", done).With("LFFieldMapping", "LFField", "Customer", "LFValue", "from %(FileName)"));
+                    "PostAction", "Move", "DestinationFolder", done).With("LFFieldMapping", "LFField", "Customer", "LFValue", "from %(FileName)")
+                    .With("LFFieldMapping", "LFField", "Amount", "LFValue", "12.5"));
 
             Assert.True(context.RunSuccess);
             StoreEntry a = Find("\\In\\a\\Doc a"), b = Find("\\In\\b\\Doc b");
             Assert.Equal("Invoice", a.Template);
             Assert.Equal("from a", Value(a, "Customer"));
+            Assert.Equal("12.5", Value(a, "Amount"));
             Assert.Equal("from b", Value(b, "Customer"));
             Assert.Equal("second", b.Pages.Single().Text);
             Assert.Equal(new[] { "a.txt", "b.txt" }, Directory.GetFiles(done).Select(Path.GetFileName).OrderBy(n => n));
@@ -139,6 +141,39 @@ namespace ObnevioConnector.Tests
             Assert.False(context.RunSuccess);
             Assert.Contains("CALDADOR Error Code: 20094", answerer.Texts);
             Assert.Empty(RepositoryStore.Load().ProcessStarts);
+        }
+
+        [Fact]
+        public void StartWorkflowOnSearchStartsTheWorkflowOnTheHits()
+        {
+            var step = Test.Connected(CALDADORBuiltInStep.StartWorkflowOnSearch, "LFQuery", "{LF:Name=\"Order 1?\"}", "WorkflowUrl", "http://localhost/workflow", "WorkflowName", "approve");
+            FlowContext context;
+            using (new DialogAnswerer())
+                context = Test.Run(step);
+
+            Assert.True(context.RunSuccess);
+            List<StoreProcessStart> starts = RepositoryStore.Load().ProcessStarts;
+            Assert.Equal(new[] { 4, 5 }, starts.Select(s => s.Entry).OrderBy(e => e));
+            Assert.All(starts, s => Assert.Equal(7, s.Process));
+        }
+
+        /// <summary>The workflow starts on the document that the step before imported, with the values of a multi-value parameter.</summary>
+        [Fact]
+        public void StartWorkflowAfterOtherActionStartsTheWorkflowOnTheImportedDocument()
+        {
+            string file = Path.Combine(Dir, "c.txt");
+            File.WriteAllText(file, "third");
+            FlowContext context;
+            using (new DialogAnswerer())
+                context = Test.Run(Test.Connected(CALDADORBuiltInStep.ImportDoc, "SourceFilePath", file, "LFFolderPath", "\\In"),
+                    Test.Step(CALDADORBuiltInStep.StartWorkflowAfterOtherAction, "WorkflowUrl", "http://localhost/workflow", "WorkflowName", "Approve", "StartingEntryOrigin", "0")
+                        .With("WFParameterMapping", "WFParameterName", "Reviewers", "WFParameterIsMultiValue", "True", "WFParameterValue", "Eve", "WFParameterValue", "%(FileName)"));
+
+            Assert.True(context.RunSuccess);
+            StoreProcessStart start = Assert.Single(RepositoryStore.Load().ProcessStarts);
+            Assert.Equal(Find("\\In\\c").Id, start.Entry);
+            Assert.Equal(7, start.Process);
+            Assert.Equal(new[] { "Eve", "c" }, start.Parameters.Where(p => p.Key == "Reviewers").Select(p => p.Value));
         }
 
         [Fact]

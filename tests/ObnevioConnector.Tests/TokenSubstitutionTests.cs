@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Generic;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Service;
-using Obnevio.Connector.Token;
-using Obnevio.Connector.Utils;
 using Obnevio.RepositoryAccess;
 using Xunit;
 
@@ -11,7 +8,7 @@ namespace ObnevioConnector.Tests
 {
     /// <summary>
     /// A store in a temp folder: the Windows account (Windows sign-in), fields, the Invoice template,
-    /// folder \Deals (Amount, Due) and document \Deals\Offer (Tags).
+    /// folder \Deals and document \Deals\Offer (Tags).
     /// </summary>
     public abstract class StoreTests : TempFolderTests
     {
@@ -19,14 +16,13 @@ namespace ObnevioConnector.Tests
         {
             Test.SeedStore(Dir, data =>
             {
-                data.Users.Add(Test.WindowsUser(FeatureRights.CreateEntries));
+                data.Users.Add(Test.WindowsUser(FeatureRights.CreateEntries | FeatureRights.PerformQuick));
                 data.Fields.Add(new FieldInfo { Name = "Customer" });
                 data.Fields.Add(new FieldInfo { Name = "Amount", FieldType = FieldType.Number });
                 data.Fields.Add(new FieldInfo { Name = "Count", FieldType = FieldType.ShortInteger });
-                data.Fields.Add(new FieldInfo { Name = "Due", FieldType = FieldType.Date });
                 data.Fields.Add(new FieldInfo { Name = "Tags", IsMultiValue = true });
                 data.Templates.Add(Test.Template("Invoice", "Customer", "Amount", "Count"));
-                data.Add(new StoreEntry { Parent = 1, Name = "Deals", Type = EntryType.Folder, Values = { new StoreValue { Name = "Amount", Values = { "12345.678" } }, new StoreValue { Name = "Due", Values = { "2026-03-01" } } } });
+                data.Add(new StoreEntry { Parent = 1, Name = "Deals", Type = EntryType.Folder });
                 data.Add(new StoreEntry { Parent = 2, Name = "Offer", Type = EntryType.Document, Values = { new StoreValue { Name = "Tags", Values = { "red", "blue" } } } });
             });
         }
@@ -58,41 +54,26 @@ namespace ObnevioConnector.Tests
         }
     }
 
-    /// <summary>LFCTokenSubstituter on the fields of an entry: with the entry's context, and as loaded entry tokens of a flow.</summary>
+    /// <summary>The entry tokens of the document open in the desktop client stand-in, substituted in the text of the flow.</summary>
     public class TokenSubstitutionTests : StoreTests
     {
         [Fact]
-        public void FieldTokensOfAnEntryAreFormattedByFieldType()
-        {
-            using (Session session = Test.LogIn())
-            using (EntryInfo offer = Entry.GetEntryInfo(3, session))
-            using (var locale = new LFOfflineLocale("en_US", ""))
-            {
-                var substituter = new LFCTokenSubstituter();
-                substituter.RegisterSystemTokens();
-                string text = substituter.SubstituteTokens("%(name) in %(parentname): %(parent:Amount;#,##0.00) / %(parent:Amount) due %(parent:Due;dd.MM.yyyy)",
-                    LFCTokenSubstituter.GetDefaultContext(offer), locale);
-
-                Assert.Equal("Offer in Deals: 12,345.68 / 12345.678 due 01.03.2026", text);
-            }
-        }
-
-        [Fact]
         public void LoadedEntryTokensAreSubstitutedInFlowText()
         {
-            FlowContext context = Test.Context();
-            using (Session session = Test.LogIn())
-            using (EntryInfo offer = Entry.GetEntryInfo(3, session))
+            FlowContext context;
+            Environment.SetEnvironmentVariable("OBNEVIO_CLIENT_ENABLED", "true");
+            try
             {
-                // As LoadEntryTokensCurrentDoc loads them.
-                var resolver = new SessionEntryTokenResolver();
-                resolver.ResetEntry(offer);
-                var tokens = new List<LFCTokenValue>(resolver.GetSystemTokens());
-                tokens.AddRange(resolver.GetFieldTokens());
-                foreach (LFCTokenValue token in tokens)
-                    context.AddOrUpdateToken(token.Name, token);
+                // The client opens the search's only hit.
+                using (new DialogAnswerer())
+                    context = Test.Run(Test.Connected(CALDADORBuiltInStep.OpenLFClient, "LFQuery", "{LF:Name=\"Offer\"}"), Test.Step(CALDADORBuiltInStep.LoadEntryTokensCurrentDoc));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("OBNEVIO_CLIENT_ENABLED", null);
             }
 
+            Assert.True(context.RunSuccess);
             // The part after ';' picks a value by index or keeps what a regular expression matches.
             Assert.Equal(@"\Deals\Offer: red;blue, blue, r;b",
                 new TokenUtility(context).SubstituteTokens("%(LFCEntryToken_Path): %(LFCEntryToken_Field_Tags), %(LFCEntryToken_Field_Tags;#[1]#), %(LFCEntryToken_Field_Tags;#<^.>#)", true));

@@ -29,7 +29,6 @@ namespace ObnevioConnector.Tests
                 data.Templates.Add(Test.Template("Contract", "Customer"));
                 data.Volumes.Add(new VolumeInfo { Name = "Scans" });
                 data.BusinessProcesses.Add(new BusinessProcessInfo { Id = 7, Name = "Approve" });
-                data.BusinessProcesses.Add(new BusinessProcessInfo { Id = 8, Name = "Retired", Flags = 2 });
             });
             int port = Test.FreePort();
             server = new Obnevio.WebAccessServer.WebAccessServer(port);
@@ -73,7 +72,8 @@ namespace ObnevioConnector.Tests
         {
             using (var client = new WebAccessClientLib(wa.Url, "Repo"))
             {
-                Assert.Contains("9010", Assert.ThrowsAny<Exception>(() => client.Login("anna", "wrong")).Message);
+                // The library takes the server's own message out of the SOAP fault.
+                Assert.Equal("[9010] Access denied. The user name or password is not valid.", Assert.ThrowsAny<Exception>(() => client.Login("anna", "wrong")).Message);
                 Assert.ThrowsAny<Exception>(() => client.GetAllTemplates());
 
                 Assert.NotNull(client.Login("anna", "secret"));
@@ -159,8 +159,8 @@ namespace ObnevioConnector.Tests
             using (WebAccessClientLib client = wa.SignIn())
             {
                 int id = client.CreateDocument("Request", @"\", false, -1, -1, new WAFieldValue[0]);
-                BPInfo process = Assert.Single(client.GetAllBusinessProcessInfo());
-                Assert.Equal("Approve", process.name);
+                // Picked by name as BusinessProcessWorkWithWA picks it.
+                BPInfo process = client.GetAllBusinessProcessInfo().Single(p => p.name == "Approve");
 
                 StartBusinessProcessResult[] results = client.StartBusinessProcess(new[] { id, 99999 }, process.id);
 

@@ -136,9 +136,10 @@ namespace Obnevio.RepositoryAccess
             entry.Values = result;
         }
 
+        /// <summary>An empty name assigns no template (a document created without one).</summary>
         public void SetTemplate(string template, FieldValueCollection values, bool keepValues)
         {
-            entry.Template = Template.GetInfo(template, Session).Name;
+            entry.Template = string.IsNullOrEmpty(template) ? null : Template.GetInfo(template, Session).Name;
             SetFieldValues(values);
         }
 
