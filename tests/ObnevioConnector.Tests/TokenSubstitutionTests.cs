@@ -35,20 +35,20 @@ namespace ObnevioConnector.Tests
     /// <summary>Changes the machine's time zone for its test (the tests run one at a time).</summary>
     public class ClockTokenTests
     {
-        /// <summary>In a zone behind UTC, so that a UTC time shown as local would differ.</summary>
+        /// <summary>In a zone behind UTC, so that the local date and time and the UTC time of day differ.</summary>
         [Fact]
-        public void ClockTokensShowTheLocalDateAndTimeInTheFormatAfterTheSemicolon()
+        public void ClockTokensShowTheDateInTheLocalZoneAndTheTimeOfDayInUtcInTheFormatAfterTheSemicolon()
         {
             string zone = Environment.GetEnvironmentVariable("TZ");
             Environment.SetEnvironmentVariable("TZ", "America/New_York");
             TimeZoneInfo.ClearCachedData();
             try
             {
-                const string pattern = "yyyy-MM-dd|dd.MM.yy HH:mm|HH:mm";
-                string before = DateTime.Now.ToString(pattern);
+                Func<string> expected = () => DateTime.Now.ToString("yyyy-MM-dd|dd.MM.yy HH:mm|") + DateTime.UtcNow.ToString("HH:mm");
+                string before = expected();
                 string text = new TokenUtility(Test.Context()).SubstituteTokens("%(date;yyyy-MM-dd)|%(datetime;dd.MM.yy HH:mm)|%(time;HH:mm)", true);
 
-                Assert.Contains(text, new[] { before, DateTime.Now.ToString(pattern) });
+                Assert.Contains(text, new[] { before, expected() });
             }
             finally
             {

@@ -1605,8 +1605,7 @@ namespace Obnevio.Connector.Token
         }
 
         /// <summary>
-        /// Date and DateTime are UTC instants; Time is the local time of day, as FormatTime takes
-        /// it. Time keeps whole seconds only.
+        /// Clock tokens use UTC, and Time keeps whole seconds only.
         /// </summary>
         private object GetSystemTimeProperty(LFCSystemProperty systemProperty)
         {
@@ -1617,8 +1616,7 @@ namespace Obnevio.Connector.Token
                 case LFCSystemProperty.Date:
                     return now;
                 case LFCSystemProperty.Time:
-                    DateTime local = now.ToLocalTime();
-                    return new TimeOfDay(local.Hour, local.Minute, local.Second);
+                    return new TimeOfDay(now.Hour, now.Minute, now.Second);
                 case LFCSystemProperty.DateTime:
                     return now;
                 default:

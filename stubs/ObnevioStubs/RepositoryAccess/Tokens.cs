@@ -67,7 +67,7 @@ namespace Obnevio.RepositoryAccess
             });
         }
 
-        /// <summary>UTC values are shown in the locale's time zone; several values are joined by ", ".</summary>
+        /// <summary>UTC dates are shown in the locale's time zone, a time of day as given; several values are joined by ", ".</summary>
         private static string Text(object value, string format, ILfLocale locale, bool dateOnly)
         {
             if (value is object[] values)
@@ -81,7 +81,7 @@ namespace Obnevio.RepositoryAccess
             if (value is DateTime)
                 return locale.Format(value, dateOnly ? LocaleFormat.ShortDate : LocaleFormat.ShortDateTime);
             if (value is TimeOfDay time)
-                return locale.Format(locale.ToLocalTime(time), LocaleFormat.LongTime);
+                return locale.Format(time, LocaleFormat.LongTime);
             return Convert.ToString(value, CultureInfo.CurrentCulture);
         }
     }
