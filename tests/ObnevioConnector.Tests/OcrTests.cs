@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Properties;
@@ -14,14 +15,19 @@ namespace ObnevioConnector.Tests
     public class OcrTests : TempFolderTests
     {
         /// <summary>
-        /// Debian's tesseract-ocr-eng puts eng.traineddata here.
+        /// The engine reads tessdata beside the program, where the build links Debian's. Under the runner the test
+        /// domain has no program: the web-access server stand-in beside the tests, run without arguments (it only
+        /// prints its usage), becomes the domain's entry assembly.
         /// </summary>
-        internal const string TessData = "/usr/share/tesseract-ocr/5/tessdata";
+        static OcrTests()
+        {
+            if (Assembly.GetEntryAssembly() == null)
+                AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WebAccessServer.exe"));
+        }
 
         [Fact]
         public void WordsDrawnIntoAnImageAreReadBackAfterTheImageIsCleaned()
         {
-            Settings.Default.TessDataFolder = TessData;
             string file = Path.Combine(Dir, "words.png");
             using (var image = new Bitmap(900, 160))
             using (var g = Graphics.FromImage(image))
@@ -44,7 +50,6 @@ namespace ObnevioConnector.Tests
         [Fact]
         public void OcrRegionStepReadsItsScreenRegionOnlyWhenItsTokenIsNeeded()
         {
-            Settings.Default.TessDataFolder = TessData;
             var ocr = Test.Step(CALDADORBuiltInStep.OcrRegion).With("%(Invoice)", "RegionRect", "0,0,700,120");
             string output = Path.Combine(Dir, "tokens.xml");
             FlowContext unread, read;

@@ -39,7 +39,7 @@ namespace Obnevio.Connector.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:9222")]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string ChromeRemoteServer {
             get {
                 return ((string)(this["ChromeRemoteServer"]));
@@ -51,25 +51,13 @@ namespace Obnevio.Connector.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:9223")]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string EdgeChromiumRemoteServer {
             get {
                 return ((string)(this["EdgeChromiumRemoteServer"]));
             }
             set {
                 this["EdgeChromiumRemoteServer"] = value;
-            }
-        }
-        
-        [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("")]
-        public string TessDataFolder {
-            get {
-                return ((string)(this["TessDataFolder"]));
-            }
-            set {
-                this["TessDataFolder"] = value;
             }
         }
     }

@@ -31,10 +31,6 @@ namespace Obnevio.Connector.Service.OCR
 
         private OCREngine()
         {
-            // A tessdata folder set in the settings wins over the one beside the program.
-            TessDataFolder = Settings.Default.TessDataFolder;
-            if (!string.IsNullOrEmpty(TessDataFolder))
-                return;
             string svcFolder = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
 
             TessDataFolder = Path.Combine(svcFolder, "tessdata");
