@@ -26,12 +26,15 @@ namespace ObnevioConnector.Tests
         {
             var browser = new StartingWindowInfo(10) { ProcessName = "chrome", ClassName = "Chrome_WidgetWin_1", WindowTitle = "Invoice 42 - Chrome", URL = "https://erp.example/invoice?id=42" };
             var notepad = new StartingWindowInfo(20) { ProcessName = "notepad", ClassName = "Notepad", WindowTitle = "Total (2) - Notepad" };
+            var document = new StartingWindowInfo(30) { ProcessName = "LF", ClassName = "LFDocFrame", WindowTitle = "Offer 7" };
             var byUrl = new CALDADORAppDef { ProcessName = "Chrome", URL = RegularExpressionUtil.RegURL("https://erp.example/start") };
             var otherHost = new CALDADORAppDef { ProcessName = "chrome", URL = RegularExpressionUtil.RegURL("https://crm.example/start") };
             var byTitle = new CALDADORAppDef { ProcessName = "chrome", WindowClass = "Chrome_WidgetWin_1", WindowTitle = "Invoice \\d+ - Chrome" };
             var otherClass = new CALDADORAppDef { ProcessName = "chrome", WindowClass = "IEFrame" };
             var plainTitle = new CALDADORAppDef { ProcessName = "notepad", WindowTitle = "Total (2) - Notepad" };
             var command = new CALDADORAppDef { ProcessName = "COMMAND" };
+            // The wizard's client application: a window of either class.
+            var client = new CALDADORAppDef { ProcessName = "LF", WindowClass = "LFDesktop|LFDocFrame" };
 
             var browserCriteria = new StartingWindowCriteria(browser);
             var notepadCriteria = new StartingWindowCriteria(notepad);
@@ -44,6 +47,7 @@ namespace ObnevioConnector.Tests
             Assert.False(browserCriteria.Match(command));
             Assert.True(notepadCriteria.Match(plainTitle));
             Assert.False(notepadCriteria.Match(byUrl));
+            Assert.True(new StartingWindowCriteria(document).Match(client));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using Obnevio.Connector.Models;
+using Obnevio.Connector.Utils;
 using System;
 using System.Text.RegularExpressions;
 
@@ -31,10 +32,12 @@ namespace Obnevio.Connector.Service
     }
 
     /// <summary>
-    /// Tells which application definitions a window belongs to. A field left empty in the
-    /// definition matches any window. Process and class are compared without case; title and URL
-    /// match when equal or when the whole text matches them as a regular expression, as the
-    /// wizard writes them through RegularExpressionUtil (e.g. "https://host.*").
+    /// Tells which application definitions a window belongs to; the switch of the working window
+    /// uses it too. A field left empty in the definition matches any window. The process is
+    /// compared without case; class, title and URL match when equal without case or when the
+    /// whole text matches them as a regular expression, as the wizard writes them (class
+    /// alternatives such as "LFDesktop|LFDocFrame", RegularExpressionUtil's "https://host.*").
+    /// Classes are compared without their per-run part (AutomationUIUtil.GetCanonicClassName).
     /// </summary>
     public class StartingWindowCriteria
     {
@@ -48,7 +51,7 @@ namespace Obnevio.Connector.Service
         public bool Match(CALDADORAppDef appDef)
         {
             return Same(appDef.ProcessName, _window.ProcessName)
-                && Same(appDef.WindowClass, _window.ClassName)
+                && Like(AutomationUIUtil.GetCanonicClassName(appDef.WindowClass), AutomationUIUtil.GetCanonicClassName(_window.ClassName))
                 && Like(appDef.WindowTitle, _window.WindowTitle)
                 && Like(appDef.URL, _window.URL);
         }

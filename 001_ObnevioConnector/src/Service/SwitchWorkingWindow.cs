@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Native;
@@ -12,14 +11,17 @@ namespace Obnevio.Connector.Service
     /// <summary>
     /// Makes the top-level window of the step the working window of the flow: the first visible window of the
     /// process whose class, URL (browsers) or title match. When there is none and the step names a program, the
-    /// program is started. The window must be found, and be ready, within the step's timeout.
+    /// program is started. The window must be found, and be ready, within the step's timeout (milliseconds).
+    /// The window is matched as an application definition's window is (StartingWindowCriteria).
     /// </summary>
     internal class SwitchWorkingWindow : IWork
     {
         private static readonly LogWrapper log = LogWrapper.GetLogger("Svc.SwitchWorkingWindow");
-        private const int DefaultTimeout = 30;
+        private const int DefaultTimeout = 30000;
 
-        private string _processName, _url, _windowTitle, _windowClass, _program, _arguments;
+        private readonly CALDADORAppDef _window = new CALDADORAppDef();
+        private readonly CALDADORAppDef _owner;
+        private string _program, _arguments;
         private bool _preferWeb;
         private int _timeout = DefaultTimeout;
 
@@ -28,13 +30,13 @@ namespace Obnevio.Connector.Service
             foreach (LFCAttributeDef attr in workerDef.Attributes)
             {
                 if (attr.Name == BuiltInConstant.ProcessName)
-                    _processName = attr.Value;
+                    _window.ProcessName = attr.Value;
                 else if (attr.Name == BuiltInConstant.Url)
-                    _url = attr.Value;
+                    _window.URL = attr.Value;
                 else if (attr.Name == BuiltInConstant.WindowTitle)
-                    _windowTitle = attr.Value;
+                    _window.WindowTitle = attr.Value;
                 else if (attr.Name == BuiltInConstant.WindowClass)
-                    _windowClass = attr.Value;
+                    _window.WindowClass = attr.Value;
                 else if (attr.Name == BuiltInConstant.PreferWeb)
                     _preferWeb = string.Compare(attr.Value, "True", true) == 0;
                 else if (attr.Name == BuiltInConstant.Program)
@@ -44,6 +46,8 @@ namespace Obnevio.Connector.Service
                 else if (attr.Name == BuiltInConstant.TimeOut)
                     _timeout = Convert.ToInt32(attr.Value);
             }
+            // Process and class are known without asking the window for its title and URL.
+            _owner = new CALDADORAppDef { ProcessName = _window.ProcessName, WindowClass = _window.WindowClass };
         }
 
         public string WorkName
@@ -53,7 +57,7 @@ namespace Obnevio.Connector.Service
 
         public bool Execute(FlowContext context)
         {
-            DateTime deadline = DateTime.Now.AddSeconds(_timeout);
+            DateTime deadline = DateTime.Now.AddMilliseconds(_timeout);
             string url;
             int hwnd = FindWindow(out url);
             bool launched = false;
@@ -73,9 +77,9 @@ namespace Obnevio.Connector.Service
             {
                 if (launched)
                     throw new LFCServiceException(CALDADORServiceErrorCode.SwitchingWindowNotLaunch, _program);
-                if (!string.IsNullOrEmpty(_url))
-                    throw new LFCServiceException(CALDADORServiceErrorCode.SwitchingWindowWithUrlNotFound, _url);
-                throw new LFCServiceException(CALDADORServiceErrorCode.SwitchingWindowNotFound, _processName);
+                if (!string.IsNullOrEmpty(_window.URL))
+                    throw new LFCServiceException(CALDADORServiceErrorCode.SwitchingWindowWithUrlNotFound, _window.URL);
+                throw new LFCServiceException(CALDADORServiceErrorCode.SwitchingWindowNotFound, _window.ProcessName);
             }
             while (context.WindowStateProvider != null && context.WindowStateProvider.GetWindowState(hwnd) != StartingWindowState.Ready
                 && DateTime.Now < deadline)
@@ -104,16 +108,19 @@ namespace Obnevio.Connector.Service
             Methods.EnumWindows((hwnd, lParam) =>
             {
                 IntPtr handle = new IntPtr(hwnd);
-                if (!Methods.IsWindowVisible(handle) || !IsOfProcess(handle))
+                if (!Methods.IsWindowVisible(handle))
                     return true;
                 StringBuilder className = new StringBuilder(256);
                 Methods.GetClassName(handle, className, className.Capacity);
-                if (!string.IsNullOrEmpty(_windowClass)
-                    && AutomationUIUtil.GetCanonicClassName(className.ToString()) != AutomationUIUtil.GetCanonicClassName(_windowClass))
+                StartingWindowInfo window = new StartingWindowInfo(hwnd) { ProcessName = ProcessNameOf(handle), ClassName = className.ToString() };
+                StartingWindowCriteria criteria = new StartingWindowCriteria(window);
+                if (!criteria.Match(_owner))
                     return true;
                 string title, windowUrl;
                 LoadWindowTokens.QueryWindowInfo(hwnd, out title, out windowUrl);
-                if (!Matches(title, _windowTitle) || !Matches(windowUrl, _url))
+                window.WindowTitle = title;
+                window.URL = windowUrl;
+                if (!criteria.Match(_window))
                     return true;
                 found = hwnd;
                 url = windowUrl;
@@ -123,41 +130,18 @@ namespace Obnevio.Connector.Service
             return found;
         }
 
-        private bool IsOfProcess(IntPtr hwnd)
+        private static string ProcessNameOf(IntPtr hwnd)
         {
-            if (string.IsNullOrEmpty(_processName))
-                return true;
             int processId;
             Methods.GetWindowThreadProcessId(hwnd, out processId);
             try
             {
                 using (Process process = Process.GetProcessById(processId))
-                    return string.Compare(process.ProcessName, _processName, true) == 0;
+                    return process.ProcessName;
             }
             catch (ArgumentException)
             {
-                return false;
-            }
-        }
-
-        /// <summary>
-        /// An empty criterion matches anything. Otherwise the value matches when it equals the criterion, ignoring
-        /// case, or when the criterion, read as a pattern, matches it whole.
-        /// </summary>
-        private static bool Matches(string value, string criterion)
-        {
-            if (string.IsNullOrEmpty(criterion))
-                return true;
-            value = value ?? string.Empty;
-            if (string.Compare(value, criterion, true) == 0)
-                return true;
-            try
-            {
-                return Regex.IsMatch(value, "^(?:" + criterion + ")$", RegexOptions.IgnoreCase);
-            }
-            catch (ArgumentException)
-            {
-                return false;
+                return null;
             }
         }
     }
