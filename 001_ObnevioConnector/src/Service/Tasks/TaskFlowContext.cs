@@ -191,11 +191,7 @@ namespace Obnevio.Connector.Service.Tasks
 
         public void Refresh()
         {
-            lock (_sync)
-            {
-                _refresh = true;
-                Interrupt();
-            }
+            Interrupt(true);
         }
 
         /// <summary>
@@ -205,10 +201,7 @@ namespace Obnevio.Connector.Service.Tasks
         {
             if (promptDialog && MessageBox.Show(message, "", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
                 return false;
-            lock (_sync)
-            {
-                Interrupt();
-            }
+            Interrupt();
             return true;
         }
 
@@ -221,16 +214,26 @@ namespace Obnevio.Connector.Service.Tasks
             lock (_sync)
             {
                 _stopped = true;
-                if (immediately) Interrupt();
                 Monitor.PulseAll(_sync);
             }
+            if (immediately) Interrupt();
         }
 
-        private void Interrupt()
+        /// <summary>
+        /// Ends the current run, with refresh to run again. The flow is terminated outside the lock:
+        /// that reaches the window's thread, which takes the lock too.
+        /// </summary>
+        private void Interrupt(bool refresh = false)
         {
-            _canceled = true;
-            _flowContext.ForceTerminate();
-            Monitor.PulseAll(_sync);
+            FlowContext context;
+            lock (_sync)
+            {
+                _refresh |= refresh;
+                _canceled = true;
+                context = _flowContext;
+                Monitor.PulseAll(_sync);
+            }
+            context.ForceTerminate();
         }
     }
 }
