@@ -201,8 +201,8 @@ namespace Obnevio.Connector.Service
                 {
                     // The /dir folder is reported as the shared folder but merged with Unknown
                     // scope, so hotkeys, window offset overrides and flow switches are not
-                    // applied. The personal and custom folders are not read, and their properties
-                    // stay unset.
+                    // applied. The personal and custom folders are not read: the personal folder
+                    // stays unset and the custom list empty.
                     AllUsersProfileDirectory = _externalProfileDirectory;
                     MergeProfiles(_externalProfileDirectory, LFCAppScope.Unknown);
                     return;

@@ -93,6 +93,12 @@ namespace Obnevio.Connector.Service
             {
                 throw new CALDADORServiceException(CALDADORServiceErrorCode.FailToTakeScreenshot, ex);
             }
+            finally
+            {
+                // The captures hide the loading mark; it shows again for the rest of the flow.
+                if (context.LoadingMaskProvider != null)
+                    context.LoadingMaskProvider.ShowLoadingMark(context.SourceWindow);
+            }
             if (info == null || context.IsForceTerminated)
                 return false;
 
@@ -174,6 +180,14 @@ namespace Obnevio.Connector.Service
             }
 
             var captureInfo = new ScrollingCaptureInfo();
+            // Scrolling drives the mouse, so it waits for the slot PushDataToControl waits for.
+            IDisposable niWorkItem;
+            while (!context.BeginNonInteractiveTask(out niWorkItem))
+            {
+                Thread.Sleep(200);
+                if (context.IsForceTerminated)
+                    throw new CALDADORServiceException(CALDADORServiceErrorCode.ActionTerminated);
+            }
             context.HideLoadingMark();
             context.HideOverlayIcon();
             try
@@ -198,6 +212,7 @@ namespace Obnevio.Connector.Service
             }
             finally
             {
+                niWorkItem.Dispose();
                 context.ShowOverlayIcon();
             }
             var processor = new ScrollingCaptureInfoProcessor();
