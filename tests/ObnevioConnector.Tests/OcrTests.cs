@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Obnevio.Connector.Models;
@@ -15,9 +16,15 @@ namespace ObnevioConnector.Tests
     public class OcrTests : TempFolderTests
     {
         /// <summary>
-        /// Debian's tesseract-ocr-eng puts eng.traineddata here.
+        /// The engine reads tessdata beside the program, where the build links Debian's. Under the runner the test
+        /// domain has no program: the web-access server stand-in beside the tests, run without arguments (it only
+        /// prints its usage), becomes the domain's entry assembly.
         /// </summary>
-        internal const string TessData = "/usr/share/tesseract-ocr/5/tessdata";
+        static OcrTests()
+        {
+            if (Assembly.GetEntryAssembly() == null)
+                AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WebAccessServer.exe"));
+        }
 
         /// <summary>
         /// The default parameters clean the region's image with Leptonica first and OCR the cleaned copy, written beside
@@ -26,7 +33,6 @@ namespace ObnevioConnector.Tests
         [Fact]
         public void OcrRegionStepReadsItsScreenRegionOnlyWhenItsTokenIsNeeded()
         {
-            Settings.Default.TessDataFolder = TessData;
             var ocr = Test.Step(CALDADORBuiltInStep.OcrRegion).With("%(Invoice)", "RegionRect", "0,0,700,120");
             string output = Path.Combine(Dir, "tokens.xml");
             FlowContext unread, read;
