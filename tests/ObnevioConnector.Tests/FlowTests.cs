@@ -1,16 +1,19 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Principal;
 using System.Threading;
 using System.Windows.Threading;
+using Obnevio.Connector.LocalResources;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Service;
 using Obnevio.Connector.Service.Works;
+using Obnevio.RepositoryAccess;
 using Xunit;
 
 namespace ObnevioConnector.Tests
 {
-    /// <summary>The command line's options, and flows run from a profile folder as MonitorService.CreateFlow starts them.</summary>
+    /// <summary>The command line's options and runs, and flows run from a profile folder as MonitorService.CreateFlow starts them.</summary>
     public class FlowTests : TempFolderTests
     {
         private static readonly string User = WindowsIdentity.GetCurrent().Name;
@@ -27,16 +30,13 @@ namespace ObnevioConnector.Tests
             return File.ReadAllText(path);
         }
 
-        /// <summary>
-        /// Loads the profile folder and runs its flow with the command line's tokens as the program's start hands
-        /// them to CreateFlow; error boxes go to a dispatcher that never runs.
-        /// </summary>
-        private FlowContext Run(string[] args, params CALDADORStepDef[] steps)
+        /// <summary>Loads the profile folder and runs its flow; error boxes go to a dispatcher that never runs.</summary>
+        private FlowContext Run(params CALDADORStepDef[] steps)
         {
             var profile = new CALDADORProfile();
             profile.ApplicationDefs.Add(new CALDADORAppDef { ProcessName = "sh", Flows = { new CALDADORFlowDef { Id = "flow-1", Name = "Echo", Steps = steps.ToList() } } });
             CALDADORSerializer.Serialize(profile, Path.Combine(Dir, "Echo.xml"));
-            var options = MonitorServiceOptions.FromCommandLine(new[] { "/dir", Dir }.Concat(args).ToArray());
+            var options = MonitorServiceOptions.FromCommandLine(new[] { "/dir", Dir });
             options.LoadProfile();
             options.SortProfiles();
 
@@ -45,10 +45,42 @@ namespace ObnevioConnector.Tests
             Assert.Equal("Echo", appDef.Name);
             Assert.Equal("sh", appDef.Flows[0].ProcessName);
             Assert.Empty(options.CustomProfileDirectories);
-            var context = new FlowContext(appDef.Flows[0], Dispatcher.CurrentDispatcher);
-            foreach (var token in options.InputTokens.Values)
-                context.AddOrUpdateToken(token.TokenName, new LFCTokenValue { Name = token.TokenName, Value = token.TokenValue, Pattern = token.Pattern });
-            return Test.Run(context);
+            return Test.Run(new FlowContext(appDef.Flows[0], Dispatcher.CurrentDispatcher));
+        }
+
+        /// <summary>
+        /// The command line's run over an empty profile folder, handing its flow to a service that runs it as
+        /// MonitorService.CreateFlow does (MonitorService itself needs WPF); the flow's context once it ended, or null.
+        /// </summary>
+        private FlowContext RunFromCommandLine(string expectedError, params string[] args)
+        {
+            var options = MonitorServiceOptions.FromCommandLine(new[] { "/dir", Directory.CreateDirectory(Path.Combine(Dir, "profiles")).FullName }.Concat(args).ToArray());
+            options.LoadProfile();
+            var service = new FlowService(options);
+            Assert.Equal(expectedError, CmdLauncher.Run(options, service));
+            return service.Context;
+        }
+
+        private class FlowService : IFlowStatusProvider
+        {
+            private readonly MonitorServiceOptions _options;
+            public FlowContext Context;
+
+            public FlowService(MonitorServiceOptions options) => _options = options;
+
+            public List<CALDADORProfile> Profiles => _options.Profiles;
+
+            public CALDADORProfile UpdateCmdProfiles(string filePath, CALDADORProfile existingProfile) => _options.AddOrUpdateCmdFlow(filePath, existingProfile);
+
+            public bool CreateFlow(CALDADORFlowDef flowDef, int hWnd, List<LFCTokenValue> tokens, List<string> importSourceFiles)
+            {
+                Assert.Equal(-1, hWnd);
+                Context = new FlowContext(flowDef, null) { ImportSourceFiles = importSourceFiles };
+                foreach (LFCTokenValue token in tokens)
+                    Context.AddOrUpdateToken(token.Name, token);
+                Test.Run(Context);
+                return true;
+            }
         }
 
         [Fact]
@@ -78,19 +110,40 @@ namespace ObnevioConnector.Tests
             Assert.Null(opt.RunProfileFromName);
         }
 
-        /// <summary>Command-line tokens with two values are joined; an unknown token stays as it is.</summary>
+        /// <summary>
+        /// /rpp runs the file's flow without a window: /tn /tv and the /tff file give its tokens (two values are joined,
+        /// an unknown token stays as it is), /importfile the file it imports.
+        /// </summary>
         [Fact]
-        public void FlowFromProfileFolderWritesSubstitutedTokens()
+        public void CommandLineRunsTheFlowOfAProfileFileWithItsTokensAndImportFiles()
         {
-            string echoed = Path.Combine(Dir, "echo.txt"), output = Path.Combine(Dir, "out", "tokens.xml");
+            Test.SeedStore(Path.Combine(Dir, "store"), data =>
+            {
+                data.Users.Add(Test.WindowsUser(FeatureRights.CreateEntries));
+                data.Templates.Add(Test.Template("Invoice"));
+            });
+            string file = Path.Combine(Dir, "Import.xml"), source = Path.Combine(Dir, "scan.txt"), echoed = Path.Combine(Dir, "echo.txt"), tokens = Path.Combine(Dir, "tokens.xml");
+            File.WriteAllText(source, "scanned");
+            CALDADORSerializer.Serialize(new LFCInputOutput { TokenValues = { Test.Token("%(Customer)", "Acme") } }, tokens);
+            var profile = new CALDADORProfile();
+            profile.ApplicationDefs.Add(new CALDADORAppDef { ProcessName = "COMMAND", Flows = { new CALDADORFlowDef { Id = "flow-cmd", Name = "Import", Steps =
+            {
+                UserTokenStep(), Shell("%(User) %(Invoice) %(Customer) %(Nobody)", echoed),
+                Test.Connected(CALDADORBuiltInStep.ImportDoc, "LFFolderPath", "\\", "LFDocumentName", "Invoice %(Invoice)", "LFTemplate", "Invoice")
+            } } } });
+            CALDADORSerializer.Serialize(profile, file);
 
-            var context = Run(new[] { "/tn", "Invoice", "/tv", "A-7", "/tv", "A-8" },
-                UserTokenStep(), Shell("%(User) %(Invoice) %(Nobody)", echoed), Test.Step("Output", "FilePath", output));
-
+            FlowContext context = RunFromCommandLine(null, "/rpp", file, "/tn", "Invoice", "/tv", "A-7", "/tv", "A-8", "/tff", tokens, "/importfile", source);
             Assert.True(context.RunSuccess);
-            Assert.Equal(User + " A-7;A-8 %(Nobody)", WaitForFile(echoed));
-            var written = (LFCInputOutput)CALDADORSerializer.Deserialize(output, typeof(LFCInputOutput));
-            Assert.Contains(written.TokenValues, t => t.Name == "%(User)" && t.Value[0] == User);
+            Assert.Equal("scanned", RepositoryStore.Load().Find("\\Invoice A-7;A-8").Pages.Single().Text);
+            Assert.Equal(User + " A-7;A-8 Acme %(Nobody)", WaitForFile(echoed));
+        }
+
+        /// <summary>/rpi of a flow that isn't loaded runs nothing.</summary>
+        [Fact]
+        public void CommandLineRunOfAFlowIdThatIsNotLoadedIsRefused()
+        {
+            Assert.Null(RunFromCommandLine(LFCDialogRes.Error_CmdLaunch_FlowNotFound_Id, "/rpi", "flow-gone"));
         }
 
         [Fact]
@@ -98,7 +151,7 @@ namespace ObnevioConnector.Tests
         {
             string output = Path.Combine(Dir, "tokens.xml");
 
-            var context = Run(new string[0], Test.Step("ExecuteProgram", "Program", Path.Combine(Dir, "missing")), Test.Step("Output", "FilePath", output));
+            var context = Run(Test.Step("ExecuteProgram", "Program", Path.Combine(Dir, "missing")), Test.Step("Output", "FilePath", output));
 
             Assert.False(context.RunSuccess);
             Assert.False(File.Exists(output));
