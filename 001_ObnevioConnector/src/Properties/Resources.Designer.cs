@@ -224,6 +224,12 @@ namespace Obnevio.Connector.Properties {
             }
         }
         
+        internal static string STR_EXIT_FLOWS_RUNNING {
+            get {
+                return ResourceManager.GetString("STR_EXIT_FLOWS_RUNNING", resourceCulture);
+            }
+        }
+        
         internal static string STR_IMPORTING_DOC {
             get {
                 return ResourceManager.GetString("STR_IMPORTING_DOC", resourceCulture);
@@ -263,6 +269,12 @@ namespace Obnevio.Connector.Properties {
         internal static string STR_OPENING_WL {
             get {
                 return ResourceManager.GetString("STR_OPENING_WL", resourceCulture);
+            }
+        }
+        
+        internal static string STR_PRODUCT_EXPIRED {
+            get {
+                return ResourceManager.GetString("STR_PRODUCT_EXPIRED", resourceCulture);
             }
         }
         
