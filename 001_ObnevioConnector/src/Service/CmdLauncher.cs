@@ -8,8 +8,8 @@ using Obnevio.Connector.Utils;
 namespace Obnevio.Connector.Service
 {
     /// <summary>
-    /// The command line's run of one flow: the flow of a profile file (/rpp), or a loaded flow by id (/rpi) or name
-    /// (/rpn), started without a window with the tokens of /tn /tv /tp /tt and the /tff file and the /importfile files.
+    /// The command line's run of one flow: the flow of a profile file (/rpp), else a loaded flow by id (/rpi), else by
+    /// name (/rpn), started without a window with the tokens of /tn /tv /tp /tt and the /tff file and the /importfile files.
     /// </summary>
     internal static class CmdLauncher
     {
@@ -33,7 +33,7 @@ namespace Obnevio.Connector.Service
                 foreach (LFCProfile profile in provider.Profiles)
                     foreach (LFCAppDef appDef in profile.ApplicationDefs)
                         if (appDef.Valid == LFCAppStatus.Valid)
-                            flow = flow ?? appDef.Flows.Find(f => f.Id == options.RunProfileFromId || f.Name == options.RunProfileFromName);
+                            flow = flow ?? appDef.Flows.Find(f => String.IsNullOrEmpty(options.RunProfileFromId) ? f.Name == options.RunProfileFromName : f.Id == options.RunProfileFromId);
                 if (flow == null)
                     return LFCDialogRes.Error_CmdLaunch_FlowNotFound_Id;
             }
