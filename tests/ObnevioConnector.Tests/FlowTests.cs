@@ -30,13 +30,21 @@ namespace ObnevioConnector.Tests
             return File.ReadAllText(path);
         }
 
-        /// <summary>Loads the profile folder and runs its flow; error boxes go to a dispatcher that never runs.</summary>
-        private FlowContext Run(params CALDADORStepDef[] steps)
+        /// <summary>Writes the profile of the flow Echo of the steps into the profile folder.</summary>
+        private void SaveProfile(params CALDADORStepDef[] steps)
         {
             var profile = new CALDADORProfile();
             profile.ApplicationDefs.Add(new CALDADORAppDef { ProcessName = "sh", Flows = { new CALDADORFlowDef { Id = "flow-1", Name = "Echo", Steps = steps.ToList() } } });
-            CALDADORSerializer.Serialize(profile, Path.Combine(Dir, "Echo.xml"));
-            var options = MonitorServiceOptions.FromCommandLine(new[] { "/dir", Dir });
+            CALDADORSerializer.Serialize(profile, Path.Combine(Profiles, "Echo.xml"));
+        }
+
+        private string Profiles => Directory.CreateDirectory(Path.Combine(Dir, "profiles")).FullName;
+
+        /// <summary>Loads the profile folder and runs its flow; error boxes go to a dispatcher that never runs.</summary>
+        private FlowContext Run(params CALDADORStepDef[] steps)
+        {
+            SaveProfile(steps);
+            var options = MonitorServiceOptions.FromCommandLine(new[] { "/dir", Profiles });
             options.LoadProfile();
             options.SortProfiles();
 
@@ -49,12 +57,12 @@ namespace ObnevioConnector.Tests
         }
 
         /// <summary>
-        /// The command line's run over an empty profile folder, handing its flow to a service that runs it as
+        /// The command line's run over the profile folder, handing its flow to a service that runs it as
         /// MonitorService.CreateFlow does (MonitorService itself needs WPF); the flow's context once it ended, or null.
         /// </summary>
         private FlowContext RunFromCommandLine(string expectedError, params string[] args)
         {
-            var options = MonitorServiceOptions.FromCommandLine(new[] { "/dir", Directory.CreateDirectory(Path.Combine(Dir, "profiles")).FullName }.Concat(args).ToArray());
+            var options = MonitorServiceOptions.FromCommandLine(new[] { "/dir", Profiles }.Concat(args).ToArray());
             options.LoadProfile();
             var service = new FlowService(options);
             Assert.Equal(expectedError, CmdLauncher.Run(options, service));
@@ -144,6 +152,14 @@ namespace ObnevioConnector.Tests
         public void CommandLineRunOfAFlowIdThatIsNotLoadedIsRefused()
         {
             Assert.Null(RunFromCommandLine(LFCDialogRes.Error_CmdLaunch_FlowNotFound_Id, "/rpi", "flow-gone"));
+        }
+
+        /// <summary>/rpn finds a loaded flow by its name; a token file that can't be read runs nothing.</summary>
+        [Fact]
+        public void CommandLineRunWhoseTokenFileCannotBeReadIsRefused()
+        {
+            SaveProfile(UserTokenStep());
+            Assert.Null(RunFromCommandLine(LFCDialogRes.Error_CmdLaunch_FailLoadTokens, "/rpn", "Echo", "/tff", Path.Combine(Dir, "missing.xml")));
         }
 
         [Fact]
