@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Obnevio.Connector.LocalResources;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Utils;
@@ -9,7 +8,8 @@ namespace Obnevio.Connector.Service
 {
     /// <summary>
     /// The command line's run of one flow: the flow of a profile file (/rpp), else a loaded flow by id (/rpi), else by
-    /// name (/rpn), started without a window with the tokens of /tn /tv /tp /tt and the /tff file and the /importfile files.
+    /// name (/rpn), started without a window with the tokens of /tn /tv /tp /tt and the /tff file and the files of
+    /// /importfile.
     /// </summary>
     internal static class CmdLauncher
     {
