@@ -10,12 +10,11 @@ namespace Obnevio.Connector.Dialogs
     /// </summary>
     internal partial class AboutWindow : Window
     {
-        public AboutWindow()
+        /// <param name="license">The licence the program read at start.</param>
+        public AboutWindow(LicenseUtil license)
         {
             InitializeComponent();
             lbVersion.Content = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            var license = new LicenseUtil();
-            license.CheckLicense();
             lbLicense.Content = license.Validated ? license.Company : LFCSR.GetString("STR_UNLICENSED");
             lbSerial.Content = license.Serial;
         }
