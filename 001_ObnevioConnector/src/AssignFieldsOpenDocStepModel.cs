@@ -35,7 +35,7 @@ _loginModel =new TemporaryRepositoryModel(this );
 _fieldAssigningModel =new FieldAssigningModel(tokenProvider ,_loginModel ,false);
 _runProcessModel =new RunProcessModel(tokenProvider ,_loginModel ,appOptions ,false);
 }
-protected override bool CheckCALDADORStepCompatibilityInternal (CALDADORStepDef []steps )
+protected override bool CheckLFCStepCompatibilityInternal (CALDADORStepDef []steps )
 {
 if (steps .Length ==0 )
 return false ;
@@ -60,7 +60,7 @@ _fieldAssigningModel .ParentWndProvider =this ;
 }
 return _steps ;
 }
-protected override CALDADORStepDef []ToCALDADORStepDefInternal ()
+protected override CALDADORStepDef []ToLFCStepDefInternal ()
 {
 CALDADORStepDef step =new CALDADORStepDef();
 // No server, repository, login or query attributes are written. The step holds only template and

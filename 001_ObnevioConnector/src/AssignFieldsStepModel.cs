@@ -49,7 +49,7 @@ _fieldAssigningModel .ParentWndProvider =this ;
 }
 return _steps ;
 }
-protected override bool CheckCALDADORStepCompatibilityInternal (CALDADORStepDef []steps )
+protected override bool CheckLFCStepCompatibilityInternal (CALDADORStepDef []steps )
 {
 // An empty array is rejected here, before steps[0] is read.
 if (steps .Length ==0 )
@@ -67,7 +67,7 @@ return false ;
 // The models above already hold the steps, even if this check returns false.
 return _runProcessModel .CheckCALDADORStepCompatibilityInternal (steps );
 }
-protected override CALDADORStepDef []ToCALDADORStepDefInternal ()
+protected override CALDADORStepDef []ToLFCStepDefInternal ()
 {
 CALDADORStepDef step =new CALDADORStepDef();
 step .Type =BuiltInConstant .Convert (CALDADORBuiltInStep .AssignField );

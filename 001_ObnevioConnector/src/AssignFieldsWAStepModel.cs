@@ -48,7 +48,7 @@ _fieldAssigningModel .ParentWndProvider =this ;
 }
 return _steps ;
 }
-protected override bool CheckCALDADORStepCompatibilityInternal (CALDADORStepDef []steps )
+protected override bool CheckLFCStepCompatibilityInternal (CALDADORStepDef []steps )
 {
 if (steps .Length ==0 )
 return false ;
@@ -66,7 +66,7 @@ return false ;
 // The models above keep the steps even if this check returns false.
 return _runProcessModel .CheckCALDADORStepCompatibilityInternal (steps );
 }
-protected override CALDADORStepDef []ToCALDADORStepDefInternal ()
+protected override CALDADORStepDef []ToLFCStepDefInternal ()
 {
 CALDADORStepDef step =new CALDADORStepDef();
 step .Type =BuiltInConstant .Convert (CALDADORBuiltInStep .AssignFieldThroughWA );

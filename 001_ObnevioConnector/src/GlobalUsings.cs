@@ -35,4 +35,6 @@ global using CALDADORWindowToken = Obnevio.Connector.Service.LFCWindowToken;
 global using LFCProfileOverride = Obnevio.Connector.Models.CALDADORProfileOverride;
 global using LFCProfileOverrideSettingDef = Obnevio.Connector.Models.CALDADORProfileOverrideSettingDef;
 // Other names of one thing
+global using AssignFieldMode = Obnevio.Connector.Service.AssignFieldValueMode;
+global using AssignFieldValueEvaluationMode = Obnevio.Connector.Service.AssignFieldValueMode;
 global using ResourceUtil = Obnevio.Connector.Utils.LFCSR;

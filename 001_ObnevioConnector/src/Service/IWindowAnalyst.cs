@@ -63,6 +63,7 @@ namespace Obnevio.Connector.Service
 
     public interface IWindowAnalyst : ILookupControlHandler
     {
+        LFCWindowAnalyseMode AnalyseMode { get; }
         /// <summary>
         /// Prepare must run before the path, token or script methods of the same analyst are used.
         /// </summary>

@@ -118,14 +118,20 @@ namespace Obnevio.Connector.Service
         /// </summary>
         ReplaceExistingValues,
         AppendToExistingValues,
-        ClearAllValues
+        ClearAllValues,
+        // The wizard's names of the default (an absent mode attribute).
+        AssignIfNotNull = ReplaceExistingValues,
+        useLFValue = ReplaceExistingValues,
     }
 
     internal enum AssignTemplateMode
     {
         KeepOriginalTemplate,
         UnassignOriginalTemplate,
-        AssignNewTemplate
+        AssignNewTemplate,
+        // The wizard's names.
+        Keep = KeepOriginalTemplate,
+        NoTemplate = UnassignOriginalTemplate,
     }
 
     public enum GrabControlTokenType

@@ -61,5 +61,45 @@ namespace Obnevio.Connector.Utils
                 return fs.Read(head, 0, head.Length) == head.Length && head.SequenceEqual(magic);
             }
         }
+
+        public static string IconToBase64String(this System.Drawing.Icon icon)
+        {
+            using (var stream = new MemoryStream())
+            {
+                icon.Save(stream);
+                return Convert.ToBase64String(stream.ToArray());
+            }
+        }
+
+        public static string ImageToBase64String(this System.Drawing.Image image, System.Drawing.Imaging.ImageFormat format)
+        {
+            using (var stream = new MemoryStream())
+            {
+                image.Save(stream, format);
+                return Convert.ToBase64String(stream.ToArray());
+            }
+        }
+
+        public static bool IsOversize(this System.Drawing.Image image, int maxWidth, int maxHeight)
+        {
+            return image.Width > maxWidth || image.Height > maxHeight;
+        }
+
+        /// <summary>
+        /// A copy that fits in the given size and keeps the image's proportions.
+        /// </summary>
+        public static System.Drawing.Bitmap ResizeImage(this System.Drawing.Image image, int maxWidth, int maxHeight)
+        {
+            double scale = Math.Min((double)maxWidth / image.Width, (double)maxHeight / image.Height);
+            int width = Math.Max(1, (int)(image.Width * scale));
+            int height = Math.Max(1, (int)(image.Height * scale));
+            var bitmap = new System.Drawing.Bitmap(width, height);
+            using (var graphics = System.Drawing.Graphics.FromImage(bitmap))
+            {
+                graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+                graphics.DrawImage(image, 0, 0, width, height);
+            }
+            return bitmap;
+        }
     }
 }

@@ -566,7 +566,7 @@ namespace Obnevio.Connector.Wizard.Model
                     var steps = new CALDADORStepDef[flowDef.Steps.Count - 2];
                     flowDef.Steps.CopyTo(2, steps, 0, steps.Length);
                     stepModel = new PullFromClientStepModel();
-                    if (!stepModel.CheckCALDADORStepCompatibility(steps))
+                    if (!stepModel.CheckLFCStepCompatibility(steps))
                     {
                         throw new Exception(ResourceUtil.GetString("ERR_UNKNOWN_PROFILE_STRUCTURE"));
                     }
@@ -786,14 +786,14 @@ namespace Obnevio.Connector.Wizard.Model
                     // through the end.
                     var readStepDef = new CALDADORStepDef[stepnum - 1];
                     flowDef.Steps.CopyTo(1, readStepDef, 0, readStepDef.Length);
-                    if (!_readCtrl.CheckCALDADORStepCompatibility(readStepDef))
+                    if (!_readCtrl.CheckLFCStepCompatibility(readStepDef))
                     {
                         throw new Exception(ResourceUtil.GetString("ERR_UNKNOWN_PROFILE_STRUCTURE"));
                     }
 
                     var addtionalStepDef = new CALDADORStepDef[flowDef.Steps.Count - stepnum];
                     flowDef.Steps.CopyTo(stepnum, addtionalStepDef, 0, addtionalStepDef.Length);
-                    if (!stepModel.CheckCALDADORStepCompatibility(addtionalStepDef))
+                    if (!stepModel.CheckLFCStepCompatibility(addtionalStepDef))
                     {
                         throw new Exception(ResourceUtil.GetString("ERR_UNKNOWN_PROFILE_STRUCTURE"));
                     }
@@ -983,7 +983,7 @@ namespace Obnevio.Connector.Wizard.Model
             // by a single LoadEntryTokensCurrentDoc step, which loading looks for at Steps[1].
             if (ActionType != CALDADORActionType.PullFromClient)
             {
-                steps = _readCtrl.ToCALDADORStepDef();
+                steps = _readCtrl.ToLFCStepDef();
                 if (steps != null)
                 {
                     flowDef.Steps.AddRange(steps);
@@ -1000,7 +1000,7 @@ namespace Obnevio.Connector.Wizard.Model
             //Generate TakeScreenshot and Additional Steps
             foreach (StepModelBase model in _steps)
             {
-                steps = model.ToCALDADORStepDef();
+                steps = model.ToLFCStepDef();
                 if (steps != null)
                 {
                     if (model is not TakeScreenshotStepModel)

@@ -43,8 +43,6 @@ namespace Obnevio.Connector.Wizard.Model
         #region Public and Private Properties/Members
 
         #region IBusinessProcessModel Members
-
-        public void ToCALDADORStep(CALDADORStepDef step) => ToLFCStep(step);
         public string PageName
         {
             get { return Resources.Step_BpConfig_Name; }

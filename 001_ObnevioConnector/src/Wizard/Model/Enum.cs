@@ -82,3 +82,16 @@ enum CALDADORCommitMethod
     CommitControl = 0x1,
     SendKeyboardEnter = 0x2
 }
+
+/// <summary>
+/// How a repository model signs in. The web-access models name Windows and Prompt
+/// WindowsAuthentication and UserAuthentication.
+/// </summary>
+enum AuthenticationType
+{
+    Windows,
+    Prompt,
+    LFDS,
+    WindowsAuthentication = Windows,
+    UserAuthentication = Prompt,
+}

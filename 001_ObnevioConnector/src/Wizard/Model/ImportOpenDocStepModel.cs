@@ -119,7 +119,7 @@ namespace Obnevio.Connector.Wizard.Model
                 }
             }
 
-            return _runProcessModel.CheckLFCStepCompatibilityInternal(steps);
+            return _runProcessModel.CheckCALDADORStepCompatibilityInternal(steps);
         }
 
         protected override LFCStepDef[] ToLFCStepDefInternal()
@@ -170,7 +170,7 @@ namespace Obnevio.Connector.Wizard.Model
             step.Elements.AddRange(elements);
 
             // The process model receives the finished import step and returns the final step list.
-            return _runProcessModel.ToLFCStepDef(new LFCStepDef[] { step });
+            return _runProcessModel.ToCALDADORStepDef(new LFCStepDef[] { step });
         }
 
         public bool LoadCredential()

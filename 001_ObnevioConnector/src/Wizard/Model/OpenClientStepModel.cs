@@ -88,7 +88,7 @@ namespace Obnevio.Connector.Wizard.Model
             {
                 return false;
             }
-            return _runProcessModel.CheckLFCStepCompatibilityInternal(steps);
+            return _runProcessModel.CheckCALDADORStepCompatibilityInternal(steps);
         }
 
         protected override LFCStepDef[] ToLFCStepDefInternal()
@@ -124,7 +124,7 @@ namespace Obnevio.Connector.Wizard.Model
             }
 
             // The run-process model wraps the open-client step, and its result is the saved array.
-            LFCStepDef[] assocatedSteps = _runProcessModel.ToLFCStepDef(new LFCStepDef[] { originalStep });
+            LFCStepDef[] assocatedSteps = _runProcessModel.ToCALDADORStepDef(new LFCStepDef[] { originalStep });
 
             return assocatedSteps;
         }

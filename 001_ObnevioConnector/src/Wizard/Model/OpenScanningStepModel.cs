@@ -90,7 +90,7 @@ namespace Obnevio.Connector.Wizard.Model
 
             // The final answer comes from the run-process model, which judges the rest of the
             // array.
-            return _runProcessModel.CheckLFCStepCompatibilityInternal(steps);
+            return _runProcessModel.CheckCALDADORStepCompatibilityInternal(steps);
         }
 
         protected override LFCStepDef[] ToLFCStepDefInternal()
@@ -217,7 +217,7 @@ namespace Obnevio.Connector.Wizard.Model
             }
 
             // The run-process model receives the scanning step and returns the full array to save.
-            return _runProcessModel.ToLFCStepDef(new LFCStepDef[] { step });
+            return _runProcessModel.ToCALDADORStepDef(new LFCStepDef[] { step });
         }
 
         public Window GetParentWindow()

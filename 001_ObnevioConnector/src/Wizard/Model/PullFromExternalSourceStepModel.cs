@@ -59,7 +59,7 @@ namespace Obnevio.Connector.Wizard.Model
         /// Expects at least one step. The first is read as the window-switch step and every later
         /// step must be WriteControl. An empty array throws on steps[0].
         /// </summary>
-        protected override bool CheckCALDADORStepCompatibilityInternal(CALDADORStepDef[] steps)
+        protected override bool CheckLFCStepCompatibilityInternal(CALDADORStepDef[] steps)
         {
             CALDADORStepDef stepFirst = steps[0];
 
@@ -137,7 +137,7 @@ namespace Obnevio.Connector.Wizard.Model
             return true;
         }
 
-        protected override CALDADORStepDef[] ToCALDADORStepDefInternal()
+        protected override CALDADORStepDef[] ToLFCStepDefInternal()
         {
             CALDADORStepDef stepDef1 = new CALDADORStepDef() { Type = BuiltInConstant.Convert(CALDADORBuiltInStep.SwitchWorkingWindow) };
             stepDef1.WorkingWindow = _targetAppModel.AppWindowHandle;

@@ -88,10 +88,6 @@ namespace Obnevio.Connector.Wizard.Model
             }
         }
 
-        public LFCStepDef[] ToLFCStepDef(LFCStepDef[] stepDef) => ToCALDADORStepDef(stepDef);
-
-        public bool CheckLFCStepCompatibilityInternal(LFCStepDef[] steps) => CheckCALDADORStepCompatibilityInternal(steps);
-
         /// <summary>
         /// Returns the input unchanged when RunProcess is off. StartWorkflow returns a new array
         /// with one extra step, and a workflow must already be selected. StartBusinessProcess
@@ -138,7 +134,7 @@ namespace Obnevio.Connector.Wizard.Model
             }
             else if (ProcessOption == CALDADORFollowedAction.StartBusinessProcess)
             {
-                _businessProcessModel.ToCALDADORStep(stepDef[stepDef.Length - 1]);
+                _businessProcessModel.ToLFCStep(stepDef[stepDef.Length - 1]);
                 return stepDef;
             }
             return stepDef;

@@ -46,7 +46,7 @@ namespace Obnevio.Connector.Wizard.Model
             return _steps;
         }
 
-        protected override bool CheckCALDADORStepCompatibilityInternal(CALDADORStepDef[] steps)
+        protected override bool CheckLFCStepCompatibilityInternal(CALDADORStepDef[] steps)
         {
             var aatype = BuiltInConstant.Convert(steps[0].Type);
 
@@ -64,14 +64,14 @@ namespace Obnevio.Connector.Wizard.Model
             return steps.Length == 1;
         }
 
-        protected override CALDADORStepDef[] ToCALDADORStepDefInternal()
+        protected override CALDADORStepDef[] ToLFCStepDefInternal()
         {
             CALDADORStepDef startBusinessProcess = new CALDADORStepDef()
             {
                 Type = BuiltInConstant.Convert(CALDADORBuiltInStep.StartBusinessProcessCurrentDoc),
             };
 
-            _runProcessModel.BusinessProcess.ToCALDADORStep(startBusinessProcess);
+            _runProcessModel.BusinessProcess.ToLFCStep(startBusinessProcess);
 
             return new CALDADORStepDef[] { startBusinessProcess };
         }

@@ -47,7 +47,7 @@ namespace Obnevio.Connector.Wizard.Model
             return _steps;
         }
 
-        protected override bool CheckCALDADORStepCompatibilityInternal(CALDADORStepDef[] steps)
+        protected override bool CheckLFCStepCompatibilityInternal(CALDADORStepDef[] steps)
         {
             // Callers must pass at least one step. An empty array throws here, before the length
             // check below.
@@ -68,7 +68,7 @@ namespace Obnevio.Connector.Wizard.Model
             return steps.Length == 1;
         }
 
-        protected override CALDADORStepDef[] ToCALDADORStepDefInternal()
+        protected override CALDADORStepDef[] ToLFCStepDefInternal()
         {
             CALDADORStepDef stepDef = new CALDADORStepDef
             {
@@ -131,7 +131,7 @@ namespace Obnevio.Connector.Wizard.Model
 
             // The business-process model appends its own attributes to this same step, after the
             // query.
-            _runProcessModel.BusinessProcess.ToCALDADORStep(stepDef);
+            _runProcessModel.BusinessProcess.ToLFCStep(stepDef);
             return new CALDADORStepDef[]
             {
                 stepDef,

@@ -25,7 +25,7 @@ namespace Obnevio.Connector.Wizard.Model
             _searchModel = new SearchModel(_repoModel, tokenProvider);
             // Unlike the business-process variant, the run-process model gets no repository model
             // here. Only the search model uses _repoModel.
-            _runProcessModel = new RunProcessModel(tokenProvider, repoModel: null, appOptions, true);
+            _runProcessModel = new RunProcessModel(tokenProvider, businessProvider: null, appOptions, true);
             appOptions.RunProcess = true;
         }
 
@@ -44,7 +44,7 @@ namespace Obnevio.Connector.Wizard.Model
             return _steps;
         }
 
-        protected override bool CheckCALDADORStepCompatibilityInternal(CALDADORStepDef[] steps)
+        protected override bool CheckLFCStepCompatibilityInternal(CALDADORStepDef[] steps)
         {
             // Callers must pass at least one step. An empty array throws here, before the length
             // check.
@@ -65,7 +65,7 @@ namespace Obnevio.Connector.Wizard.Model
             return steps.Length == 1;
         }
 
-        protected override CALDADORStepDef[] ToCALDADORStepDefInternal()
+        protected override CALDADORStepDef[] ToLFCStepDefInternal()
         {
             CALDADORStepDef stepDef = new CALDADORStepDef
             {

@@ -20,7 +20,7 @@ namespace Obnevio.Connector.Wizard.Model
         {
             // No repository model is passed, so connection details come only from what the
             // run-process page itself gathers.
-            _runProcessModel = new RunProcessModel(tokenProvider, repoModel: null, appOptions, true);
+            _runProcessModel = new RunProcessModel(tokenProvider, businessProvider: null, appOptions, true);
             appOptions.RunProcess = true;
         }
 
@@ -36,7 +36,7 @@ namespace Obnevio.Connector.Wizard.Model
             return _steps;
         }
 
-        protected override bool CheckCALDADORStepCompatibilityInternal(CALDADORStepDef[] steps)
+        protected override bool CheckLFCStepCompatibilityInternal(CALDADORStepDef[] steps)
         {
             // Callers must pass at least one step. An empty array throws here.
             if(BuiltInConstant.Convert(steps[0].Type) == CALDADORBuiltInStep.StartWorkflowCurrentDoc)
@@ -53,7 +53,7 @@ namespace Obnevio.Connector.Wizard.Model
             return steps.Length == 1;
         }
 
-        protected override CALDADORStepDef[] ToCALDADORStepDefInternal()
+        protected override CALDADORStepDef[] ToLFCStepDefInternal()
         {
             CALDADORStepDef stepDef = new CALDADORStepDef
             {

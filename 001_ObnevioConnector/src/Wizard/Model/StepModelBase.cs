@@ -12,14 +12,9 @@ namespace Obnevio.Connector.Wizard.Model
     {
         protected abstract List<WizardStep> GetWizardStepsInternal();
 
-        // Step models override one name of each pair; the other forwards to it.
-        protected virtual LFCStepDef[] ToLFCStepDefInternal() => ToCALDADORStepDefInternal();
+        protected abstract LFCStepDef[] ToLFCStepDefInternal();
 
-        protected virtual CALDADORStepDef[] ToCALDADORStepDefInternal() => ToLFCStepDefInternal();
-
-        protected virtual bool CheckLFCStepCompatibilityInternal(LFCStepDef[] steps) => CheckCALDADORStepCompatibilityInternal(steps);
-
-        protected virtual bool CheckCALDADORStepCompatibilityInternal(CALDADORStepDef[] steps) => CheckLFCStepCompatibilityInternal(steps);
+        protected abstract bool CheckLFCStepCompatibilityInternal(LFCStepDef[] steps);
 
         public virtual void Close()
         {
@@ -43,9 +38,5 @@ namespace Obnevio.Connector.Wizard.Model
         {
             return CheckLFCStepCompatibilityInternal(steps);
         }
-
-        public CALDADORStepDef[] ToCALDADORStepDef() => ToLFCStepDef();
-
-        public bool CheckCALDADORStepCompatibility(CALDADORStepDef[] steps) => CheckLFCStepCompatibility(steps);
     }
 }

@@ -51,7 +51,7 @@ namespace Obnevio.Connector.Wizard.Model
             return _steps;
         }
 
-        protected override bool CheckCALDADORStepCompatibilityInternal(CALDADORStepDef[] steps)
+        protected override bool CheckLFCStepCompatibilityInternal(CALDADORStepDef[] steps)
         {
             // steps[0] holds the capture options and every later step is an import step. An empty
             // array throws here.
@@ -98,13 +98,13 @@ namespace Obnevio.Connector.Wizard.Model
             }
 
             // The import model alone decides compatibility. The type of steps[0] is not checked.
-            bool compatible = _importStepModel.CheckCALDADORStepCompatibility(importSteps);
+            bool compatible = _importStepModel.CheckLFCStepCompatibility(importSteps);
             return compatible;
         }
 
-        protected override CALDADORStepDef[] ToCALDADORStepDefInternal()
+        protected override CALDADORStepDef[] ToLFCStepDefInternal()
         {
-            CALDADORStepDef[] impSteps = _importStepModel.ToCALDADORStepDef();
+            CALDADORStepDef[] impSteps = _importStepModel.ToLFCStepDef();
             foreach (var imp in impSteps)
             {
                 // Only these three import types are wrapped. Any other step passes through

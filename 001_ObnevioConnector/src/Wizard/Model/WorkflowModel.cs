@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using LFC.Workflow.ClientLib;
+using Obnevio.Connector.Models;
+using Obnevio.Connector.Service;
+using Obnevio.Connector.Token;
+using Obnevio.Connector.Wpf;
+
+namespace Obnevio.Connector.Wizard.Model
+{
+    /// <summary>
+    /// The workflow a step starts: the workflow server's address, the workflow's name, which
+    /// entries it starts on and the values of its parameters.
+    /// </summary>
+    internal class WorkflowModel : LFCNotifyPropertyChangedBase, IInitializeFromStep, IDisposable
+    {
+        private readonly ITokenProvider _tokenProvider;
+        private string _url;
+        private WfWorkflowInformation _selectedWorkflow;
+        private StartingEntrySource _startingEntryOrigin;
+
+        public WorkflowModel(ITokenProvider tokenProvider, bool showStartingEntryOrigin)
+        {
+            _tokenProvider = tokenProvider;
+            ShowStartingEntryOrigin = showStartingEntryOrigin;
+            ParameterMappings = new ObservableCollection<WfParameterMappingModel>();
+        }
+
+        public bool ShowStartingEntryOrigin { get; }
+
+        public string Url
+        {
+            get { return _url; }
+            set
+            {
+                if (value == _url)
+                    return;
+                _url = value;
+                OnPropertyChanged(nameof(Url));
+                OnPropertyChanged(nameof(IsValid));
+            }
+        }
+
+        public WfWorkflowInformation SelectedWorkflow
+        {
+            get { return _selectedWorkflow; }
+            set
+            {
+                if (value == _selectedWorkflow)
+                    return;
+                _selectedWorkflow = value;
+                OnPropertyChanged(nameof(SelectedWorkflow));
+                OnPropertyChanged(nameof(WorkflowName));
+                OnPropertyChanged(nameof(IsValid));
+            }
+        }
+
+        /// <summary>
+        /// The name of the workflow to start, as typed on the page.
+        /// </summary>
+        public string WorkflowName
+        {
+            get { return _selectedWorkflow?.Name; }
+            set { SelectedWorkflow = string.IsNullOrEmpty(value) ? null : new WfWorkflowInformation { Name = value }; }
+        }
+
+        public StartingEntrySource StartingEntryOrigin
+        {
+            get { return _startingEntryOrigin; }
+            set
+            {
+                if (value == _startingEntryOrigin)
+                    return;
+                _startingEntryOrigin = value;
+                OnPropertyChanged(nameof(StartingEntryOrigin));
+            }
+        }
+
+        public ObservableCollection<WfParameterMappingModel> ParameterMappings { get; }
+
+        /// <summary>
+        /// A workflow is started only with a server address and a name.
+        /// </summary>
+        public bool IsValid
+        {
+            get { return !string.IsNullOrWhiteSpace(_url) && !string.IsNullOrWhiteSpace(WorkflowName); }
+        }
+
+        public ICollection<LFCTokenItem> Tokens
+        {
+            get { return _tokenProvider.GetTokens(); }
+        }
+
+        public LFCStepDef[] AssociatedSteps { get; set; }
+
+        /// <summary>
+        /// Reads the address, name, entry origin and parameters of the first step.
+        /// </summary>
+        public bool InitializeFromStep(LFCStepDef[] steps)
+        {
+            LFCStepDef step = steps[0];
+            foreach (LFCAttributeDef attr in step.Attributes)
+            {
+                if (attr.Name == BuiltInConstant.WorkflowUrl)
+                    Url = attr.Value;
+                else if (attr.Name == BuiltInConstant.WorkflowName)
+                    WorkflowName = attr.Value;
+                else if (attr.Name == BuiltInConstant.StartingEntryOrigin && int.TryParse(attr.Value, out int origin))
+                    StartingEntryOrigin = (StartingEntrySource)origin;
+            }
+            ParameterMappings.Clear();
+            foreach (LFCElementDef element in step.Elements)
+            {
+                if (element.Name != BuiltInConstant.WFParameterMapping)
+                    continue;
+                WfParameterMappingModel mapping = new WfParameterMappingModel();
+                foreach (LFCAttributeDef attr in element.Attributes)
+                {
+                    if (attr.Name == BuiltInConstant.WFParameterName)
+                        mapping.ParaName = mapping.DisplayName = attr.Value;
+                    else if (attr.Name == BuiltInConstant.WFParameterIsMultiValue)
+                        mapping.IsMultiValue = Convert.ToBoolean(attr.Value);
+                    else if (attr.Name == BuiltInConstant.WFParameterValue)
+                    {
+                        mapping.ParaValue = mapping.ParaValue ?? attr.Value;
+                        mapping.ParaValueList.Add(new WfParameterValueModel { Value = attr.Value });
+                    }
+                }
+                ParameterMappings.Add(mapping);
+            }
+            return SelectedWorkflow != null;
+        }
+
+        public void Dispose()
+        {
+            ParameterMappings.Clear();
+        }
+    }
+}
