@@ -32,6 +32,8 @@ global using CALDADORWindowType = Obnevio.Connector.Service.LFCWindowType;
 global using CALDADORTokenType = Obnevio.Connector.Models.LFCTokenType;
 global using CALDADORTokenValue = Obnevio.Connector.Models.LFCTokenValue;
 global using CALDADORWindowToken = Obnevio.Connector.Service.LFCWindowToken;
+global using CALDADORLoginDialogWithServerRepo = Obnevio.Connector.Dialogs.LFCLoginDialogWithServerRepo;
+global using CALDADORLoginDialogWithServerRepoViewModel = Obnevio.Connector.Dialogs.ViewModel.LFCLoginDialogWithServerRepoViewModel;
 global using LFCProfileOverride = Obnevio.Connector.Models.CALDADORProfileOverride;
 global using LFCProfileOverrideSettingDef = Obnevio.Connector.Models.CALDADORProfileOverrideSettingDef;
 // Other names of one thing
