@@ -34,6 +34,7 @@ global using CALDADORTokenValue = Obnevio.Connector.Models.LFCTokenValue;
 global using CALDADORWindowToken = Obnevio.Connector.Service.LFCWindowToken;
 global using CALDADORLoginDialogWithServerRepo = Obnevio.Connector.Dialogs.LFCLoginDialogWithServerRepo;
 global using CALDADORLoginDialogWithServerRepoViewModel = Obnevio.Connector.Dialogs.ViewModel.LFCLoginDialogWithServerRepoViewModel;
+global using CALDADORRegPattern = Obnevio.Connector.Dialogs.ViewModel.LFCRegPattern;
 global using LFCProfileOverride = Obnevio.Connector.Models.CALDADORProfileOverride;
 global using LFCProfileOverrideSettingDef = Obnevio.Connector.Models.CALDADORProfileOverrideSettingDef;
 // Other names of one thing
