@@ -8,4 +8,3 @@ namespace Obnevio.Connector.Services { }
 namespace Obnevio.Connector.UIAutomation { }
 namespace Obnevio.Connector.Utils.Serialization { }
 namespace Obnevio.Connector.Workflow { }
-namespace Obnevio.Connector.Wpf.Converter { }

@@ -406,6 +406,12 @@ namespace Obnevio.Connector.LocalResources {
             }
         }
         
+        public static string chkEncodeUrl_Content {
+            get {
+                return ResourceManager.GetString("chkEncodeUrl_Content", resourceCulture);
+            }
+        }
+        
         public static string chkDocument_Content {
             get {
                 return ResourceManager.GetString("chkDocument_Content", resourceCulture);

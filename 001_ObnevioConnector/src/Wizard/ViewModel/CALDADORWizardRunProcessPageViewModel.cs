@@ -1,0 +1,39 @@
+using System.ComponentModel;
+using System.Windows.Input;
+using Obnevio.Connector.Wizard.Model;
+using Obnevio.Connector.Wpf;
+
+namespace Obnevio.Connector.Wizard.ViewModel
+{
+    /// <summary>
+    /// The workflow or business process started after the action. Shown only when the action runs
+    /// a process.
+    /// </summary>
+    internal class CALDADORWizardRunProcessPageViewModel : WizardPageViewModel<RunProcessModel>
+    {
+        public CALDADORWizardRunProcessPageViewModel(RunProcessModel model, IParentWindowProvider parentWindowProvider)
+            : base(model, "RunProcess")
+        {
+            LoadWorkflowsCommand = new WizardCommand(() => Model.Workflow.LoadWorkflows(), () => !string.IsNullOrWhiteSpace(Model.Workflow.Url));
+        }
+
+        public ICommand LoadWorkflowsCommand { get; private set; }
+
+        /// <summary>
+        /// Both processes may be chosen only when the action offers both.
+        /// </summary>
+        public bool CanChooseProcess => !Model.HasSingleFollowedOption && Model.IsBusinessProcessEnabled;
+
+        public override bool IsVisible => Model.AppOptions.RunProcess;
+
+        public override bool CanMoveForward => Model.ProcessOption == CALDADORFollowedAction.StartBusinessProcess
+            ? string.IsNullOrEmpty(((IDataErrorInfo)Model.BusinessProcess)[nameof(BusinessProcessModel.SelectedWorkflow)])
+            : Model.Workflow.SelectedWorkflow != null;
+
+        protected override void LoadCurrentPage()
+        {
+            base.LoadCurrentPage();
+            Model.CheckIfLoadBusinessProcess();
+        }
+    }
+}

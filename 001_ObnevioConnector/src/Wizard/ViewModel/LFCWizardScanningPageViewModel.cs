@@ -1,0 +1,17 @@
+using Obnevio.Connector.Wizard.Model;
+
+namespace Obnevio.Connector.Wizard.ViewModel
+{
+    /// <summary>
+    /// Where new documents go: name, folder, template, volume, and the scanning mode.
+    /// </summary>
+    internal class LFCWizardScanningPageViewModel : WizardPageViewModel<ScanningModel>
+    {
+        public LFCWizardScanningPageViewModel(ScanningModel model)
+            : base(model, "Scanning")
+        {
+        }
+
+        public override bool CanMoveForward => Model.IsValid;
+    }
+}
