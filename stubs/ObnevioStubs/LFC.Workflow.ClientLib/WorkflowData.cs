@@ -1,4 +1,4 @@
-// Stand-in for the maker's workflow client library: the data classes the program hands around and the workflow server's start of a workflow.
+// Stand-in for the maker's workflow client library: the data classes the program hands around and the workflow server's list and start of workflows.
 namespace LFC.Workflow.ClientLib
 {
     /// <summary>
@@ -77,6 +77,13 @@ namespace LFC.Workflow.ClientLib
                     });
                 return d.ProcessStarts.Count;
             });
+        }
+
+        /// <summary>The workflows that can be started, by name.</summary>
+        public List<WfWorkflowInformation> GetWorkflows()
+        {
+            return RepositoryStore.Load().BusinessProcesses.Where(p => (p.Flags & 3) == 0).OrderBy(p => p.Name, StringComparer.CurrentCultureIgnoreCase)
+                .Select(p => new WfWorkflowInformation { Id = p.Id, Name = p.Name, Flags = p.Flags, Version = p.Version }).ToList();
         }
 
         public void Dispose() { }

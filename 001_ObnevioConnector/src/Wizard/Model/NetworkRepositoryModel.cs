@@ -47,6 +47,7 @@ namespace Obnevio.Connector.Wizard.Model
                 name.GetServerAndPort(Server);
                 return name;
             }
+            set { Server = value.Port == 0 ? value.Name : value.Name + ":" + value.Port; }
         }
 
         public bool WindowsUser

@@ -97,11 +97,19 @@ namespace Obnevio.Connector.Wizard.Model
         }
 
         /// <summary>
-        /// A document needs a name, and each field value a field.
+        /// The scanned document needs a name.
+        /// </summary>
+        public bool IsValid
+        {
+            get { return !string.IsNullOrWhiteSpace(_documentName); }
+        }
+
+        /// <summary>
+        /// Each field value needs its field.
         /// </summary>
         public bool IsMetadataValid
         {
-            get { return !string.IsNullOrWhiteSpace(_documentName) && FieldMappings.All(m => !string.IsNullOrEmpty(m.FieldKey)); }
+            get { return FieldMappings.All(m => !string.IsNullOrEmpty(m.FieldKey)); }
         }
 
         public ICollection<LFTemplateModel> AllTemplates
@@ -192,7 +200,7 @@ namespace Obnevio.Connector.Wizard.Model
                 return;
             field = value;
             OnPropertyChanged(propertyName);
-            OnPropertyChanged(nameof(IsMetadataValid));
+            OnPropertyChanged(nameof(IsValid));
         }
     }
 }

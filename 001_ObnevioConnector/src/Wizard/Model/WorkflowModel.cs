@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using LFC.Workflow.ClientLib;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Service;
 using Obnevio.Connector.Token;
+using Obnevio.Connector.Utils;
 using Obnevio.Connector.Wpf;
 
 namespace Obnevio.Connector.Wizard.Model
@@ -25,6 +27,7 @@ namespace Obnevio.Connector.Wizard.Model
             _tokenProvider = tokenProvider;
             ShowStartingEntryOrigin = showStartingEntryOrigin;
             ParameterMappings = new ObservableCollection<WfParameterMappingModel>();
+            AllWorkflows = new ObservableCollection<WfWorkflowInformation>();
         }
 
         public bool ShowStartingEntryOrigin { get; }
@@ -51,18 +54,8 @@ namespace Obnevio.Connector.Wizard.Model
                     return;
                 _selectedWorkflow = value;
                 OnPropertyChanged(nameof(SelectedWorkflow));
-                OnPropertyChanged(nameof(WorkflowName));
                 OnPropertyChanged(nameof(IsValid));
             }
-        }
-
-        /// <summary>
-        /// The name of the workflow to start, as typed on the page.
-        /// </summary>
-        public string WorkflowName
-        {
-            get { return _selectedWorkflow?.Name; }
-            set { SelectedWorkflow = string.IsNullOrEmpty(value) ? null : new WfWorkflowInformation { Name = value }; }
         }
 
         public StartingEntrySource StartingEntryOrigin
@@ -80,11 +73,43 @@ namespace Obnevio.Connector.Wizard.Model
         public ObservableCollection<WfParameterMappingModel> ParameterMappings { get; }
 
         /// <summary>
+        /// The workflows of the server at Url, once loaded; a workflow chosen before stays listed.
+        /// </summary>
+        public ObservableCollection<WfWorkflowInformation> AllWorkflows { get; }
+
+        /// <summary>
+        /// Lists the workflows of the server at Url and keeps the choice by name; a server that
+        /// cannot be reached is shown.
+        /// </summary>
+        public void LoadWorkflows()
+        {
+            string selected = _selectedWorkflow?.Name;
+            AllWorkflows.Clear();
+            try
+            {
+                using (WorkflowClient client = new WorkflowClient(_url))
+                {
+                    foreach (WfWorkflowInformation workflow in client.GetWorkflows())
+                        AllWorkflows.Add(workflow);
+                }
+            }
+            catch (WfException ex)
+            {
+                MessageBoxUtil.ShowException(IntPtr.Zero, ex);
+            }
+            WfWorkflowInformation match = AllWorkflows.FirstOrDefault(w => string.Equals(w.Name, selected, StringComparison.OrdinalIgnoreCase));
+            if (match == null && _selectedWorkflow != null)
+                AllWorkflows.Add(match = _selectedWorkflow);
+            _selectedWorkflow = null;
+            SelectedWorkflow = match;
+        }
+
+        /// <summary>
         /// A workflow is started only with a server address and a name.
         /// </summary>
         public bool IsValid
         {
-            get { return !string.IsNullOrWhiteSpace(_url) && !string.IsNullOrWhiteSpace(WorkflowName); }
+            get { return !string.IsNullOrWhiteSpace(_url) && !string.IsNullOrWhiteSpace(_selectedWorkflow?.Name); }
         }
 
         public ICollection<LFCTokenItem> Tokens
@@ -104,8 +129,12 @@ namespace Obnevio.Connector.Wizard.Model
             {
                 if (attr.Name == BuiltInConstant.WorkflowUrl)
                     Url = attr.Value;
-                else if (attr.Name == BuiltInConstant.WorkflowName)
-                    WorkflowName = attr.Value;
+                else if (attr.Name == BuiltInConstant.WorkflowName && !string.IsNullOrEmpty(attr.Value))
+                {
+                    WfWorkflowInformation workflow = new WfWorkflowInformation { Name = attr.Value };
+                    AllWorkflows.Add(workflow);
+                    SelectedWorkflow = workflow;
+                }
                 else if (attr.Name == BuiltInConstant.StartingEntryOrigin && int.TryParse(attr.Value, out int origin))
                     StartingEntryOrigin = (StartingEntrySource)origin;
             }
