@@ -175,7 +175,8 @@ namespace Obnevio.Connector.Wizard.Model
                 if (mapping != null)
                     SelectedIndividualFields.Remove(mapping);
                 else
-                    mapping = new LFFieldValueMappingModel { FieldName = field.Name };
+                    mapping = new LFFieldValueMappingModel();
+                mapping.FieldName = field.Name;
                 SelectedTemplateFields.Add(mapping);
             }
         }

@@ -150,7 +150,7 @@ namespace Obnevio.Connector.Wizard.Model
                         {
                             // Convert.ToBoolean accepts only "True"/"False" in any case. A null
                             // value gives false, and any other text throws FormatException.
-                            model.WindowAnalyseMode = Convert.ToBoolean(attr.Value) ? LFCWindowAnalyseMode.WebNative : LFCWindowAnalyseMode.JS;
+                            model.WindowAnalyseMode = Convert.ToBoolean(attr.Value) ? LFCWindowAnalyseMode.JS : LFCWindowAnalyseMode.UIA;
                         }
                         else if (attr.Name == BuiltInConstant.Program)
                         {
