@@ -1,5 +1,3 @@
-using Obnevio.Connector.Dialogs;
-using Obnevio.Connector.Dialogs.ViewModel;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Token;
 using Obnevio.Connector.Wizard.View;
@@ -55,15 +53,7 @@ namespace Obnevio.Connector.Wizard.Model
         /// </summary>
         public bool LoadCredential()
         {
-            CALDADORLoginDialogWPFViewModel loginModel = new CALDADORLoginDialogWPFViewModel(_waModel.Repository);
-            loginModel.User = _waModel.UserName;
-            CALDADORLoginDialogWPF loginDialog = new CALDADORLoginDialogWPF(loginModel);
-            loginDialog.Owner = _steps[0].ViewModel.Context.Owner;
-            if (loginDialog.ShowDialog() != true)
-                return false;
-            _waModel.UserName = loginDialog.Model.User;
-            _waModel.Password = loginDialog.Model.Password;
-            return true;
+            return _waModel.AskForCredential(_steps[0].ViewModel.Context.Owner);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
-using Obnevio.Connector.Dialogs;
-using Obnevio.Connector.Dialogs.ViewModel;
+using System.Security;
 using Obnevio.Connector.Models;
 
 namespace Obnevio.Connector.Wizard.Model
@@ -117,14 +116,12 @@ namespace Obnevio.Connector.Wizard.Model
             {
                 if (Model.AuthType != AuthenticationType.Prompt)
                     return true;
-                var loginModel = new CALDADORLoginDialogWPFViewModel(Model.Repository);
-                loginModel.User = Model.UserName;
-                var dialog = new CALDADORLoginDialogWPF(loginModel);
-                dialog.Owner = Model.ParentWndProvider.GetParentWindow();
-                if (dialog.ShowDialog() != true)
+                string user = Model.UserName;
+                SecureString password = Model.Password;
+                if (!LoginPrompt.Ask(Model.ParentWndProvider.GetParentWindow(), Model.Repository, ref user, ref password))
                     return false;
-                Model.UserName = dialog.Model.User;
-                Model.Password = dialog.Model.Password;
+                Model.UserName = user;
+                Model.Password = password;
                 return true;
             }
         }

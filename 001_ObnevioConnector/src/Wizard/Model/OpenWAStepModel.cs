@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Interop;
-using Obnevio.Connector.Dialogs;
-using Obnevio.Connector.Dialogs.ViewModel;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Token;
 using Obnevio.Connector.Wizard.View;
@@ -83,15 +81,7 @@ namespace Obnevio.Connector.Wizard.Model
         /// </summary>
         public bool LoadCredential()
         {
-            CALDADORLoginDialogWPFViewModel loginModel = new CALDADORLoginDialogWPFViewModel(_waModel.Repository);
-            loginModel.User = _waModel.UserName;
-            CALDADORLoginDialogWPF loginDialog = new CALDADORLoginDialogWPF(loginModel);
-            loginDialog.Owner = _steps[0].ViewModel.Context.Owner;
-            if (loginDialog.ShowDialog() != true)
-                return false;
-            _waModel.UserName = loginDialog.Model.User;
-            _waModel.Password = loginDialog.Model.Password;
-            return true;
+            return _waModel.AskForCredential(_steps[0].ViewModel.Context.Owner);
         }
 
         public Window GetParentWindow()

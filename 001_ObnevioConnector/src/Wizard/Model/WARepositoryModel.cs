@@ -122,6 +122,20 @@ namespace Obnevio.Connector.Wizard.Model
             return url.Replace("{", "{{").Replace("}", "}}") + "&q={0}";
         }
 
+        /// <summary>
+        /// Asks for the user and password over the owner window; false when the user cancels.
+        /// </summary>
+        public bool AskForCredential(System.Windows.Window owner)
+        {
+            string user = UserName;
+            SecureString password = Password;
+            if (!LoginPrompt.Ask(owner, Repository, ref user, ref password))
+                return false;
+            UserName = user;
+            Password = password;
+            return true;
+        }
+
         public bool IsRepositoryChanged()
         {
             if (StringUtils.StringEqual(Server, _lastServer, true) && StringUtils.StringEqual(Repository, _lastRepository, true))
