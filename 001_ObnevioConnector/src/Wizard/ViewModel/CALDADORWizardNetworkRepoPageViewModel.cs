@@ -13,7 +13,8 @@ namespace Obnevio.Connector.Wizard.ViewModel
         }
 
         /// <summary>
-        /// The server as typed, "name" or "name:port".
+        /// The server as typed, "name" or "name:port". Setting it raises no change, so the text
+        /// being typed is not rewritten.
         /// </summary>
         public string Server
         {
@@ -29,7 +30,6 @@ namespace Obnevio.Connector.Wizard.ViewModel
                 LfServerName server = new LfServerName();
                 server.GetServerAndPort(value);
                 Model.ServerName = server;
-                OnPropertyChanged(nameof(Server));
             }
         }
 
