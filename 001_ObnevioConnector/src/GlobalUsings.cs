@@ -38,4 +38,6 @@ global using CALDADORRegPattern = Obnevio.Connector.Dialogs.ViewModel.LFCRegPatt
 global using LFCProfileOverride = Obnevio.Connector.Models.CALDADORProfileOverride;
 global using LFCProfileOverrideSettingDef = Obnevio.Connector.Models.CALDADORProfileOverrideSettingDef;
 // Other names of one thing
+global using AssignFieldMode = Obnevio.Connector.Service.AssignFieldValueMode;
+global using AssignFieldValueEvaluationMode = Obnevio.Connector.Service.AssignFieldValueMode;
 global using ResourceUtil = Obnevio.Connector.Utils.LFCSR;
