@@ -1294,6 +1294,12 @@ namespace Obnevio.Connector.LocalResources {
             }
         }
         
+        public static string lbPattern_Content {
+            get {
+                return ResourceManager.GetString("lbPattern_Content", resourceCulture);
+            }
+        }
+        
         public static string lbPath_Content {
             get {
                 return ResourceManager.GetString("lbPath_Content", resourceCulture);

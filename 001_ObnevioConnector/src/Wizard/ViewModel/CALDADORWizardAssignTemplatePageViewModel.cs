@@ -1,4 +1,3 @@
-using Obnevio.Connector.Service;
 using Obnevio.Connector.Wizard.Model;
 
 namespace Obnevio.Connector.Wizard.ViewModel
@@ -13,6 +12,15 @@ namespace Obnevio.Connector.Wizard.ViewModel
         {
         }
 
-        public override bool CanMoveForward => Model.AssignTemplateValueMode != AssignTemplateMode.AssignNewTemplate || !string.IsNullOrWhiteSpace(Model.TemplateName);
+        public override bool CanMoveForward => Model.IsTemplateValid;
+
+        /// <summary>
+        /// The repository's templates and fields are read (signing in) when the page shows.
+        /// </summary>
+        protected override void LoadCurrentPage()
+        {
+            base.LoadCurrentPage();
+            Model.LoadRepository();
+        }
     }
 }

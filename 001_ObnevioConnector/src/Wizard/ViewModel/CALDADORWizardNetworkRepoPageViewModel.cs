@@ -12,33 +12,6 @@ namespace Obnevio.Connector.Wizard.ViewModel
         {
         }
 
-        /// <summary>
-        /// The server as typed, "name" or "name:port". Setting it raises no change, so the text
-        /// being typed is not rewritten.
-        /// </summary>
-        public string Server
-        {
-            get
-            {
-                LfServerName server = Model.ServerName;
-                if (server == null || string.IsNullOrEmpty(server.Name))
-                    return string.Empty;
-                return server.Port > 0 ? server.Name + ":" + server.Port : server.Name;
-            }
-            set
-            {
-                LfServerName server = new LfServerName();
-                server.GetServerAndPort(value);
-                Model.ServerName = server;
-            }
-        }
-
-        public override bool CanMoveForward => !string.IsNullOrWhiteSpace(Model.ServerName?.Name) && !string.IsNullOrWhiteSpace(Model.Repository);
-
-        protected override void LoadCurrentPage()
-        {
-            base.LoadCurrentPage();
-            OnPropertyChanged(nameof(Server));
-        }
+        public override bool CanMoveForward => !string.IsNullOrWhiteSpace(Model.Server) && !string.IsNullOrWhiteSpace(Model.Repository);
     }
 }

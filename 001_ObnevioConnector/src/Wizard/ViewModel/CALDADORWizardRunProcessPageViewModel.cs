@@ -1,7 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.ComponentModel;
-using System.Windows.Input;
+using System.Linq;
+using Obnevio.Connector.Service;
+using Obnevio.Connector.Utils;
 using Obnevio.Connector.Wizard.Model;
-using Obnevio.Connector.Wpf;
 
 namespace Obnevio.Connector.Wizard.ViewModel
 {
@@ -14,10 +17,14 @@ namespace Obnevio.Connector.Wizard.ViewModel
         public CALDADORWizardRunProcessPageViewModel(RunProcessModel model, IParentWindowProvider parentWindowProvider)
             : base(model, "RunProcess")
         {
-            LoadWorkflowsCommand = new WizardCommand(() => Model.Workflow.LoadWorkflows(), () => !string.IsNullOrWhiteSpace(Model.Workflow.Url));
         }
 
-        public ICommand LoadWorkflowsCommand { get; private set; }
+        /// <summary>
+        /// The choices of the workflow's starting entry, with their texts.
+        /// </summary>
+        public IEnumerable<KeyValuePair<StartingEntrySource, string>> StartingEntryOrigins { get; } = Enum.GetValues(typeof(StartingEntrySource)).Cast<StartingEntrySource>()
+            .Select(s => new KeyValuePair<StartingEntrySource, string>(s, DescriptionUtil.GetDescription(typeof(StartingEntrySource), s.ToString())))
+            .ToList();
 
         /// <summary>
         /// Both processes may be chosen only when the action offers both.
@@ -28,7 +35,7 @@ namespace Obnevio.Connector.Wizard.ViewModel
 
         public override bool CanMoveForward => Model.ProcessOption == CALDADORFollowedAction.StartBusinessProcess
             ? string.IsNullOrEmpty(((IDataErrorInfo)Model.BusinessProcess)[nameof(BusinessProcessModel.SelectedWorkflow)])
-            : Model.Workflow.SelectedWorkflow != null;
+            : Model.Workflow.IsValid;
 
         protected override void LoadCurrentPage()
         {

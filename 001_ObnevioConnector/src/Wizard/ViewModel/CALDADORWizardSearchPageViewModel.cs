@@ -17,6 +17,6 @@ namespace Obnevio.Connector.Wizard.ViewModel
         {
         }
 
-        public override bool CanMoveForward => !string.IsNullOrWhiteSpace(Model.Query);
+        public override bool CanMoveForward => Model.IsValid;
     }
 }

@@ -7,9 +7,9 @@ namespace Obnevio.Connector.Wizard.ViewModel
     /// <summary>
     /// The field values new documents get.
     /// </summary>
-    internal class LFCWizardMetadataPageViewModel : WizardPageViewModel<IMetadata>
+    internal class LFCWizardMetadataPageViewModel : WizardPageViewModel<ScanningModel>
     {
-        public LFCWizardMetadataPageViewModel(IMetadata model)
+        public LFCWizardMetadataPageViewModel(ScanningModel model)
             : base(model, "Metadata")
         {
             AddFieldCommand = new WizardCommand(() => Model.AddFieldMapping(), () => Model.CanAddRemoveFieldMapping);
@@ -21,5 +21,14 @@ namespace Obnevio.Connector.Wizard.ViewModel
         public ICommand RemoveFieldCommand { get; private set; }
 
         public override bool CanMoveForward => Model.IsMetadataValid;
+
+        /// <summary>
+        /// The repository's templates and fields are read (signing in) when the page shows.
+        /// </summary>
+        protected override void LoadCurrentPage()
+        {
+            base.LoadCurrentPage();
+            Model.LoadRepository();
+        }
     }
 }

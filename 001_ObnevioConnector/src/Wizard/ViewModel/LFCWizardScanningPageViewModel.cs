@@ -12,6 +12,15 @@ namespace Obnevio.Connector.Wizard.ViewModel
         {
         }
 
-        public override bool CanMoveForward => Model.IsValid;
+        public override bool CanMoveForward => Model.IsMetadataValid;
+
+        /// <summary>
+        /// The repository's templates and volumes are read (signing in) when the page shows.
+        /// </summary>
+        protected override void LoadCurrentPage()
+        {
+            base.LoadCurrentPage();
+            Model.LoadRepository();
+        }
     }
 }
