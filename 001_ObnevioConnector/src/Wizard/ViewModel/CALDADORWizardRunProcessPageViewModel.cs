@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Windows.Input;
 using Obnevio.Connector.Service;
 using Obnevio.Connector.Utils;
 using Obnevio.Connector.Wizard.Model;
+using Obnevio.Connector.Wpf;
 
 namespace Obnevio.Connector.Wizard.ViewModel
 {
@@ -17,7 +19,10 @@ namespace Obnevio.Connector.Wizard.ViewModel
         public CALDADORWizardRunProcessPageViewModel(RunProcessModel model, IParentWindowProvider parentWindowProvider)
             : base(model, "RunProcess")
         {
+            LoadWorkflowsCommand = new WizardCommand(() => Model.Workflow.LoadWorkflows(), () => !string.IsNullOrWhiteSpace(Model.Workflow.Url));
         }
+
+        public ICommand LoadWorkflowsCommand { get; private set; }
 
         /// <summary>
         /// The choices of the workflow's starting entry, with their texts.

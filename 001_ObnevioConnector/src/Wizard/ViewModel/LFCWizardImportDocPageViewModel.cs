@@ -18,7 +18,7 @@ namespace Obnevio.Connector.Wizard.ViewModel
 
         public ICommand BrowseCommand { get; private set; }
 
-        public override bool CanMoveForward => Model.IsValid;
+        public override bool CanMoveForward => Model.IsValid && Model.Document.IsValid;
 
         /// <summary>
         /// The document takes its saved values, and the repository's volumes are read (signing

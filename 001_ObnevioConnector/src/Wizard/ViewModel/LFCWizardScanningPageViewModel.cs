@@ -12,7 +12,7 @@ namespace Obnevio.Connector.Wizard.ViewModel
         {
         }
 
-        public override bool CanMoveForward => Model.IsMetadataValid;
+        public override bool CanMoveForward => Model.IsValid;
 
         /// <summary>
         /// The repository's templates and volumes are read (signing in) when the page shows.
