@@ -13,5 +13,14 @@ namespace Obnevio.Connector.Wizard.ViewModel
         }
 
         public override bool CanMoveForward => Model.IsValid;
+
+        /// <summary>
+        /// The repository's templates and volumes are read (signing in) when the page shows.
+        /// </summary>
+        protected override void LoadCurrentPage()
+        {
+            base.LoadCurrentPage();
+            Model.LoadRepository();
+        }
     }
 }
