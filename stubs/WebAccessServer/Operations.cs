@@ -62,7 +62,12 @@ namespace Obnevio.WebAccessServer
         public LoginInfo Login(string repositoryName, string userName, string password, string connectorVersion)
         {
             var session = new Session { ApplicationName = "Web Access" };
-            session.LogIn(userName, password, new RepositoryRegistration("localhost", repositoryName, 0, 0));
+            var registration = new RepositoryRegistration("localhost", repositoryName, 0, 0);
+            // No user name: Windows sign-in, as the account the server runs as.
+            if (string.IsNullOrEmpty(userName))
+                session.LogIn(registration);
+            else
+                session.LogIn(userName, password, registration);
             Logout();
             sessions[Token = Guid.NewGuid().ToString("N")] = new SignedIn { Session = session };
             StoreAttribute rights = RepositoryStore.Load().User(session.UserName).Attributes.Find(a => a.Key == "[WebAccess]FeatureRights");

@@ -367,11 +367,5 @@ namespace Obnevio.Connector.Properties {
                 return ResourceManager.GetString("STR_TOOLTIP_CONTINUEFLOW", resourceCulture);
             }
         }
-        
-        internal static string STR_WA_SIGNIN {
-            get {
-                return ResourceManager.GetString("STR_WA_SIGNIN", resourceCulture);
-            }
-        }
     }
 }

@@ -4,20 +4,24 @@ using System.Linq;
 using System.Net;
 using System.Security;
 using System.Windows.Forms;
+using System.Windows.Interop;
 using Obnevio.Connector.Dialogs;
+using Obnevio.Connector.Dialogs.ViewModel;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Properties;
 using Obnevio.Connector.Service.Tasks;
 using Obnevio.Connector.Utils;
+using Obnevio.LoginWinFormsUserControl;
 using Obnevio.RepositoryAccess;
+using Obnevio.SecurityTokenService;
 
 namespace Obnevio.Connector.Service
 {
     /// <summary>
     /// Base of the works that talk to the repository: the connection attributes of the step, the
     /// sign-in, the search and the start of the step's business process. Windows authentication
-    /// signs in by itself; other sign-ins use the user name and password given at the prompt,
-    /// which are kept for the same server and repository while the program runs.
+    /// signs in by itself; a cloud or directory-server sign-in is kept in AuthenticationUtil, a
+    /// user name and password for the same server and repository here, while the program runs.
     /// </summary>
     internal abstract class BusinessProcessWork : IWork
     {
@@ -43,6 +47,10 @@ namespace Obnevio.Connector.Service
                     IsCloud = Convert.ToBoolean(attribute.Value);
                 else if (attribute.Name == BuiltInConstant.LFDSAuth)
                     LFDSAuth = Convert.ToBoolean(attribute.Value);
+                else if (attribute.Name == BuiltInConstant.LFDSAddress)
+                    LFDSAddress = attribute.Value;
+                else if (attribute.Name == BuiltInConstant.LFDSRealm)
+                    LFDSRealm = attribute.Value;
                 else if (attribute.Name == BuiltInConstant.BusinessProcessName)
                     BusinessProcessName = attribute.Value;
             }
@@ -64,7 +72,15 @@ namespace Obnevio.Connector.Service
         public bool LFDSAuth { get; private set; }
 
         /// <summary>
-        /// Set by the sign-in: not part of the step.
+        /// The directory server's token service; empty: the one the repository server names.
+        /// </summary>
+        public string LFDSAddress { get; private set; }
+
+        public string LFDSRealm { get; private set; }
+
+        /// <summary>
+        /// Set by a sign-in with user name and password, or to the cloud account: not part of the
+        /// step.
         /// </summary>
         public string UserName { get; private set; }
 
@@ -84,32 +100,36 @@ namespace Obnevio.Connector.Service
         }
 
         /// <summary>
-        /// Signs in by itself when it can; otherwise, with prompt, asks for the user name and
-        /// password until the sign-in succeeds (true) or the user cancels (false). Windows
-        /// sign-in is never prompted for: its refusal is thrown.
+        /// Signs in by itself when it can; otherwise, with prompt, asks with the sign-in dialog of
+        /// the step's kind of sign-in until it succeeds (true) or the user cancels (false). The
+        /// SAML token is that of a cloud or directory-server sign-in, the host that of the cloud
+        /// repository. Windows sign-in is never prompted for: its refusal is thrown.
         /// </summary>
         public bool TryGetSession(FlowContext context, bool prompt, out Session session, out string samlToken, out string cloudServerHost)
         {
-            samlToken = null;
-            cloudServerHost = null;
             try
             {
-                session = GetAutoLoginSession(context);
+                session = AutoLogIn(out samlToken, out cloudServerHost);
                 return true;
             }
             catch (ObnevioRepositoryException e) when (e.ErrorCode == 9010 && prompt)
             {
                 log.Info("sign-in needs credentials");
             }
+            samlToken = null;
+            cloudServerHost = null;
             bool failed = false;
-            while (AskForCredentials(context, failed))
+            while (!context.IsForceTerminated)
             {
                 try
                 {
-                    session = LogIn(UserName, Password);
-                    lock (_signIns)
-                        _signIns[SignInKey] = new NetworkCredential(UserName, Password);
-                    return true;
+                    if (IsCloud)
+                        session = PromptCloud(context, out samlToken, out cloudServerHost);
+                    else if (LFDSAuth)
+                        session = PromptLFDS(context, out samlToken);
+                    else
+                        session = PromptPassword(context, failed);
+                    return session != null;
                 }
                 catch (AccessDeniedException e)
                 {
@@ -122,27 +142,60 @@ namespace Obnevio.Connector.Service
         }
 
         /// <summary>
-        /// Signs in without asking: with the Windows account, or with the credentials given
-        /// earlier for this server and repository. Throws ObnevioRepositoryException 9010 when
-        /// credentials are needed.
+        /// Signs in without asking: with the Windows account, or with the sign-in given earlier
+        /// for this cloud, directory server or server and repository. Throws
+        /// ObnevioRepositoryException 9010 when credentials are needed.
         /// </summary>
         public Session GetAutoLoginSession(FlowContext context)
         {
+            return AutoLogIn(out _, out _);
+        }
+
+        private Session AutoLogIn(out string samlToken, out string cloudServerHost)
+        {
+            samlToken = null;
+            cloudServerHost = null;
+            if (IsCloud)
+            {
+                Session cloud = NewSession();
+                if (!AuthenticationUtil.TryGetCachedCloudSession(cloud, out AuthenticationUtil.CloudLoginData cached))
+                    throw new ObnevioRepositoryException(9010);
+                samlToken = cached.SamlToken;
+                cloudServerHost = cached.Host;
+                UserName = cloud.UserName;
+                return cloud;
+            }
             if (string.IsNullOrEmpty(LFServer))
                 throw new CALDADORServiceException(CALDADORServiceErrorCode.LFServerNotConfigured);
             if (string.IsNullOrEmpty(Repository))
                 throw new CALDADORServiceException(CALDADORServiceErrorCode.LFRepositoryNotConfigured);
             if (WindowsAuth)
             {
-                UserName = Environment.UserName;
                 try
                 {
-                    return LogIn(null, null);
+                    return LogIn(session => session.LogIn(Registration()));
                 }
                 catch (AccessDeniedException e)
                 {
                     throw new CALDADORServiceException(CALDADORServiceErrorCode.WindowsAuthFailed, e);
                 }
+            }
+            if (LFDSAuth)
+            {
+                foreach (LFCLFDSLoginData data in AuthenticationUtil.GetLFDSCredentials(LFDSTokenService()))
+                {
+                    try
+                    {
+                        Session session = LogIn(s => s.LogIn(Registration(), new Ticket(data.SamlToken)));
+                        samlToken = data.SamlToken;
+                        return session;
+                    }
+                    catch (AccessDeniedException e)
+                    {
+                        log.Error("kept directory-server token refused", e);
+                    }
+                }
+                throw new ObnevioRepositoryException(9010);
             }
             NetworkCredential saved;
             lock (_signIns)
@@ -151,25 +204,30 @@ namespace Obnevio.Connector.Service
                 throw new ObnevioRepositoryException(9010);
             UserName = saved.UserName;
             Password = saved.SecurePassword;
-            return LogIn(UserName, Password);
+            return LogIn(session => session.LogIn(UserName, StringUtils.GetStringFromSecureString(Password), Registration()));
         }
 
-        /// <summary>
-        /// Windows sign-in when userName is null.
-        /// </summary>
-        private Session LogIn(string userName, SecureString password)
+        private RepositoryRegistration Registration()
         {
             int port = Port != 0 ? Port : IsSSL ? 443 : 80;
             RepositoryRegistration registration = new RepositoryRegistration(LFServer, Repository, port, port);
             registration.UseTls = IsSSL;
+            return registration;
+        }
+
+        private static Session NewSession()
+        {
             Session session = new Session();
             session.ApplicationName = BuiltInConstant.ApplicationName;
+            return session;
+        }
+
+        private Session LogIn(Action<Session> logIn)
+        {
+            Session session = NewSession();
             try
             {
-                if (userName == null)
-                    session.LogIn(registration);
-                else
-                    session.LogIn(userName, StringUtils.GetStringFromSecureString(password), registration);
+                logIn(session);
                 return session;
             }
             catch (ObnevioRepositoryException e) when (e.ErrorCode == 9003)
@@ -178,21 +236,126 @@ namespace Obnevio.Connector.Service
             }
         }
 
-        private bool AskForCredentials(FlowContext context, bool failed)
+        /// <summary>
+        /// The token service of the directory server: the step's, else the one the repository
+        /// server names (then its realm too).
+        /// </summary>
+        private string LFDSTokenService()
         {
-            if (WindowsAuth || context.IsForceTerminated)
-                return false;
-            return context.InvokeOnUIThread(() =>
+            if (!string.IsNullOrEmpty(LFDSAddress))
+                return LFDSAddress;
+            Server server = new Server(LFServer);
+            server.IsConnectionSecure = IsSSL;
+            if (!server.IsComplete)
+                server.Refresh();
+            if (string.IsNullOrEmpty(LFDSRealm))
+                LFDSRealm = server.LfdsRealm;
+            int colon = server.LfdsAddress.IndexOf(':');
+            return "https://" + (colon > 0 ? server.LfdsAddress.Substring(0, colon) : server.LfdsAddress) + "/LFDSSTS";
+        }
+
+        /// <summary>
+        /// The repository's sign-in dialog for the user name and password; null when cancelled.
+        /// </summary>
+        private Session PromptPassword(FlowContext context, bool failed)
+        {
+            LFCLoginDialogWithServerRepoViewModel model = context.InvokeOnUIThread(() => AskPassword(context, failed));
+            if (model == null)
+                return null;
+            UserName = model.User;
+            Password = model.Password;
+            Session session = LogIn(s => s.LogIn(UserName, StringUtils.GetStringFromSecureString(Password), Registration()));
+            lock (_signIns)
+                _signIns[SignInKey] = new NetworkCredential(UserName, Password);
+            return session;
+        }
+
+        /// <summary>
+        /// After a refused sign-in the user is told so first.
+        /// </summary>
+        private LFCLoginDialogWithServerRepoViewModel AskPassword(FlowContext context, bool failed)
+        {
+            if (failed)
+                MessageBoxUtil.ShowInformation(context.ContextWindow, LocalResources.LFCDialogRes.Error_Login_Retry);
+            LFCLoginDialogWithServerRepoViewModel model = new LFCLoginDialogWithServerRepoViewModel
             {
-                using (LFCLoginPromptDialog dialog = new LFCLoginPromptDialog(Repository, UserName, failed))
-                {
-                    if (dialog.ShowDialog(new Win32Window(context.ContextWindow)) != DialogResult.OK)
-                        return false;
-                    UserName = dialog.UserName;
-                    Password = dialog.Password;
-                    return true;
-                }
-            });
+                RepositoryType = LFCRepositoryType.OnPremise,
+                LFServer = LFServer,
+                Repository = Repository,
+                UseSSL = IsSSL,
+                AuthenticationType = LFCAuthType.Obnevio,
+                User = UserName
+            };
+            LFCLoginDialogWithServerRepo dialog = new LFCLoginDialogWithServerRepo(model);
+            new WindowInteropHelper(dialog).Owner = context.ContextWindow;
+            return dialog.ShowDialog() == true ? dialog.Model : null;
+        }
+
+        /// <summary>
+        /// The directory server's sign-in dialog; the token it gives is kept. null when cancelled
+        /// or when the directory server does not answer.
+        /// </summary>
+        private Session PromptLFDS(FlowContext context, out string samlToken)
+        {
+            samlToken = null;
+            string sts = LFDSTokenService();
+            LFCLFDSLoginData data = context.InvokeOnUIThread(() => AskLFDS(context, sts));
+            if (data == null)
+                return null;
+            try
+            {
+                Session session = LogIn(s => s.LogIn(Registration(), new Ticket(data.SamlToken)));
+                AuthenticationUtil.CacheLFDSCredentials(data.LFDSEndpoint, Repository, data.SamlToken);
+                samlToken = data.SamlToken;
+                return session;
+            }
+            catch (AccessDeniedException)
+            {
+                AuthenticationUtil.ClearLFDSContext();
+                throw;
+            }
+        }
+
+        private LFCLFDSLoginData AskLFDS(FlowContext context, string sts)
+        {
+            if (!AuthenticationUtil.CheckLFDSVersion(sts, context.ContextWindow))
+                return null;
+            LFCLFDSLoginData data = new LFCLFDSLoginData();
+            LFCLoginDialogWithLFDS dialog = new LFCLoginDialogWithLFDS(data, sts, LFDSRealm);
+            new WindowInteropHelper(dialog).Owner = context.ContextWindow;
+            return dialog.ShowDialog() == true ? data : null;
+        }
+
+        /// <summary>
+        /// The cloud sign-in dialog; the session it gives is kept. null when cancelled.
+        /// </summary>
+        private Session PromptCloud(FlowContext context, out string samlToken, out string cloudServerHost)
+        {
+            samlToken = null;
+            cloudServerHost = null;
+            AcsLoginData data = context.InvokeOnUIThread(() => AskCloud(context));
+            if (data == null)
+                return null;
+            ServiceEndpoint endpoint = data.ServiceEndpoints.LfsEndpoints.FirstOrDefault();
+            Session session = NewSession();
+            session.LogIn(endpoint.Uri.Host, new CloudTicket(data.SessionKey, data.ServiceEndpoints.AcsEndpoint));
+            AuthenticationUtil.CacheCloudCredentials(data.SamlToken, endpoint.Uri.Host);
+            samlToken = data.SamlToken;
+            cloudServerHost = endpoint.Uri.Host;
+            UserName = session.UserName;
+            return session;
+        }
+
+        private static AcsLoginData AskCloud(FlowContext context)
+        {
+            using (LFCACSWinformLoginDialog dialog = new LFCACSWinformLoginDialog(AuthenticationUtil.UseACSCachedLogin, AuthenticationUtil.ACSHostCached))
+            {
+                if (dialog.ShowDialog(new Win32Window(context.ContextWindow)) != DialogResult.OK)
+                    return null;
+                AuthenticationUtil.UseACSCachedLogin = true;
+                AuthenticationUtil.ACSHostCached = dialog.AcsLoginData.ServiceEndpoints.AcsEndpoint.Host;
+                return dialog.AcsLoginData;
+            }
         }
 
         /// <summary>

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Windows.Forms;
+using System.Windows.Interop;
 using Obnevio.Connector.Dialogs;
+using Obnevio.Connector.Dialogs.ViewModel;
+using Obnevio.Connector.LocalResources;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Properties;
 using Obnevio.Connector.Utils;
@@ -13,15 +15,14 @@ namespace Obnevio.Connector.Service
 {
     /// <summary>
     /// Base of the works that reach the repository through the web-access server: its address,
-    /// repository and time-out from the step, the sign-in (prompted user name and password, kept
-    /// for the same server and repository while the program runs) and the start of the step's
-    /// business process.
+    /// repository and time-out from the step, the sign-in (Windows, or a prompted user name and
+    /// password kept for the same server and repository while the program runs, shared with the
+    /// background web-access searches) and the start of the step's business process.
     /// </summary>
     internal abstract class BusinessProcessWorkWithWA : IWork
     {
         private static readonly LogWrapper log = LogWrapper.GetLogger("Svc.BusinessProcessWorkWithWA");
         private static readonly Dictionary<string, NetworkCredential> _signIns = new Dictionary<string, NetworkCredential>(StringComparer.OrdinalIgnoreCase);
-        private const string ServicePath = "/app_services/ConnectorIntegrationService.asmx";
 
         protected BusinessProcessWorkWithWA(LFCStepDef stepDef)
         {
@@ -61,56 +62,98 @@ namespace Obnevio.Connector.Service
         /// </summary>
         public bool TryGetSession(FlowContext context, out WebAccessClientLib session)
         {
-            if (string.IsNullOrEmpty(WAUrl))
-                throw new CALDADORServiceException(CALDADORServiceErrorCode.WAUrlNotConfigured);
-            string key = WAUrl + "\\" + Repository;
-            NetworkCredential credential;
-            lock (_signIns)
-                _signIns.TryGetValue(key, out credential);
-            bool failed = false;
-            while (true)
+            return TrySignIn(context, WAUrl, Repository, WindowsAuth, RequestTimeout > 0 ? RequestTimeout : 2 * 60 * 1000, out session);
+        }
+
+        /// <summary>
+        /// The one web-access sign-in of the works and the background searches: with the Windows
+        /// account or the credentials kept for the server and repository, else (20079) asked for
+        /// with the web-access sign-in dialog.
+        /// </summary>
+        internal static bool TrySignIn(FlowContext context, string waUrl, string repository, bool windowsAuth, int timeout, out WebAccessClientLib session)
+        {
+            try
             {
-                if (credential == null && !WindowsAuth && (credential = AskForCredentials(context, failed)) == null)
-                {
-                    session = null;
-                    return false;
-                }
-                session = new WebAccessClientLib(ServiceUrl, Repository, RequestTimeout > 0 ? RequestTimeout : 2 * 60 * 1000);
+                session = AutoSignIn(waUrl, repository, windowsAuth, timeout);
+                return true;
+            }
+            catch (CALDADORServiceException e) when (e.ErrorCode == CALDADORServiceErrorCode.WebAccessBadCredential)
+            {
+                log.Info("web-access sign-in needs credentials");
+            }
+            catch (Exception e) when (!windowsAuth && e.Message.Contains("9010"))
+            {
+                log.Error("kept web-access credentials refused", e);
+            }
+            bool failed = false;
+            while (!context.IsForceTerminated)
+            {
+                NetworkCredential credential = context.InvokeOnUIThread(() => AskForCredentials(context, repository, failed));
+                if (credential == null)
+                    break;
+                lock (_signIns)
+                    _signIns[SignInKey(waUrl, repository)] = credential;
                 try
                 {
-                    session.Login(WindowsAuth ? null : credential.UserName, WindowsAuth ? null : credential.Password);
-                    if (!WindowsAuth)
-                        lock (_signIns)
-                            _signIns[key] = credential;
+                    session = AutoSignIn(waUrl, repository, false, timeout);
                     return true;
                 }
                 catch (Exception e) when (e.Message.Contains("9010"))
                 {
                     log.Error("sign-in refused", e);
-                    session.Dispose();
-                    if (WindowsAuth)
-                        throw new CALDADORServiceException(CALDADORServiceErrorCode.WebAccessLoginDenied, e);
-                    credential = null;
                     failed = true;
                 }
             }
+            lock (_signIns)
+                _signIns.Remove(SignInKey(waUrl, repository));
+            session = null;
+            return false;
         }
 
-        private string ServiceUrl => WAUrl.EndsWith(".asmx", StringComparison.OrdinalIgnoreCase) ? WAUrl : WAUrl.TrimEnd('/') + ServicePath;
-
-        private NetworkCredential AskForCredentials(FlowContext context, bool failed)
+        /// <summary>
+        /// Signs in without asking: 20079 when the credentials are not known yet.
+        /// </summary>
+        internal static WebAccessClientLib AutoSignIn(string waUrl, string repository, bool windowsAuth, int timeout)
         {
-            if (context.IsForceTerminated)
-                return null;
-            return context.InvokeOnUIThread(() =>
+            if (string.IsNullOrEmpty(waUrl))
+                throw new CALDADORServiceException(CALDADORServiceErrorCode.WAUrlNotConfigured);
+            NetworkCredential credential = null;
+            if (!windowsAuth)
             {
-                using (LFCLoginPromptDialog dialog = new LFCLoginPromptDialog(Repository, null, failed))
-                {
-                    if (dialog.ShowDialog(new Win32Window(context.ContextWindow)) != DialogResult.OK)
-                        return null;
-                    return new NetworkCredential(dialog.UserName, dialog.Password);
-                }
-            });
+                lock (_signIns)
+                    _signIns.TryGetValue(SignInKey(waUrl, repository), out credential);
+                if (credential == null)
+                    throw new CALDADORServiceException(CALDADORServiceErrorCode.WebAccessBadCredential);
+            }
+            WebAccessClientLib session = new WebAccessClientLib(WAUrlUtil.GetServiceUrl(waUrl), repository, timeout);
+            try
+            {
+                session.Login(windowsAuth ? null : credential.UserName, windowsAuth ? null : credential.Password);
+                return session;
+            }
+            catch (Exception e)
+            {
+                session.Dispose();
+                if (windowsAuth && e.Message.Contains("9010"))
+                    throw new CALDADORServiceException(CALDADORServiceErrorCode.WebAccessLoginDenied, e);
+                throw;
+            }
+        }
+
+        private static string SignInKey(string waUrl, string repository) => WAUrlUtil.GetServiceUrl(waUrl) + "\\" + repository;
+
+        /// <summary>
+        /// After a refused sign-in the user is told so first.
+        /// </summary>
+        private static NetworkCredential AskForCredentials(FlowContext context, string repository, bool failed)
+        {
+            if (failed)
+                MessageBoxUtil.ShowInformation(context.ContextWindow, LFCDialogRes.Error_Login_Retry);
+            CALDADORLoginDialogWPF dialog = new CALDADORLoginDialogWPF(new CALDADORLoginDialogWPFViewModel(repository));
+            new WindowInteropHelper(dialog).Owner = context.ContextWindow;
+            if (dialog.ShowDialog() != true)
+                return null;
+            return new NetworkCredential(dialog.Model.User, dialog.Model.Password);
         }
 
         /// <summary>

@@ -3,7 +3,7 @@ using System;
 namespace Obnevio.Connector.Utils
 {
     /// <summary>
-    /// Pages of the web-access client. The address given may be the client's own
+    /// Pages and service of the web-access client. The address given may be the client's own
     /// (http://server/webaccess) or that of its connector service
     /// (http://server/webaccess/app_services/ConnectorIntegrationService.asmx); both give the
     /// same pages.
@@ -26,6 +26,14 @@ namespace Obnevio.Connector.Utils
         public static string GetSearchMultipleResults(string waUrl, string repository, string query)
         {
             return string.Format("{0}/search.aspx?repo={1}&q={2}", GetClientUrl(waUrl), Uri.EscapeDataString(repository ?? ""), Uri.EscapeDataString(query ?? ""));
+        }
+
+        /// <summary>
+        /// The connector service that the program signs in to and calls.
+        /// </summary>
+        public static string GetServiceUrl(string waUrl)
+        {
+            return GetClientUrl(waUrl) + ServicesFolder + "ConnectorIntegrationService.asmx";
         }
 
         private static string GetClientUrl(string waUrl)

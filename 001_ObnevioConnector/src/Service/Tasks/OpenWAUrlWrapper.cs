@@ -1,27 +1,15 @@
-using Obnevio.Connector.Native;
-using Obnevio.Connector.Properties;
-using Obnevio.Connector.Utils;
 using Obnevio.WebAccess.ClientLib.WebAccess;
-using System;
-using System.Runtime.InteropServices;
-using System.Text;
 
 namespace Obnevio.Connector.Service.Tasks
 {
     /// <summary>
     /// An "open web access" step run in the background: its query, portal and repository, and the
-    /// sign-in to the portal's connector service. Windows authentication signs in without asking;
-    /// otherwise the user is asked for a name and password.
+    /// sign-in to the portal's connector service, shared with the web-access works. Windows
+    /// authentication signs in without asking; otherwise the user is asked for a name and password.
     /// </summary>
     internal class OpenWAUrlWrapper
     {
-        private static readonly LogWrapper log = LogWrapper.GetLogger("Svc.OpenWAUrlWrapper");
-
         private const int DefaultTimeout = 300000;
-        private const string ServicePath = "app_services/ConnectorIntegrationService.asmx";
-        private const int CREDUI_FLAGS_DO_NOT_PERSIST = 0x2;
-        private const int CREDUI_FLAGS_ALWAYS_SHOW_UI = 0x80;
-        private const int CREDUI_FLAGS_GENERIC_CREDENTIALS = 0x40000;
 
         private readonly OpenWAUrl _openWAUrl;
 
@@ -42,66 +30,21 @@ namespace Obnevio.Connector.Service.Tasks
         public string Repository => _openWAUrl.Repository;
 
         /// <summary>
-        /// Throws CALDADORServiceException 20079 when the step does not sign in with the Windows
-        /// account, so the caller asks for credentials.
+        /// Throws CALDADORServiceException 20079 when the credentials are not known yet, so the
+        /// caller asks for them.
         /// </summary>
         public WebAccessClientLib GetAutoLoginSession(FlowContext context)
         {
-            if (!_openWAUrl.WindowsAuth)
-                throw new CALDADORServiceException(CALDADORServiceErrorCode.WebAccessBadCredential);
-            return SignIn(null, null);
+            return BusinessProcessWorkWithWA.AutoSignIn(WAUrl, Repository, _openWAUrl.WindowsAuth, Timeout);
         }
 
         /// <summary>
         /// Asks for a user name and password over the flow's window and signs in with them; false
-        /// when the user cancels or the sign-in fails.
+        /// when the user cancels.
         /// </summary>
         public bool TryGetSession(FlowContext context, out WebAccessClientLib session)
         {
-            session = null;
-            var user = new StringBuilder(256);
-            var password = new StringBuilder(256);
-            var info = new Methods.CREDUI_INFO
-            {
-                hwndParent = new IntPtr(context.SourceWindow),
-                pszCaptionText = string.Format(Resources.STR_WA_SIGNIN, Repository),
-                pszMessageText = WAUrl
-            };
-            info.cbSize = Marshal.SizeOf(info);
-            bool save = false;
-            int result = Methods.CredUIPromptForCredentials(ref info, WAUrl, IntPtr.Zero, 0, user, user.Capacity, password, password.Capacity, ref save,
-                CREDUI_FLAGS_GENERIC_CREDENTIALS | CREDUI_FLAGS_ALWAYS_SHOW_UI | CREDUI_FLAGS_DO_NOT_PERSIST);
-            if (result != 0)
-                return false;
-            try
-            {
-                session = SignIn(user.ToString(), password.ToString());
-                return true;
-            }
-            catch (Exception ex)
-            {
-                log.Error("fail to sign in to web access", ex);
-                return false;
-            }
-            finally
-            {
-                password.Clear();
-            }
-        }
-
-        private WebAccessClientLib SignIn(string userName, string password)
-        {
-            var session = new WebAccessClientLib(new Uri(new Uri(WAUrl.TrimEnd('/') + "/"), ServicePath).ToString(), Repository, Timeout);
-            try
-            {
-                session.Login(userName, password);
-                return session;
-            }
-            catch
-            {
-                session.Dispose();
-                throw;
-            }
+            return BusinessProcessWorkWithWA.TrySignIn(context, WAUrl, Repository, _openWAUrl.WindowsAuth, Timeout, out session);
         }
     }
 }
