@@ -24,6 +24,32 @@ namespace Obnevio.Connector.Dialogs.ViewModel
         /// </summary>
         public bool EditApplicationInProfile { get; set; }
 
+        /// <summary>
+        /// The URL criterion; an edited one is saved as entered (a pattern).
+        /// </summary>
+        public string Url
+        {
+            get { return Model.URL; }
+            set
+            {
+                Model.URL = value;
+                Model.AppCriteriaType = CriteriaType.Specific;
+            }
+        }
+
+        /// <summary>
+        /// The title criterion; an edited one is saved as entered (a pattern).
+        /// </summary>
+        public string WindowTitle
+        {
+            get { return Model.WindowTitle; }
+            set
+            {
+                Model.WindowTitle = value;
+                Model.AppCriteriaType = CriteriaType.Specific;
+            }
+        }
+
         public ICollection<CALDADORRegPattern> RegPatterns
         {
             get { return CALDADORRegPattern.GetRegPatternHelpers(); }
@@ -43,6 +69,8 @@ namespace Obnevio.Connector.Dialogs.ViewModel
         public void UpdateLayout()
         {
             OnPropertyChanged(nameof(Model));
+            OnPropertyChanged(nameof(Url));
+            OnPropertyChanged(nameof(WindowTitle));
             OnPropertyChanged(nameof(CanAnalyze));
         }
 

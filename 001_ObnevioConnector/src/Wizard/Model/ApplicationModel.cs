@@ -196,13 +196,15 @@ namespace Obnevio.Connector.Wizard.Model
         }
 
         /// <summary>
-        /// The window picked with the window finder. A browser is analysed through its page by
-        /// default, another window through UI Automation.
+        /// The window picked with the window finder: its title and URL are taken whole (saved as
+        /// patterns that match them literally) until edited. A browser is analysed through its
+        /// page by default, another window through UI Automation.
         /// </summary>
         public void SetApplication(AutomationElement windowElement, string processName, string windowTitle, string windowClass, string url, bool isBrowser, bool isDesktop)
         {
             _windowElement = windowElement;
             SetValues(processName, windowTitle, windowClass, url, isBrowser, isDesktop);
+            AppCriteriaType = CriteriaType.Whole;
             if (isBrowser && _windowAnalyseMode == LFCWindowAnalyseMode.UIA)
                 WindowAnalyseMode = LFCWindowAnalyseMode.JS;
             else if (!isBrowser && _windowAnalyseMode == LFCWindowAnalyseMode.JS)
