@@ -17,23 +17,20 @@ namespace Obnevio.Connector.Wizard.Model
     /// </summary>
     internal class FieldAssigningModel : LFCNotifyPropertyChangedBase, IInitializeFromStep
     {
-        private readonly ITokenProvider _tokenProvider;
         private readonly IRepositoryProvider _repository;
+        private readonly bool _templateRequired;
         private AssignTemplateMode _assignTemplateValueMode;
         private string _templateName;
         private bool _removeOriginalFields;
 
         public FieldAssigningModel(ITokenProvider tokenProvider, IRepositoryProvider repository, bool templateRequired)
         {
-            _tokenProvider = tokenProvider;
             _repository = repository;
-            TemplateRequired = templateRequired;
+            _templateRequired = templateRequired;
             _assignTemplateValueMode = AssignTemplateMode.Keep;
             SelectedIndividualFields = new ObservableCollection<LFFieldValueMappingModel>();
             SelectedTemplateFields = new ObservableCollection<LFFieldValueMappingModel>();
         }
-
-        public bool TemplateRequired { get; }
 
         public AssignTemplateMode AssignTemplateValueMode
         {
@@ -88,22 +85,12 @@ namespace Obnevio.Connector.Wizard.Model
         /// </summary>
         public bool IsTemplateValid
         {
-            get { return (_assignTemplateValueMode != AssignTemplateMode.AssignNewTemplate && !TemplateRequired) || !string.IsNullOrEmpty(_templateName); }
+            get { return (_assignTemplateValueMode != AssignTemplateMode.AssignNewTemplate && !_templateRequired) || !string.IsNullOrEmpty(_templateName); }
         }
 
         public ICollection<LFTemplateModel> AllTemplates
         {
             get { return _repository.GetAllTemplate(); }
-        }
-
-        public ICollection<LFFieldModel> AllFields
-        {
-            get { return _repository.GetAllFields(); }
-        }
-
-        public ICollection<LFCTokenItem> Tokens
-        {
-            get { return _tokenProvider.GetTokens(); }
         }
 
         public IParentWindowProvider ParentWndProvider { get; set; }
@@ -119,7 +106,6 @@ namespace Obnevio.Connector.Wizard.Model
             if (_repository.IsRepositoryChanged() || !_repository.GerneralOptionsLoaded)
                 _repository.LoadGerneralOptions();
             OnPropertyChanged(nameof(AllTemplates));
-            OnPropertyChanged(nameof(AllFields));
             UpdateTemplateFields();
         }
 

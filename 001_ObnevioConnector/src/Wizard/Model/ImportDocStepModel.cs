@@ -42,12 +42,9 @@ namespace Obnevio.Connector.Wizard.Model
             ImportsSourceFiles = importsSourceFiles;
             _documentModel = new ScanningModel(repository, tokenProvider, ScanFlags.ScanToLF) { DocumentName = fileName };
             _runProcessModel = new RunProcessModel(tokenProvider, (IBusinessProcessProvider)repository, appOptions, false);
-            Tokens = tokenProvider;
         }
 
         protected IRepositoryProvider Repository { get; }
-
-        public ITokenProvider Tokens { get; }
 
         /// <summary>
         /// False when the step imports a screenshot rather than files.
@@ -132,7 +129,7 @@ namespace Obnevio.Connector.Wizard.Model
             if (steps.Length == 0 || BuiltInConstant.Convert(steps[0].Type) != StepType)
                 return false;
             ((IInitializeFromStep)Repository).AssociatedSteps = steps;
-            _documentModel.AssociatedSteps = steps;
+            _documentModel.InitializeFromStep(steps);
             _customizedAttributes = new List<LFCAttributeDef>();
             foreach (LFCAttributeDef attr in steps[0].Attributes)
             {

@@ -15,7 +15,6 @@ namespace Obnevio.Connector.Wizard.Model
     internal class ScanningModel : LFCNotifyPropertyChangedBase, IMetadata, IInitializeFromStep
     {
         private readonly IRepositoryProvider _repository;
-        private readonly ITokenProvider _tokenProvider;
         private string _documentName;
         private string _folderPath;
         private string _templateName;
@@ -26,7 +25,6 @@ namespace Obnevio.Connector.Wizard.Model
         public ScanningModel(IRepositoryProvider repository, ITokenProvider tokenProvider, ScanFlags flags)
         {
             _repository = repository;
-            _tokenProvider = tokenProvider;
             Flags = flags;
             FieldMappings = new ObservableCollection<FieldMappingModel>();
         }
@@ -97,11 +95,11 @@ namespace Obnevio.Connector.Wizard.Model
         }
 
         /// <summary>
-        /// The scanned document needs a name.
+        /// A new document needs a name; pages scanned into the open document need none.
         /// </summary>
         public bool IsValid
         {
-            get { return !string.IsNullOrWhiteSpace(_documentName); }
+            get { return Flags == ScanFlags.ScanToOpenDoc || !string.IsNullOrWhiteSpace(_documentName); }
         }
 
         /// <summary>
@@ -117,19 +115,9 @@ namespace Obnevio.Connector.Wizard.Model
             get { return _repository.GetAllTemplate(); }
         }
 
-        public ICollection<LFFieldModel> AllFields
-        {
-            get { return _repository.GetAllFields(); }
-        }
-
         public ICollection<LFVolumeModel> AllVolumes
         {
             get { return _repository.GetAllVolumes(); }
-        }
-
-        public ICollection<LFCTokenItem> Tokens
-        {
-            get { return _tokenProvider.GetTokens(); }
         }
 
         public LFCStepDef[] AssociatedSteps { get; set; }
@@ -143,7 +131,6 @@ namespace Obnevio.Connector.Wizard.Model
             if (_repository.IsRepositoryChanged() || !_repository.GerneralOptionsLoaded)
                 _repository.LoadGerneralOptions();
             OnPropertyChanged(nameof(AllTemplates));
-            OnPropertyChanged(nameof(AllFields));
             OnPropertyChanged(nameof(AllVolumes));
             OnPropertyChanged(nameof(CanAddRemoveFieldMapping));
         }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Token;
 using Obnevio.Connector.Wpf;
@@ -10,15 +9,15 @@ namespace Obnevio.Connector.Wizard.Model
     /// </summary>
     internal class SearchModel : LFCNotifyPropertyChangedBase, IInitializeFromStep
     {
-        private readonly IRepositoryProvider _repository;
-        private readonly ITokenProvider _tokenProvider;
+        private readonly bool _queryRequired;
         private string _query;
 
+        /// <summary>
+        /// A search whose results a process starts on needs a query (queryRequired).
+        /// </summary>
         public SearchModel(IRepositoryProvider repository, ITokenProvider tokenProvider, bool queryRequired = true)
         {
-            _repository = repository;
-            _tokenProvider = tokenProvider;
-            QueryRequired = queryRequired;
+            _queryRequired = queryRequired;
         }
 
         public string Query
@@ -34,30 +33,11 @@ namespace Obnevio.Connector.Wizard.Model
             }
         }
 
-        /// <summary>
-        /// Whether a step needs a query (a search whose results a process starts on does).
-        /// </summary>
-        public bool QueryRequired { get; }
-
         public bool IsValid
         {
-            get { return !QueryRequired || !string.IsNullOrWhiteSpace(_query); }
+            get { return !_queryRequired || !string.IsNullOrWhiteSpace(_query); }
         }
 
-        public bool UseNewSearchSyntax
-        {
-            get { return _repository.UseNewSearchSyntax; }
-        }
-
-        public IRepositoryProvider Repository
-        {
-            get { return _repository; }
-        }
-
-        public ICollection<LFCTokenItem> Tokens
-        {
-            get { return _tokenProvider.GetTokens(); }
-        }
 
         public LFCStepDef[] AssociatedSteps { get; set; }
 

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Obnevio.Connector.Token;
 using Obnevio.Connector.Wpf;
@@ -35,8 +34,6 @@ namespace Obnevio.Connector.Wizard.Model
         }
 
         public ObservableCollection<WfParameterValueModel> ParaValueList { get; set; } = new ObservableCollection<WfParameterValueModel>();
-
-        public ICollection<LFCTokenItem> Tokens => TokenProvider?.GetTokens();
     }
 
     /// <summary>
@@ -59,7 +56,5 @@ namespace Obnevio.Connector.Wizard.Model
                 OnPropertyChanged(nameof(Value));
             }
         }
-
-        public ICollection<LFCTokenItem> Tokens => TokenProvider?.GetTokens();
     }
 }

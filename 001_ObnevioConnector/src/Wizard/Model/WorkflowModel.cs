@@ -17,14 +17,12 @@ namespace Obnevio.Connector.Wizard.Model
     /// </summary>
     internal class WorkflowModel : LFCNotifyPropertyChangedBase, IInitializeFromStep, IDisposable
     {
-        private readonly ITokenProvider _tokenProvider;
         private string _url;
         private WfWorkflowInformation _selectedWorkflow;
         private StartingEntrySource _startingEntryOrigin;
 
         public WorkflowModel(ITokenProvider tokenProvider, bool showStartingEntryOrigin)
         {
-            _tokenProvider = tokenProvider;
             ShowStartingEntryOrigin = showStartingEntryOrigin;
             ParameterMappings = new ObservableCollection<WfParameterMappingModel>();
             AllWorkflows = new ObservableCollection<WfWorkflowInformation>();
@@ -110,11 +108,6 @@ namespace Obnevio.Connector.Wizard.Model
         public bool IsValid
         {
             get { return !string.IsNullOrWhiteSpace(_url) && !string.IsNullOrWhiteSpace(_selectedWorkflow?.Name); }
-        }
-
-        public ICollection<LFCTokenItem> Tokens
-        {
-            get { return _tokenProvider.GetTokens(); }
         }
 
         public LFCStepDef[] AssociatedSteps { get; set; }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Obnevio.Connector.Service;
 using Obnevio.Connector.Token;
 using Obnevio.Connector.WindowFinder;
@@ -10,19 +9,12 @@ namespace Obnevio.Connector.Wizard.Model
     /// </summary>
     internal class WriteMappingModel : WriteCommitCtrlModel
     {
-        private readonly ITokenProvider _tokenProvider;
         private readonly IControlBuilderHost _host;
 
         public WriteMappingModel(LFCWindowFinderContext windowFinderContext, IWindowAnalyst analyst, ITokenProvider tokenProvider, IControlBuilderHost host)
             : base(windowFinderContext, analyst)
         {
-            _tokenProvider = tokenProvider;
             _host = host;
-        }
-
-        public ICollection<LFCTokenItem> Tokens
-        {
-            get { return _tokenProvider.GetTokens(); }
         }
 
         /// <summary>
