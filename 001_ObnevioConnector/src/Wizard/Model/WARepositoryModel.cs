@@ -18,7 +18,6 @@ namespace Obnevio.Connector.Wizard.Model
     internal class WARepositoryModel : LFCNotifyPropertyChangedBase, IRepositoryProvider, IBusinessProcessProvider, IInitializeFromStep
     {
         private const string ClientFolder = "/webaccess";
-        private const string ServicePath = "/app_services/ConnectorIntegrationService.asmx";
 
         private readonly WARepositoryFlags _flags;
         private readonly string _url;
@@ -101,7 +100,7 @@ namespace Obnevio.Connector.Wizard.Model
 
         public string GetWAConnectorIntegrationService()
         {
-            return ClientUrl + ServicePath;
+            return WAUrlUtil.GetServiceUrl(ClientUrl);
         }
 
         /// <summary>
@@ -118,8 +117,7 @@ namespace Obnevio.Connector.Wizard.Model
         /// </summary>
         public string GetWASearchUrl()
         {
-            string url = string.Format("{0}/search.aspx?repo={1}", ClientUrl, Uri.EscapeDataString(Repository ?? ""));
-            return url.Replace("{", "{{").Replace("}", "}}") + "&q={0}";
+            return WAUrlUtil.GetSearchMultipleResults(ClientUrl, Repository, "").Replace("{", "{{").Replace("}", "}}") + "{0}";
         }
 
         /// <summary>
