@@ -1,0 +1,26 @@
+using Obnevio.Connector.Wizard.Model;
+
+namespace Obnevio.Connector.Wizard.ViewModel
+{
+    /// <summary>
+    /// Where new documents go: name, folder, template, volume, and the scanning mode.
+    /// </summary>
+    internal class LFCWizardScanningPageViewModel : WizardPageViewModel<ScanningModel>
+    {
+        public LFCWizardScanningPageViewModel(ScanningModel model)
+            : base(model, "Scanning")
+        {
+        }
+
+        public override bool CanMoveForward => Model.IsValid;
+
+        /// <summary>
+        /// The repository's templates and volumes are read (signing in) when the page shows.
+        /// </summary>
+        protected override void LoadCurrentPage()
+        {
+            base.LoadCurrentPage();
+            Model.LoadRepository();
+        }
+    }
+}
