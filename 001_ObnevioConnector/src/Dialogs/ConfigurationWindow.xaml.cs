@@ -2,6 +2,7 @@ using Obnevio.Connector.LocalResources;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Service;
 using Obnevio.Connector.Utils;
+using Obnevio.Connector.Wizard;
 using System;
 using System.IO;
 using System.Linq;
@@ -89,20 +90,13 @@ namespace Obnevio.Connector.Dialogs
         }
 
         /// <summary>
-        /// Writes a profile that the wizard made or changed to its file and reloads the profiles.
-        /// </summary>
-        internal void SaveProfile(CALDADORProfile profile, string path)
-        {
-            ChangeProfiles(() => CALDADORSerializer.Serialize(profile, path));
-        }
-
-        /// <summary>
-        /// The place where the wizard (issue "Wizard") is opened, on a new profile when profile is
-        /// null, else on the chosen personal profile; what the user finishes there is written with
-        /// SaveProfile. The wizard's window is joined here once it exists.
+        /// Opens the wizard on a new profile when profile is null, else on the chosen personal
+        /// profile; the wizard writes what the user finishes to the profile's file (a profile it
+        /// can't map is refused by its constructor and shown).
         /// </summary>
         private void OpenWizard(CALDADORProfile profile)
         {
+            ChangeProfiles(() => new WizardSystemWindow(profile, profile?.ApplicationDefs[0].Path) { Owner = this }.ShowDialog());
         }
 
         private void ProfileList_SelectionChanged(object sender, SelectionChangedEventArgs e)
