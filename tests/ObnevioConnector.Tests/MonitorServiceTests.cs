@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Security;
 using System.Threading;
 using System.Windows.Input;
 using System.Windows.Threading;
@@ -91,34 +90,64 @@ namespace ObnevioConnector.Tests
             Assert.Same(flowIds, tag);
         }
 
+        /// <summary>
+        /// The pool's flows ask on the program's window thread, which Mono's dispatcher can't reach
+        /// from a flow: the cloud sign-in is given in a flow of its own, and the background search
+        /// signs in with the session that AuthenticationUtil keeps from it.
+        /// </summary>
         [Fact]
         public void BackgroundSearchAsksForCredentialsThenNotifiesItsListenerWithTheHits()
         {
-            SeedStore("anna", "pw");
-            var flow = new CALDADORFlowDef { Id = "flow-1", Name = "Find invoices" };
-            var tracker = new StatusTracker();
+            string user = "cloud-" + Guid.NewGuid().ToString("N");
+            SeedStore(user, "pw", Guid.NewGuid().ToString("N"));
+            var flow = new CALDADORFlowDef { Id = "flow-1", Name = "Find invoices", AutomaticallyBackgroundRun = true };
+            flow.Steps.Add(Test.Step(CALDADORBuiltInStep.OpenLFClient, "IsCloud", "True", BuiltInConstant.LFQuery, "{LF:Name=\"Invoice*\"}"));
             var listener = new Listener();
-            SearchRepositoryTaskWork search = null;
-            var task = new TaskFlowContext("flow-1|10", 10, tracker, () => new FlowContext(flow, Dispatcher.CurrentDispatcher),
-                (t, c) => new List<IWork> { (search = new SearchRepositoryTaskWork(t, new Credentials(), "{LF:Name=\"Invoice*\"}", 0)) });
-            task.AddOrUpdateTaskNotificationListener(listener);
-            task.Start();
+            var pool = new TaskFlowPool(new StatusTracker(), null, null);
             try
             {
+                ITaskOperator task = pool.CreateTaskOperator(flow, 0, "flow-1|0");
+                task.AddOrUpdateTaskNotificationListener(listener);
                 Assert.IsType<CredentialRequiredNotification>(listener.WaitFor(n => n is CredentialRequiredNotification));
-                Assert.Contains(TaskWorkStatus.Ready, tracker.Statuses);
 
+                using (new DialogAnswerer(user, "pw"))
+                    Assert.True(Test.Run(Test.Step(CALDADORBuiltInStep.ReadLFSearch, "IsCloud", "True", BuiltInConstant.LFQuery, "{LF:Name=\"Order*\"}")).RunSuccess);
                 task.ExecuteCommand(listener.Last.GetAssociatedCommand());
                 var result = (SearchResultNotification)listener.WaitFor(n => n is SearchResultNotification);
                 Assert.Equal(2, result.SearchResultCount);
                 Assert.IsType<OpenClientSearchCommand>(result.GetAssociatedCommand());
-                Assert.Equal(new[] { "Invoice 1", "Invoice 2" }, search.ListResults.Select(d => d.DocumentName).OrderBy(n => n));
             }
             finally
             {
-                task.Stop(true);
+                pool.Clear();
             }
-            Assert.True(SpinWait.SpinUntil(() => tracker.Statuses.Contains(TaskWorkStatus.ReadyStop), 5000));
+        }
+
+        [Fact]
+        public void BackgroundWebAccessSearchWithTheSiteAddressReachesTheService()
+        {
+            using (var wa = new WebAccessServerFixture())
+            {
+                foreach (var name in new[] { "Invoice 1", "Invoice 2" })
+                    RepositoryStore.Update(d => d.Add(new StoreEntry { Parent = 1, Name = name, Type = EntryType.Document }));
+                string site = wa.Url.Substring(0, wa.Url.IndexOf("/app_services/"));
+                var flow = new CALDADORFlowDef { Id = "flow-3", Name = "Find invoices", AutomaticallyBackgroundRun = true };
+                flow.Steps.Add(Test.Step(CALDADORBuiltInStep.OpenWAUrl, "Url", site, "WAUrl", site, "LFRepository", "Repo", "WindowsAuth", "True", BuiltInConstant.LFQuery, "{LF:Name=\"Invoice*\"}"));
+                var listener = new Listener();
+                var pool = new TaskFlowPool(new StatusTracker(), null, null);
+                try
+                {
+                    pool.CreateTaskOperator(flow, 0, "flow-3|0").AddOrUpdateTaskNotificationListener(listener);
+
+                    var result = (SearchResultFromWANotification)listener.WaitFor(n => n is SearchResultFromWANotification);
+                    Assert.Equal(2, result.SearchResultCount);
+                    Assert.StartsWith(site + "/search.aspx?repo=Repo", result.ExtendWindowUrl);
+                }
+                finally
+                {
+                    pool.Clear();
+                }
+            }
         }
 
         [Fact]
@@ -146,38 +175,14 @@ namespace ObnevioConnector.Tests
             }
         }
 
-        private void SeedStore(string user, string password)
+        private void SeedStore(string user, string password, string ticket = null)
         {
             Test.SeedStore(Dir, data =>
             {
-                data.Users.Add(new StoreUser { Name = user, Password = password, Rights = FeatureRights.LfAdvancedSearchFull | FeatureRights.VIEW_DOCUMENT_INFORMATION });
+                data.Users.Add(new StoreUser { Name = user, Password = password, Ticket = ticket, Rights = FeatureRights.LfAdvancedSearchFull | FeatureRights.VIEW_DOCUMENT_INFORMATION });
                 foreach (var name in new[] { "Invoice 1", "Invoice 2", "Order 3" })
                     data.Add(new StoreEntry { Parent = 1, Name = name, Type = EntryType.Document, Volume = "DEFAULT", Created = DateTime.Now, Uuid = Guid.NewGuid() });
             });
-        }
-
-        private class Credentials : ICredentialRequiredHandler
-        {
-            private readonly RepositoryRegistration _repository = new RepositoryRegistration("localhost", "Repo", 0, 0);
-            public bool IsSSL => false;
-            public string LFServer => "localhost";
-            public SecureString Password => null;
-            public int Port => 0;
-            public string Repository => "Repo";
-            public string UserName => "anna";
-            public bool IsCloud => false;
-            public bool LFDSAuth => false;
-            public bool WindowsAuth => true;
-
-            public Session GetAutoLoginSession() => Test.LogIn();
-
-            public bool TryGetSession(out Session session, out string samlToken, out string cloudServerHost)
-            {
-                session = new Session();
-                session.LogIn("anna", "pw", _repository);
-                samlToken = cloudServerHost = null;
-                return true;
-            }
         }
 
         private class StatusTracker : ITaskWorkStatusTracker

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using Obnevio.ClientAutomation;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Service;
 using Obnevio.RepositoryAccess;
@@ -142,6 +145,35 @@ namespace ObnevioConnector.Tests
         }
 
         [Fact]
+        public void CloudSignInLaunchesTheClientWithTheTokenAndHostItKeeps()
+        {
+            string user = "cloud-" + Guid.NewGuid().ToString("N");
+            RepositoryStore.Update(d =>
+            {
+                d.Users.Add(new StoreUser { Name = user, Password = "pw", Ticket = Guid.NewGuid().ToString("N"), Rights = FeatureRights.PerformQuick });
+                return 0;
+            });
+            var answerer = new DialogAnswerer(user, "pw");
+            Environment.SetEnvironmentVariable("OBNEVIO_CLIENT_ENABLED", "true");
+            try
+            {
+                using (answerer)
+                {
+                    Assert.True(Test.Run(Test.Step(CALDADORBuiltInStep.OpenLFClient, "IsCloud", "True")).RunSuccess);
+                    Assert.True(Test.Run(Test.Step(CALDADORBuiltInStep.OpenLFClient, "IsCloud", "True")).RunSuccess);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("OBNEVIO_CLIENT_ENABLED", null);
+            }
+
+            Assert.Single(answerer.Texts);
+            using (var clients = new ClientManager())
+                Assert.Equal(2, clients.GetAllClientWindows(ClientWindowType.Main).Count(w => w.GetCurrentRepository().UserName == user));
+        }
+
+        [Fact]
         public void RefusedSignInEndsTheFlowWithTheProgramsError()
         {
             RepositoryStore.Update(d => d.Users.RemoveAll(u => true));
@@ -157,7 +189,7 @@ namespace ObnevioConnector.Tests
         }
     }
 
-    /// <summary>The web-access works through the web-access server stand-in; the sign-in prompt is answered.</summary>
+    /// <summary>The web-access works through the web-access server stand-in, signed in with the Windows account.</summary>
     public class WebAccessWorkTests : IClassFixture<WebAccessServerFixture>
     {
         private readonly WebAccessServerFixture _wa;
@@ -169,7 +201,7 @@ namespace ObnevioConnector.Tests
         }
 
         private CALDADORStepDef Step(CALDADORBuiltInStep type, params string[] attributes) =>
-            Test.Step(type, new[] { "WAUrl", _wa.Url, "LFRepository", "Repo" }.Concat(attributes).ToArray());
+            Test.Step(type, new[] { "WAUrl", _wa.Url, "LFRepository", "Repo", "WindowsAuth", "True" }.Concat(attributes).ToArray());
 
         [Fact]
         public void ImportToWAImportsTheFileWithItsFields()
@@ -180,7 +212,7 @@ namespace ObnevioConnector.Tests
                 .With("LFFieldMapping", "LFField", "Customer", "LFValue", "web %(FileName)");
 
             FlowContext context;
-            using (new DialogAnswerer("anna", "secret"))
+            using (new DialogAnswerer())
                 context = Test.Run(step);
 
             Assert.True(context.RunSuccess);
@@ -189,6 +221,21 @@ namespace ObnevioConnector.Tests
             Assert.Equal("web " + Path.GetFileNameWithoutExtension(file), entry.Values.Single(v => v.Name == "Customer").Values.Single());
             Assert.Equal("hello", entry.Pages.Single().Text);
             Assert.False(File.Exists(file));
+        }
+
+        /// <summary>The address is opened as the shell opens it; here a script stands for the browser.</summary>
+        [Fact]
+        public void OpenWAUrlOpensTheAddressWithTheQueryOfItsTokens()
+        {
+            string dir = Test.NewFolder();
+            File.WriteAllText(Path.Combine(dir, "open.sh"), "#!/bin/sh\ntouch \"$0.opened\"\n");
+            Process.Start("chmod", "+x " + Path.Combine(dir, "open.sh")).WaitForExit();
+            FlowContext context = Test.Context(Test.Step(CALDADORBuiltInStep.OpenWAUrl, "Url", dir + "/{0}", "LFQuery", "%(Page)"));
+            context.AddOrUpdateToken("%(Page)", Test.Token("%(Page)", "open.sh"));
+
+            Assert.True(Test.Run(context).RunSuccess);
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(dir, "open.sh.opened")), 5000));
+            Directory.Delete(dir, true);
         }
 
         [Fact]
@@ -200,7 +247,7 @@ namespace ObnevioConnector.Tests
                 .With("LFFieldMapping", "LFField", "Amount", "LFValue", "7");
 
             FlowContext context;
-            using (new DialogAnswerer("anna", "secret"))
+            using (new DialogAnswerer())
                 context = Test.Run(step);
 
             Assert.True(context.RunSuccess);

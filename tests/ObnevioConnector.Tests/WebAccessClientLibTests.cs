@@ -22,6 +22,7 @@ namespace ObnevioConnector.Tests
             Test.SeedStore(Dir, data =>
             {
                 data.Users.Add(new StoreUser { Name = "anna", Password = "secret", Attributes = { new StoreAttribute { Key = "[WebAccess]FeatureRights", Value = "Search Import AssignTemplate" } } });
+                data.Users.Add(new StoreUser { Name = Environment.UserName, Attributes = { new StoreAttribute { Key = "[WebAccess]FeatureRights", Value = "Search Import AssignTemplate" } } });
                 data.Fields.Add(new FieldInfo { Name = "Customer", Names = { new StoreName { Culture = "de-DE", Text = "Kunde" } } });
                 data.Fields.Add(new FieldInfo { Name = "Amount", FieldType = FieldType.Number });
                 data.Fields.Add(new FieldInfo { Name = "Tags", IsMultiValue = true });
