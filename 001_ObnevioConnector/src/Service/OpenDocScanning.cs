@@ -8,14 +8,22 @@ using Obnevio.RepositoryAccess;
 namespace Obnevio.Connector.Service
 {
     /// <summary>
-    /// Launches scanning into the document open in the source window of the desktop client.
+    /// Launches scanning into the document open in the source window of the desktop client,
+    /// signed in as the step says, in OpenLFScanning's order: cloud, then a user name, then the
+    /// directory server, else Windows.
     /// </summary>
     internal class OpenDocScanning : BusinessProcessSharedSessionWork, IWork
     {
         private static readonly LogWrapper log = LogWrapper.GetLogger("Svc.OpenDocScanning");
 
+        /// <summary>
+        /// The step's sign-in, done as OpenLFScanning does it.
+        /// </summary>
+        private readonly OpenLFScanning _signIn;
+
         public OpenDocScanning(LFCStepDef stepDef) : base(stepDef)
         {
+            _signIn = new OpenLFScanning(stepDef);
             foreach (LFCAttributeDef attribute in stepDef.Attributes)
             {
                 if (attribute.Name == BuiltInConstant.ScanMode)
@@ -55,6 +63,29 @@ namespace Obnevio.Connector.Service
             options.ServerName = document.ServerName;
             options.RepositoryName = document.RepoName;
             options.AuthenticationMode = AuthenticationMode.WindowsAuthentication;
+            if (!_signIn.WindowsAuth && (_signIn.IsCloud || !string.IsNullOrEmpty(_signIn.LFServer)))
+            {
+                if (!_signIn.TryGetSession(context, out Session signedIn, out string samlToken, out string cloudServerHost))
+                    return true;
+                signedIn.Dispose();
+                if (_signIn.IsCloud)
+                {
+                    options.AuthenticationMode = AuthenticationMode.LFCloudSAMLAuthentication;
+                    options.SAML = samlToken;
+                    options.ServerName = cloudServerHost;
+                    options.RepositoryName = cloudServerHost;
+                }
+                else if (!string.IsNullOrEmpty(_signIn.UserName))
+                {
+                    options.UserName = _signIn.UserName;
+                    options.Password = StringUtils.GetStringFromSecureString(_signIn.Password);
+                }
+                else if (_signIn.LFDSAuth)
+                {
+                    options.AuthenticationMode = AuthenticationMode.LFServerSAMLAuthentication;
+                    options.SAML = samlToken;
+                }
+            }
             options.IsDocument = true;
             options.EntryId = document.DocumentId;
             options.ScanMode = LFScanMode;
