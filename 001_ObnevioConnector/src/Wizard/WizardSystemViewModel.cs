@@ -156,6 +156,8 @@ namespace Obnevio.Connector.Wizard
                 }
             }
             _current = step;
+            // The page takes its saved values before its view first binds to them.
+            step.ViewModel.Status = WizardPageStatus.Current;
             if (!_views.TryGetValue(step.ViewModel, out FrameworkElement view))
             {
                 view = (FrameworkElement)Activator.CreateInstance(step.ViewType);
@@ -163,7 +165,6 @@ namespace Obnevio.Connector.Wizard
                 _views.Add(step.ViewModel, view);
             }
             CurrentView = view;
-            step.ViewModel.Status = WizardPageStatus.Current;
             OnPropertyChanged(nameof(Pages));
             OnPropertyChanged(nameof(CurrentPage));
             OnPropertyChanged(nameof(CurrentView));

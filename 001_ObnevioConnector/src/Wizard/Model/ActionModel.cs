@@ -102,7 +102,7 @@ namespace Obnevio.Connector.Wizard.Model
                 }
 
                 OnPropertyChanged(nameof(ActionType));
-                OnPropertyChanged("ShowIframeOption");
+                OnPropertyChanged(nameof(ShowInIframeOption));
                 OnPropertyChanged(nameof(ShowGetInfoFromOtherAppAndCommand));
                 OnPropertyChanged(nameof(ShowGetInfoFromCommand));
             }
@@ -297,6 +297,7 @@ namespace Obnevio.Connector.Wizard.Model
                 // From here on, every real change of source clears the hotkey. Assigning the
                 // current source returns early above and keeps it.
                 OnPropertyChanged(nameof(InformationSource));
+                OnPropertyChanged(nameof(ShowInIframeOption));
 
                 // reset hotkey
                 _hotkey.HasAltKey = false;

@@ -288,6 +288,7 @@ namespace Obnevio.Connector.Wizard.Model
             if (_windowFinderContext != null && _analyst != null)
             {
                 _commitControl = new WriteCommitCtrlModel(_windowFinderContext, _analyst);
+                OnPropertyChanged("CommitControl");
             }
             // Raised here because the context may have changed while CommitMethod stayed None. The
             // CommitMethod setter raises nothing when the value is unchanged.
