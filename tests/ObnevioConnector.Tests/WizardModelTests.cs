@@ -101,6 +101,20 @@ namespace ObnevioConnector.Tests
             Assert.True(pull.CheckLFCStepCompatibility(new[] { toCrm, write }));
             Assert.Equal(new[] { write }, pull.TargetApplication.AssociatedSteps);
             Assert.Equal(toCrm.Attributes.Select(a => a.Name + "=" + a.Value), pull.ToLFCStepDef()[0].Attributes.Select(a => a.Name + "=" + a.Value));
+
+            // A window read by OCR, as the read-control dialog leaves it analysed: its token is saved as a step that
+            // loads back into an OCR window.
+            var analyst = new WindowAnalyst();
+            analyst.Prepare(IntPtr.Zero, null, LFCWindowAnalyseMode.OCR);
+            var scan = new SourceApplicationModel { ProcessName = "viewer", WindowTitle = "Scan", IsDesktop = true };
+            typeof(ApplicationModel).GetField("_analyst", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(scan, analyst);
+            TokenBuilderModel amount = scan.AddTokenBuilder();
+            amount.TokenName = "Amount";
+            amount.RegionRect = "{t=2px : r=8px : b=30px : l=0px}";
+            read.SourceApplications.Add(scan);
+            var reloaded = new ReadControlStepModel(action);
+            Assert.True(reloaded.CheckLFCStepCompatibility(read.ToLFCStepDef()));
+            Assert.Equal(LFCWindowAnalyseMode.OCR, reloaded.SourceApplications.Last().WindowAnalyseMode);
         }
 
         [Fact]

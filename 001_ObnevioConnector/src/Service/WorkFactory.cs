@@ -58,7 +58,7 @@ namespace Obnevio.Connector.Service
                         return new IWork[0];
                     result = new IWork[] { new GrabControlAdaptor(workerDef, false) };
                     break;
-                case LFCBuiltInStep.OCRConfirm: // the wizard's OCR read
+                case LFCBuiltInStep.OCRConfirm: // the other name of an OCR read
                 case LFCBuiltInStep.OcrRegion:
                     if (workerDef.Elements == null)
                         return new IWork[0];

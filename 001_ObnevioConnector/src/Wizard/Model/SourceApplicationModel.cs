@@ -180,7 +180,7 @@ namespace Obnevio.Connector.Wizard.Model
         {
             if (_analyst == null) throw new InvalidOperationException();
             TokenBuilderModel builder = new TokenBuilderModel(_windowFinderContext);
-            builder.Step = _analyst.AnalyseMode == LFCWindowAnalyseMode.OCR ? LFCBuiltInStep.OCRConfirm : LFCBuiltInStep.ReadControl;
+            builder.Step = _analyst.AnalyseMode == LFCWindowAnalyseMode.OCR ? LFCBuiltInStep.OcrRegion : LFCBuiltInStep.ReadControl;
             builder.Type = DefaultTokenBuilderType;
             builder.ElementChanged += OnTokenBuilderModelChanged;
             return builder;
@@ -308,7 +308,7 @@ namespace Obnevio.Connector.Wizard.Model
 
         /// <summary>
         /// Consecutive builders with the same Step share one step def, and a change of Step starts
-        /// a new one. ReadControl, ReadControl, OCRConfirm, ReadControl gives three steps holding
+        /// a new one. ReadControl, ReadControl, OcrRegion, ReadControl gives three steps holding
         /// 2, 1 and 1 elements, so builder order matters. No builders gives an empty array.
         /// </summary>
         public LFCStepDef[] ToLFCStepDefInternal()
