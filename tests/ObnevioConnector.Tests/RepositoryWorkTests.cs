@@ -219,6 +219,26 @@ namespace ObnevioConnector.Tests
             Assert.Equal(Find("\\In\\c").Id, start.Entry);
             Assert.Equal(7, start.Process);
             Assert.Equal(new[] { "Eve", "c" }, start.Parameters.Where(p => p.Key == "Reviewers").Select(p => p.Value));
+
+            // An import into the document open in the client starts the step's business process on that document (the
+            // viewer's refresh after it needs Windows).
+            int order = Find("\\Order 17").Id;
+            Environment.SetEnvironmentVariable("OBNEVIO_CLIENT_ENABLED", "true");
+            try
+            {
+                using (var clients = new ClientManager())
+                {
+                    clients.LogIn(new LaunchOptions { ServerName = "localhost", RepositoryName = "Repo" }, out MainWindow window);
+                    window.OpenDocumentById(order, new OpenOptions());
+                }
+                using (new DialogAnswerer())
+                    Test.Run(Test.Step(CALDADORBuiltInStep.ImportCurrentDoc, "SourceFilePath", file, "BusinessProcessName", "Approve"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("OBNEVIO_CLIENT_ENABLED", null);
+            }
+            Assert.Equal(order, RepositoryStore.Load().ProcessStarts.Last().Entry);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using LFC.Workflow.ClientLib;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Properties;
 using Obnevio.Connector.Utils;
@@ -11,7 +12,8 @@ namespace Obnevio.Connector.Service
 {
     /// <summary>
     /// Imports the sources into the document open in the source window of the desktop client,
-    /// then applies the step's template and fields to it.
+    /// then applies the step's template and fields to it; a workflow after it starts on that
+    /// document, and so does the step's business process.
     /// </summary>
     internal class ImportToCurrentDoc : BusinessProcessSharedSessionWork, IWork
     {
@@ -54,6 +56,9 @@ namespace Obnevio.Connector.Service
                 assign.AssignTemplateValueMode = string.IsNullOrEmpty(mode) ? AssignTemplateMode.KeepOriginalTemplate : (AssignTemplateMode)Convert.ToInt32(mode);
                 assign.Run(entry, context, session, new TokenUtility(context), _stepDef);
             }
+            context.AddWorkflowStartingEntry(new WfInstanceEntryData { Id = document.DocumentId, Repository = document.RepoName, Server = document.ServerName });
+            if (!string.IsNullOrEmpty(_bpName))
+                StartBusinessProcess(context, new List<CurrentlyOpenDocument> { document });
             context.InvokeOnUIThread(() => RefreshWindow(document.WindowHandle));
             log.InfoFormat("{0} files imported into {1}", files.Count, document.DocumentId);
             return true;

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using LFC.Workflow.ClientLib;
 using Obnevio.ClientAutomation;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Properties;
@@ -10,7 +12,8 @@ namespace Obnevio.Connector.Service
     /// <summary>
     /// Launches scanning into the document open in the source window of the desktop client,
     /// signed in as the step says, in OpenLFScanning's order: cloud, then a user name, then the
-    /// directory server, else Windows.
+    /// directory server, else Windows. Once a scan waited for has ended, a workflow after it
+    /// starts on the document, and so does the step's business process.
     /// </summary>
     internal class OpenDocScanning : BusinessProcessSharedSessionWork, IWork
     {
@@ -95,7 +98,12 @@ namespace Obnevio.Connector.Service
                 manager.LaunchScanning(options);
             log.InfoFormat("scanning into {0} launched", document.DocumentId);
             if (WaitForScanExit)
+            {
+                context.AddWorkflowStartingEntry(new WfInstanceEntryData { Id = document.DocumentId, Repository = document.RepoName, Server = document.ServerName });
+                if (!string.IsNullOrEmpty(_bpName))
+                    StartBusinessProcess(context, new List<CurrentlyOpenDocument> { document });
                 context.InvokeOnUIThread(() => RefreshWindow(document.WindowHandle));
+            }
             return true;
         }
     }
