@@ -29,7 +29,7 @@ namespace Obnevio.Connector.Wizard.Model
             _waModel.UseNewSearchSyntax = true;
             _searchModel = new SearchModel(_waModel, tokenProvider, false);
             _appOptionProvider = appOptionProvider;
-            _runProcessModel = new RunProcessModel(tokenProvider, _waModel, appOptionProvider, false);
+            _runProcessModel = new RunProcessModel(tokenProvider, null, appOptionProvider, false);
         }
 
         protected override List<WizardStep> GetWizardStepsInternal()
