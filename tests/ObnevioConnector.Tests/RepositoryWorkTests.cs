@@ -221,8 +221,11 @@ namespace ObnevioConnector.Tests
             Assert.Equal(new[] { "Eve", "c" }, start.Parameters.Where(p => p.Key == "Reviewers").Select(p => p.Value));
 
             // An import into the document open in the client starts the step's business process on that document (the
-            // viewer's refresh after it needs Windows).
+            // viewer's refresh after it needs Windows). The client stand-in keeps its windows while the process runs:
+            // this test's viewer is the only one.
             int order = Find("\\Order 17").Id;
+            var running = (System.Collections.IList)typeof(ClientManager).GetField("Running", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            running.Clear();
             Environment.SetEnvironmentVariable("OBNEVIO_CLIENT_ENABLED", "true");
             try
             {
@@ -237,6 +240,7 @@ namespace ObnevioConnector.Tests
             finally
             {
                 Environment.SetEnvironmentVariable("OBNEVIO_CLIENT_ENABLED", null);
+                running.Clear();
             }
             Assert.Equal(order, RepositoryStore.Load().ProcessStarts.Last().Entry);
         }
