@@ -12,6 +12,10 @@ namespace Obnevio.Connector.Wizard.ViewModel
         {
         }
 
-        public override bool CanMoveForward => !string.IsNullOrWhiteSpace(Model.Server) && !string.IsNullOrWhiteSpace(Model.Repository);
+        /// <summary>
+        /// A cloud repository is reached through the cloud sign-in, without server or repository.
+        /// </summary>
+        public override bool CanMoveForward => Model.RepositoryType == LFCRepositoryType.Cloud
+            || !string.IsNullOrWhiteSpace(Model.Server) && !string.IsNullOrWhiteSpace(Model.Repository);
     }
 }
