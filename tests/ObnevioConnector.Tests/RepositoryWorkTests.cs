@@ -219,6 +219,30 @@ namespace ObnevioConnector.Tests
             Assert.Equal(Find("\\In\\c").Id, start.Entry);
             Assert.Equal(7, start.Process);
             Assert.Equal(new[] { "Eve", "c" }, start.Parameters.Where(p => p.Key == "Reviewers").Select(p => p.Value));
+
+            // An import into the document open in the client starts the step's business process on that document (the
+            // viewer's refresh after it needs Windows). The client stand-in keeps its windows while the process runs:
+            // this test's viewer is the only one.
+            int order = Find("\\Order 17").Id;
+            var running = (System.Collections.IList)typeof(ClientManager).GetField("Running", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            running.Clear();
+            Environment.SetEnvironmentVariable("OBNEVIO_CLIENT_ENABLED", "true");
+            try
+            {
+                using (var clients = new ClientManager())
+                {
+                    clients.LogIn(new LaunchOptions { ServerName = "localhost", RepositoryName = "Repo" }, out MainWindow window);
+                    window.OpenDocumentById(order, new OpenOptions());
+                }
+                using (new DialogAnswerer())
+                    Test.Run(Test.Step(CALDADORBuiltInStep.ImportCurrentDoc, "SourceFilePath", file, "BusinessProcessName", "Approve"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("OBNEVIO_CLIENT_ENABLED", null);
+                running.Clear();
+            }
+            Assert.Equal(order, RepositoryStore.Load().ProcessStarts.Last().Entry);
         }
 
         [Fact]
