@@ -64,10 +64,13 @@ namespace ObnevioConnector.Tests
 
                 File.WriteAllText(Path.Combine(Dir, "profile.xml"), "<Profile SchemaVersion=\"2.0\" />");
                 Assert.True(SpinWait.SpinUntil(() => changes > 0, 10000));
-                // Five more polls report it no second time.
+                // A poll may fall between the truncation and the write; once the write has ended, five more polls
+                // report the file no second time.
+                Thread.Sleep(200);
+                int reported = changes;
                 Thread.Sleep(500);
+                Assert.Equal(reported, changes);
             }
-            Assert.Equal(1, changes);
         }
 
         [Fact]
