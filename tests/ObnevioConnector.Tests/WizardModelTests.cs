@@ -174,6 +174,19 @@ namespace ObnevioConnector.Tests
             Assert.Equal(workflow.Attributes.Select(a => a.Name + "=" + a.Value), saved[1].Attributes.Select(a => a.Name + "=" + a.Value));
             Assert.Equal(workflow.Elements[0].Attributes.Select(a => a.Value), saved[1].Elements[0].Attributes.Select(a => a.Value));
 
+            // The page edits a multi-value parameter one value a line, and a new row of the grid adds a parameter.
+            WfParameterMappingModel tags = runProcess.Workflow.ParameterMappings[0];
+            Assert.Equal("a" + Environment.NewLine + "%(Tag)", tags.ParaValueText);
+            tags.ParaValueText = "a\r\n%(Tag)\r\nb";
+            runProcess.Workflow.ParameterMappings.Add(new WfParameterMappingModel { ParaName = "Due", ParaValueText = "%(Date)" });
+            saved = runProcess.ToCALDADORStepDef(new[] { open });
+            Assert.Equal(new[] { "Tags", "True", "a", "%(Tag)", "b", "Due", "False", "%(Date)" }, saved[1].Elements.SelectMany(e => e.Attributes).Select(a => a.Value));
+            var reloaded = new RunProcessModel(new ReadControlStepModel(action), null, action);
+            Assert.True(reloaded.CheckCALDADORStepCompatibilityInternal(saved));
+            Assert.True(InitializeFromStepHandler.Initialize(reloaded));
+            Assert.Equal(saved[1].Elements.SelectMany(e => e.Attributes).Select(a => a.Value),
+                reloaded.ToCALDADORStepDef(new[] { open })[1].Elements.SelectMany(e => e.Attributes).Select(a => a.Value));
+
             runProcess.Workflow.LoadWorkflows();
             Assert.Equal(new[] { "Approve" }, runProcess.Workflow.AllWorkflows.Select(w => w.Name));
             Assert.Same(runProcess.Workflow.AllWorkflows[0], runProcess.Workflow.SelectedWorkflow);

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using Obnevio.Connector.Token;
 using Obnevio.Connector.Wpf;
 
@@ -34,6 +36,25 @@ namespace Obnevio.Connector.Wizard.Model
         }
 
         public ObservableCollection<WfParameterValueModel> ParaValueList { get; set; } = new ObservableCollection<WfParameterValueModel>();
+
+        /// <summary>
+        /// The value as the page edits it: ParaValue, or the values of a multi-value parameter one a line.
+        /// </summary>
+        public string ParaValueText
+        {
+            get { return IsMultiValue ? string.Join(Environment.NewLine, ParaValueList.Select(v => v.Value)) : ParaValue; }
+            set
+            {
+                if (!IsMultiValue)
+                {
+                    ParaValue = value;
+                    return;
+                }
+                ParaValueList.Clear();
+                foreach (string line in string.IsNullOrEmpty(value) ? new string[0] : value.Split('\n'))
+                    ParaValueList.Add(new WfParameterValueModel { Value = line.TrimEnd('\r') });
+            }
+        }
     }
 
     /// <summary>
