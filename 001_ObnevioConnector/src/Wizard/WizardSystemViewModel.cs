@@ -89,11 +89,6 @@ namespace Obnevio.Connector.Wizard
 
         public FrameworkElement CurrentView { get; private set; }
 
-        /// <summary>
-        /// The file the profile was saved to, once Finished is raised.
-        /// </summary>
-        public string SavedProfilePath { get; private set; }
-
         public ICommand BackCommand { get; private set; }
 
         public ICommand NextCommand { get; private set; }
@@ -214,7 +209,6 @@ namespace Obnevio.Connector.Wizard
                 profile.ApplicationDefs.AddRange(_actionModel.ToCALDADORAppDefs());
                 string path = string.IsNullOrEmpty(_profilePath) ? _actionModel.GetProfilePath() : _profilePath;
                 CALDADORSerializer.Serialize(profile, path);
-                SavedProfilePath = path;
             }
             catch (Exception ex)
             {

@@ -7,8 +7,8 @@ namespace Obnevio.Connector.Wizard
 {
     /// <summary>
     /// The wizard window. New profile: <c>new WizardSystemWindow { Owner = w }.ShowDialog()</c>;
-    /// edit: pass the loaded profile and its file. ShowDialog gives true once the profile is saved
-    /// (SavedProfilePath). An unknown profile structure throws from the constructor.
+    /// edit: pass the loaded profile and its file. ShowDialog gives true once the profile is saved.
+    /// An unknown profile structure throws from the constructor.
     /// </summary>
     internal partial class WizardSystemWindow : Window
     {
@@ -31,7 +31,5 @@ namespace Obnevio.Connector.Wizard
             DataContext = _model;
             Closed += (s, e) => _model.Dispose();
         }
-
-        public string SavedProfilePath => _model.SavedProfilePath;
     }
 }
