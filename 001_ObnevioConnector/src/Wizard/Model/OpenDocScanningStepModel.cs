@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Interop;
+using Obnevio.Connector.Dialogs;
+using Obnevio.Connector.Dialogs.ViewModel;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Token;
 using Obnevio.Connector.Wizard.View;
@@ -79,10 +81,46 @@ namespace Obnevio.Connector.Wizard.Model
         }
 
         /// <summary>
-        /// The open document's repository is signed in to as the Windows user.
+        /// Asks for the server, repository and sign-in that the run-process page reads the business
+        /// processes from, pre-filled from the last answer. Cancelling returns false and changes nothing.
         /// </summary>
         public bool LoadCredential()
         {
+            LFCLoginDialogWithServerRepoViewModel vm = new LFCLoginDialogWithServerRepoViewModel();
+            vm.RepositoryType = _loginModel.RepositoryType;
+            vm.LFServer = _loginModel.Server;
+            vm.Repository = _loginModel.Repository;
+            vm.UseSSL = _loginModel.UseSSL;
+            if (_loginModel.AuthType == AuthenticationType.Windows)
+                vm.AuthenticationType = LFCAuthType.Windows;
+            else if (_loginModel.AuthType == AuthenticationType.LFDS)
+                vm.AuthenticationType = LFCAuthType.LFDS;
+            else
+                vm.AuthenticationType = LFCAuthType.Obnevio;
+            vm.User = _loginModel.UserName;
+            vm.LFDSAddress = _loginModel.LFDSAddress;
+            vm.LFDSRealm = _loginModel.LFDSRealm;
+
+            LFCLoginDialogWithServerRepo loginDlg = new LFCLoginDialogWithServerRepo(vm);
+            loginDlg.Owner = _steps[0].ViewModel.Context.Owner;
+            if (loginDlg.ShowDialog() != true)
+                return false;
+
+            vm = loginDlg.Model;
+            _loginModel.RepositoryType = vm.RepositoryType;
+            _loginModel.Server = vm.LFServer;
+            _loginModel.Repository = vm.Repository;
+            _loginModel.UseSSL = vm.UseSSL;
+            if (vm.AuthenticationType == LFCAuthType.Windows)
+                _loginModel.AuthType = AuthenticationType.Windows;
+            else if (vm.AuthenticationType == LFCAuthType.LFDS)
+                _loginModel.AuthType = AuthenticationType.LFDS;
+            else
+                _loginModel.AuthType = AuthenticationType.Prompt;
+            _loginModel.UserName = vm.User;
+            _loginModel.Password = vm.Password;
+            _loginModel.LFDSAddress = vm.LFDSAddress;
+            _loginModel.LFDSRealm = vm.LFDSRealm;
             return true;
         }
 

@@ -15,12 +15,19 @@ namespace Obnevio.Connector.Wizard.ViewModel
         public override bool CanMoveForward => Model.IsValid;
 
         /// <summary>
-        /// The repository's templates and volumes are read (signing in) when the page shows.
+        /// Pages scanned into the open document keep its name, folder and volume.
+        /// </summary>
+        public bool ShowsDocument => Model.Flags != ScanFlags.ScanToOpenDoc;
+
+        /// <summary>
+        /// The repository's templates and volumes are read (signing in) when the page shows and
+        /// asks for a volume.
         /// </summary>
         protected override void LoadCurrentPage()
         {
             base.LoadCurrentPage();
-            Model.LoadRepository();
+            if (ShowsDocument)
+                Model.LoadRepository();
         }
     }
 }
