@@ -46,6 +46,7 @@ namespace Obnevio.Connector.Wizard
         private readonly ActionModel _actionModel;
         private readonly WizardContext _context;
         private readonly string _profilePath;
+        private readonly CALDADORProfile _profile;
         private readonly Dictionary<LFCWizardPageViewModelBase, FrameworkElement> _views = new Dictionary<LFCWizardPageViewModelBase, FrameworkElement>();
         private List<WizardStep> _steps = new List<WizardStep>();
         private WizardStep _current;
@@ -62,6 +63,7 @@ namespace Obnevio.Connector.Wizard
             _actionModel = actionModel;
             _context = new WizardContext { Owner = owner };
             _profilePath = profilePath;
+            _profile = profile;
             IsEdit = profile != null;
             SetSteps(actionModel.InitializeWizardSteps(profile));
             actionModel.PropertyChanged += OnActionModelChanged;
@@ -210,7 +212,13 @@ namespace Obnevio.Connector.Wizard
         {
             try
             {
+                // An edited profile keeps its schema version and whether it is switched off.
                 CALDADORProfile profile = new CALDADORProfile();
+                if (_profile != null)
+                {
+                    profile.SchemaVersion = _profile.SchemaVersion;
+                    profile.DisabledText = _profile.DisabledText;
+                }
                 profile.ApplicationDefs.AddRange(_actionModel.ToCALDADORAppDefs());
                 string path = string.IsNullOrEmpty(_profilePath) ? _actionModel.GetProfilePath() : _profilePath;
                 CALDADORSerializer.Serialize(profile, path);
