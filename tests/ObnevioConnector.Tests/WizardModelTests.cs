@@ -199,6 +199,20 @@ namespace ObnevioConnector.Tests
         }
 
         [Fact]
+        public void OnlyAPullTakesItsValuesFromTheClient()
+        {
+            action.ActionCategory = LFCActionCategory.Pull;
+            Assert.True(action.ShowGetInfoFromLFClient);
+            action.InformationSource = InfoSource.LFClient;
+            Assert.Equal(LFCActionType.PullFromClient, action.ActionType);
+
+            // Another action maps no client source (it would be saved as a window to wait for): it reads another application.
+            action.ActionCategory = LFCActionCategory.Search;
+            Assert.False(action.ShowGetInfoFromLFClient);
+            Assert.Equal(InfoSource.OtherApp, action.InformationSource);
+        }
+
+        [Fact]
         public void PagesCannotMoveOnWhileARequiredValueIsMissing()
         {
             // Read-control page: every token needs a name and a control.

@@ -146,16 +146,17 @@ namespace Obnevio.Connector.Wizard.Model
                         _ => true
                     };
                     // This runs after ActionType is set, and that setter may already have forced
-                    // OtherApp for screenshot types. Only Pull keeps Command, and TakeScreenshot
-                    // always ends up with OtherApp.
-                    if ((value != CALDADORActionCategory.Pull && InformationSource == InfoSource.Command) || value == CALDADORActionCategory.TakeScreenshot)
+                    // OtherApp for screenshot types. Only Pull keeps Command or the client, and
+                    // TakeScreenshot always ends up with OtherApp.
+                    if ((value != CALDADORActionCategory.Pull && InformationSource != InfoSource.OtherApp) || value == CALDADORActionCategory.TakeScreenshot)
                     {
-                        //reset information source to other app if the current action doesn't support get from command.
+                        //reset information source to other app if the current action doesn't support get from command or the client.
                         InformationSource = InfoSource.OtherApp;
                     }
                 }
 
                 OnPropertyChanged(nameof(ActionCategory));
+                OnPropertyChanged(nameof(ShowGetInfoFromLFClient));
             }
         }
 
@@ -265,6 +266,11 @@ namespace Obnevio.Connector.Wizard.Model
         }
 
         public bool ShowGetInfoFromOtherAppAndCommand => _actionType != CALDADORActionType.TakeScreenshotImportDoc && _actionType != CALDADORActionType.TakeScreenshotImportToWA && _actionType != CALDADORActionType.TakeScreenshotImportCurrentOpenDoc;
+
+        /// <summary>
+        /// Only Pull maps the client as the source (PullFromClient).
+        /// </summary>
+        public bool ShowGetInfoFromLFClient => _actionCategory == CALDADORActionCategory.Pull;
 
         public bool ShowGetInfoFromCommand => _actionType != CALDADORActionType.TakeScreenshotImportDoc && _actionType != CALDADORActionType.TakeScreenshotImportToWA && _actionType != CALDADORActionType.TakeScreenshotImportCurrentOpenDoc;
 
