@@ -116,8 +116,11 @@ namespace Obnevio.Connector.Service
         /// ClearAllValues drops all existing values; the other two modes either replace existing
         /// values or keep them and add new ones.
         /// </summary>
+        [LFCDescription("AssignFieldMode_Replace")]
         ReplaceExistingValues,
+        [LFCDescription("AssignFieldMode_Append")]
         AppendToExistingValues,
+        [LFCDescription("AssignFieldMode_Clear")]
         ClearAllValues,
         // The wizard's names of the default (an absent mode attribute).
         AssignIfNotNull = ReplaceExistingValues,

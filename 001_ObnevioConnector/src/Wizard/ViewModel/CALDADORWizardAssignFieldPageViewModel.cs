@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Obnevio.Connector.Utils;
 using Obnevio.Connector.Wizard.Model;
 
 namespace Obnevio.Connector.Wizard.ViewModel
@@ -11,5 +15,12 @@ namespace Obnevio.Connector.Wizard.ViewModel
             : base(model, "AssignField")
         {
         }
+
+        /// <summary>
+        /// How a field's value meets the values it has, with their texts.
+        /// </summary>
+        public IEnumerable<KeyValuePair<AssignFieldMode, string>> AssignFieldModes { get; } = new[] { nameof(AssignFieldMode.ReplaceExistingValues), nameof(AssignFieldMode.AppendToExistingValues), nameof(AssignFieldMode.ClearAllValues) }
+            .Select(n => new KeyValuePair<AssignFieldMode, string>((AssignFieldMode)Enum.Parse(typeof(AssignFieldMode), n), DescriptionUtil.GetDescription(typeof(AssignFieldMode), n)))
+            .ToList();
     }
 }
