@@ -3,8 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.Serialization;
 using System.Windows.Input;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Service;
@@ -101,14 +99,12 @@ namespace ObnevioConnector.Tests
         [Fact]
         public void PendingFlowIsGoneAfterTerminateAndItsPromptWithdrawn()
         {
-            // The constructor starts window hooks and WPF parts that Mono lacks; the pending-flow
-            // members need only these fields, which the timer fills when a flow with a next flow ends.
-            var service = (MonitorService)FormatterServices.GetUninitializedObject(typeof(MonitorService));
-            var next = new CALDADORFlowDef { Id = "next-1", Name = "Next" };
             var handler = new Prompts();
-            Set(service, "_requireUserInputHandler", handler);
-            Set(service, "_allDefinedFlows", new ConcurrentDictionary<string, CALDADORFlowDef>(new[] { new KeyValuePair<string, CALDADORFlowDef>(next.Id, next) }));
-            Set(service, "_pendingFlows", new ConcurrentDictionary<string, PendingFlowContext>(new[] { new KeyValuePair<string, PendingFlowContext>(next.Id, new PendingFlowContext(Test.Context())) }));
+            MonitorService service = Test.Service(MonitorServiceOptions.FromCommandLine(new string[0]), handler);
+            var next = new CALDADORFlowDef { Id = "next-1", Name = "Next" };
+            // The profiles define the next flow; the timer queues it when a flow leading to it ends.
+            service.Field<ConcurrentDictionary<string, CALDADORFlowDef>>("_allDefinedFlows")[next.Id] = next;
+            service.Field<ConcurrentDictionary<string, PendingFlowContext>>("_pendingFlows")[next.Id] = new PendingFlowContext(Test.Context());
             Assert.Equal(1, service.GetPendingFlowCount());
             Assert.Same(next, Assert.Single(service.GetPendingFlows()));
 
@@ -119,24 +115,6 @@ namespace ObnevioConnector.Tests
             Assert.True(closed.Close);
             Assert.Same(next, closed.FlowDef);
             Assert.False(service.TerminatePendingFlow("next-1"));
-        }
-
-        private static void Set(MonitorService service, string field, object value) =>
-            typeof(MonitorService).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, value);
-
-        private class Prompts : IRequireUserInputHandler
-        {
-            public readonly List<RequireUserContinueFlowEventsArgs> Requests = new List<RequireUserContinueFlowEventsArgs>();
-
-            public Guid OnRequireUserInput(RequireUserContinueFlowEventsArgs args)
-            {
-                Requests.Add(args);
-                return Guid.NewGuid();
-            }
-
-            public Guid OnRequireUserInput(RequireUserGrabControlEventsArgs args) => throw new NotSupportedException();
-
-            public void RemoveRequireUserInput(Guid id) => throw new NotSupportedException();
         }
     }
 }

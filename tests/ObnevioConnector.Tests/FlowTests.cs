@@ -1,19 +1,18 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Principal;
 using System.Threading;
-using System.Windows.Threading;
 using Obnevio.Connector.LocalResources;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Service;
 using Obnevio.Connector.Service.Works;
-using Obnevio.RepositoryAccess;
 using Xunit;
 
 namespace ObnevioConnector.Tests
 {
-    /// <summary>The command line's options and runs, and flows run from a profile folder as MonitorService.CreateFlow starts them.</summary>
+    /// <summary>The command line's options and runs, flows that MonitorService.CreateFlow starts, and tokens handed between flows.</summary>
     public class FlowTests : TempFolderTests
     {
         private static readonly string User = WindowsIdentity.GetCurrent().Name;
@@ -40,55 +39,24 @@ namespace ObnevioConnector.Tests
 
         private string Profiles => Directory.CreateDirectory(Path.Combine(Dir, "profiles")).FullName;
 
-        /// <summary>Loads the profile folder and runs its flow; error boxes go to a dispatcher that never runs.</summary>
-        private FlowContext Run(params CALDADORStepDef[] steps)
-        {
-            SaveProfile(steps);
-            var options = MonitorServiceOptions.FromCommandLine(new[] { "/dir", Profiles });
-            options.LoadProfile();
-            options.SortProfiles();
-
-            CALDADORAppDef appDef = Assert.Single(Assert.Single(options.Profiles).ApplicationDefs);
-            Assert.Equal(CALDADORAppStatus.Valid, appDef.Valid);
-            Assert.Equal("Echo", appDef.Name);
-            Assert.Equal("sh", appDef.Flows[0].ProcessName);
-            Assert.Empty(options.CustomProfileDirectories);
-            return Test.Run(new FlowContext(appDef.Flows[0], Dispatcher.CurrentDispatcher));
-        }
-
-        /// <summary>
-        /// The command line's run over the profile folder, handing its flow to a service that runs it as
-        /// MonitorService.CreateFlow does (MonitorService itself needs WPF); the flow's context once it ended, or null.
-        /// </summary>
+        /// <summary>The command line's run over the profile folder, handed to the MonitorService; the flow's context once it ended, or null.</summary>
         private FlowContext RunFromCommandLine(string expectedError, params string[] args)
         {
             var options = MonitorServiceOptions.FromCommandLine(new[] { "/dir", Profiles }.Concat(args).ToArray());
             options.LoadProfile();
-            var service = new FlowService(options);
+            MonitorService service = Test.Service(options, null);
             Assert.Equal(expectedError, CmdLauncher.Run(options, service));
-            return service.Context;
+            return Started(service);
         }
 
-        private class FlowService : IFlowStatusProvider
+        /// <summary>The context of the flow that the service started without a window, once it ended; null when it started none.</summary>
+        private static FlowContext Started(MonitorService service)
         {
-            private readonly MonitorServiceOptions _options;
-            public FlowContext Context;
-
-            public FlowService(MonitorServiceOptions options) => _options = options;
-
-            public List<CALDADORProfile> Profiles => _options.Profiles;
-
-            public CALDADORProfile UpdateCmdProfiles(string filePath, CALDADORProfile existingProfile) => _options.AddOrUpdateCmdFlow(filePath, existingProfile);
-
-            public bool CreateFlow(CALDADORFlowDef flowDef, int hWnd, List<LFCTokenValue> tokens, List<string> importSourceFiles)
-            {
-                Assert.Equal(-1, hWnd);
-                Context = new FlowContext(flowDef, null) { ImportSourceFiles = importSourceFiles };
-                foreach (LFCTokenValue token in tokens)
-                    Context.AddOrUpdateToken(token.Name, token);
-                Test.Run(Context);
-                return true;
-            }
+            if (!service.Field<Dictionary<int, List<FlowContext>>>("_runningFlows").TryGetValue(-1, out List<FlowContext> flows))
+                return null;
+            FlowContext context = Assert.Single(flows);
+            Assert.True(SpinWait.SpinUntil(() => context.IsComplete, 30000));
+            return context;
         }
 
         [Fact]
@@ -120,30 +88,25 @@ namespace ObnevioConnector.Tests
 
         /// <summary>
         /// /rpp runs the file's flow without a window: /tn /tv and the /tff file give its tokens (two values are joined,
-        /// an unknown token stays as it is), /importfile the file it imports.
+        /// an unknown token stays as it is), /importfile the files it imports.
         /// </summary>
         [Fact]
         public void CommandLineRunsTheFlowOfAProfileFileWithItsTokensAndImportFiles()
         {
-            Test.SeedStore(Path.Combine(Dir, "store"), data =>
-            {
-                data.Users.Add(Test.WindowsUser(FeatureRights.CreateEntries));
-                data.Templates.Add(Test.Template("Invoice"));
-            });
             string file = Path.Combine(Dir, "Import.xml"), source = Path.Combine(Dir, "scan.txt"), echoed = Path.Combine(Dir, "echo.txt"), tokens = Path.Combine(Dir, "tokens.xml");
-            File.WriteAllText(source, "scanned");
             CALDADORSerializer.Serialize(new LFCInputOutput { TokenValues = { Test.Token("%(Customer)", "Acme") } }, tokens);
             var profile = new CALDADORProfile();
             profile.ApplicationDefs.Add(new CALDADORAppDef { ProcessName = "COMMAND", Flows = { new CALDADORFlowDef { Id = "flow-cmd", Name = "Import", Steps =
             {
-                UserTokenStep(), Shell("%(User) %(Invoice) %(Customer) %(Nobody)", echoed),
-                Test.Connected(CALDADORBuiltInStep.ImportDoc, "LFFolderPath", "\\", "LFDocumentName", "Invoice %(Invoice)", "LFTemplate", "Invoice")
+                UserTokenStep(), Shell("%(User) %(Invoice) %(Customer) %(Nobody)", echoed)
             } } } });
             CALDADORSerializer.Serialize(profile, file);
 
             FlowContext context = RunFromCommandLine(null, "/rpp", file, "/tn", "Invoice", "/tv", "A-7", "/tv", "A-8", "/tff", tokens, "/importfile", source);
             Assert.True(context.RunSuccess);
-            Assert.Equal("scanned", RepositoryStore.Load().Find("\\Invoice A-7;A-8").Pages.Single().Text);
+            // An import step of a flow the service starts shows a WPF progress window: the import of these files is
+            // tested where a flow is given them without the service.
+            Assert.Equal(new[] { source }, context.ImportSourceFiles);
             Assert.Equal(User + " A-7;A-8 Acme %(Nobody)", WaitForFile(echoed));
         }
 
@@ -162,23 +125,29 @@ namespace ObnevioConnector.Tests
             Assert.Null(RunFromCommandLine(LFCDialogRes.Error_CmdLaunch_FailLoadTokens, "/rpn", "Echo", "/tff", Path.Combine(Dir, "missing.xml")));
         }
 
+        /// <summary>
+        /// A flow that a finished flow leads to takes the finished flow's tokens over those it is started with, when the
+        /// service starts it; its continue prompt is closed.
+        /// </summary>
         [Fact]
         public void FollowUpFlowReceivesTheFinishedFlowsTokens()
         {
             string output = Path.Combine(Dir, "tokens.xml");
             var finished = new FlowContext(new CALDADORFlowDef { Id = "flow-1", NextId = "flow-2" }, null);
             Assert.True(new LoadSystemTokens(UserTokenStep()).Execute(finished));
-            var pending = new PendingFlowContext(finished);
+            var prompts = new Prompts();
+            MonitorService service = Test.Service(MonitorServiceOptions.FromCommandLine(new string[0]), prompts);
+            service.Field<ConcurrentDictionary<string, PendingFlowContext>>("_pendingFlows")["flow-2"] = new PendingFlowContext(finished);
             finished.Dispose();
 
-            var next = new FlowContext(new CALDADORFlowDef { Id = "flow-2" }, null);
-            next.AddOrUpdateToken("%(User)", Test.Token("%(User)", "given"));
-            using (pending)
-                next = pending.UpdateFlowContext(next);
-            Assert.True(new OutputTokens(Test.Step("Output", "FilePath", output)).Execute(next));
+            var next = new CALDADORFlowDef { Id = "flow-2", Steps = { Test.Step("Output", "FilePath", output) } };
+            Assert.True(service.CreateFlow(next, -1, new List<LFCTokenValue> { Test.Token("%(User)", "given") }));
+            Assert.True(Started(service).RunSuccess);
 
             var written = (LFCInputOutput)CALDADORSerializer.Deserialize(output, typeof(LFCInputOutput));
-            Assert.Equal(new[] { User }, Assert.Single(written.TokenValues).Value);
+            Assert.Equal(new[] { User }, Assert.Single(written.TokenValues, t => t.Name == "%(User)").Value);
+            Assert.Equal(0, service.GetPendingFlowCount());
+            Assert.True(Assert.Single(prompts.Requests).Close);
         }
 
         [Fact]

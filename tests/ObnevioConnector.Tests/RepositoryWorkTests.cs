@@ -219,13 +219,24 @@ namespace ObnevioConnector.Tests
             Assert.Equal(Find("\\In\\c").Id, start.Entry);
             Assert.Equal(7, start.Process);
             Assert.Equal(new[] { "Eve", "c" }, start.Parameters.Where(p => p.Key == "Reviewers").Select(p => p.Value));
+        }
 
-            // An import into the document open in the client starts the step's business process on that document (the
-            // viewer's refresh after it needs Windows). The client stand-in keeps its windows while the process runs:
-            // this test's viewer is the only one.
+        /// <summary>
+        /// ImportCurrentDoc adds the flow's import files (the command line's /importfile) to the document open in the
+        /// client and starts the step's business process on it; the viewer's refresh after it needs Windows (user32), so
+        /// the run fails there under Mono. The client stand-in keeps its windows while the process runs: this test's
+        /// viewer is the only one.
+        /// </summary>
+        [Fact]
+        public void ImportCurrentDocAddsThePagesToTheOpenDocumentAndStartsTheProcessOnIt()
+        {
+            string file = Path.Combine(Dir, "c.txt");
+            File.WriteAllText(file, "third");
             int order = Find("\\Order 17").Id;
             var running = (System.Collections.IList)typeof(ClientManager).GetField("Running", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
             running.Clear();
+            FlowContext context = Test.Context(Test.Step(CALDADORBuiltInStep.ImportCurrentDoc, "BusinessProcessName", "Approve"));
+            context.ImportSourceFiles = new List<string> { file };
             Environment.SetEnvironmentVariable("OBNEVIO_CLIENT_ENABLED", "true");
             try
             {
@@ -235,14 +246,15 @@ namespace ObnevioConnector.Tests
                     window.OpenDocumentById(order, new OpenOptions());
                 }
                 using (new DialogAnswerer())
-                    Test.Run(Test.Step(CALDADORBuiltInStep.ImportCurrentDoc, "SourceFilePath", file, "BusinessProcessName", "Approve"));
+                    Test.Run(context);
             }
             finally
             {
                 Environment.SetEnvironmentVariable("OBNEVIO_CLIENT_ENABLED", null);
                 running.Clear();
             }
-            Assert.Equal(order, RepositoryStore.Load().ProcessStarts.Last().Entry);
+            Assert.Equal("third", Find("\\Order 17").Pages.Single().Text);
+            Assert.Equal(order, Assert.Single(RepositoryStore.Load().ProcessStarts).Entry);
         }
 
         [Fact]

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
 using System.Threading;
 using System.Windows.Forms;
 using Obnevio.Connector.Models;
@@ -132,6 +134,49 @@ namespace ObnevioConnector.Tests
             Assert.True(SpinWait.SpinUntil(() => context.IsComplete, 30000));
             return context;
         }
+
+        /// <summary>
+        /// A MonitorService with the state its constructor sets for CreateFlow, the command line's run and the pending
+        /// flows (the constructor starts window hooks and WPF parts that Mono lacks): the options, the running, pending
+        /// and defined flows, the prompts, and a window manager that knows no window as the flows' window state provider.
+        /// </summary>
+        internal static MonitorService Service(MonitorServiceOptions options, IRequireUserInputHandler prompts)
+        {
+            var service = (MonitorService)FormatterServices.GetUninitializedObject(typeof(MonitorService));
+            var windows = (StartingWindowManager)FormatterServices.GetUninitializedObject(typeof(StartingWindowManager));
+            Set(windows, "_allDecoratedWindows", new ConcurrentDictionary<int, StartingWindow>());
+            StartingWindowStateProviderFactory.Initial(windows);
+            Set(service, "_options", options);
+            Set(service, "_requireUserInputHandler", prompts);
+            Set(service, "_decoratedWindowManager", windows);
+            Set(service, "_runningFlows", new Dictionary<int, List<FlowContext>>());
+            Set(service, "_pendingFlows", new ConcurrentDictionary<string, PendingFlowContext>());
+            Set(service, "_allDefinedFlows", new ConcurrentDictionary<string, CALDADORFlowDef>());
+            return service;
+        }
+
+        private static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+
+        /// <summary>A field of the service, such as its running or pending flows.</summary>
+        internal static T Field<T>(this MonitorService service, string field) =>
+            (T)typeof(MonitorService).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
+    }
+
+    /// <summary>The prompts that a service asks its user for a follow-up flow, kept.</summary>
+    internal sealed class Prompts : IRequireUserInputHandler
+    {
+        public readonly List<RequireUserContinueFlowEventsArgs> Requests = new List<RequireUserContinueFlowEventsArgs>();
+
+        public Guid OnRequireUserInput(RequireUserContinueFlowEventsArgs args)
+        {
+            Requests.Add(args);
+            return Guid.NewGuid();
+        }
+
+        public Guid OnRequireUserInput(RequireUserGrabControlEventsArgs args) => throw new NotSupportedException();
+
+        public void RemoveRequireUserInput(Guid id) => throw new NotSupportedException();
     }
 
     /// <summary>A temp folder of its own for each test, deleted after it.</summary>
