@@ -115,7 +115,7 @@ namespace ObnevioConnector.Tests
             {
                 ITaskOperator task = pool.CreateTaskOperator(flow, 0, "flow-1|0");
                 task.AddOrUpdateTaskNotificationListener(listener);
-                Assert.IsType<CredentialRequiredNotification>(listener.WaitFor(n => n is CredentialRequiredNotification));
+                listener.WaitFor(n => n is CredentialRequiredNotification);
 
                 using (new DialogAnswerer(user, "pw"))
                     Assert.True(Test.Run(Test.Step(CALDADORBuiltInStep.ReadLFSearch, "IsCloud", "True", BuiltInConstant.LFQuery, "{LF:Name=\"Order*\"}")).RunSuccess);
@@ -163,9 +163,8 @@ namespace ObnevioConnector.Tests
             SeedStore(Environment.UserName, null);
             var flow = new CALDADORFlowDef { Id = "flow-2", Name = "Find invoices", AutomaticallyBackgroundRun = true };
             flow.Steps.Add(Test.Connected(CALDADORBuiltInStep.OpenLFClient, BuiltInConstant.LFQuery, "{LF:Name=\"Invoice*\"}"));
-            var tracker = new StatusTracker();
             var listener = new Listener();
-            var pool = new TaskFlowPool(tracker, null, null);
+            var pool = new TaskFlowPool(new StatusTracker(), null, null);
             try
             {
                 var task = pool.CreateTaskOperator(flow, 0, "flow-2|0");
@@ -194,11 +193,8 @@ namespace ObnevioConnector.Tests
 
         private class StatusTracker : ITaskWorkStatusTracker
         {
-            public readonly ConcurrentQueue<TaskWorkStatus> Statuses = new ConcurrentQueue<TaskWorkStatus>();
-
             public void OnTaskStatusChanged(TaskFlowContext context, TaskWorkStatus status)
             {
-                Statuses.Enqueue(status);
             }
         }
 

@@ -17,13 +17,34 @@ namespace ObnevioConnector.Tests
     {
         /// <summary>
         /// The engine reads tessdata beside the program, where the build links Debian's. Under the runner the test
-        /// domain has no program: the web-access server stand-in beside the tests, run without arguments (it only
-        /// prints its usage), becomes the domain's entry assembly.
+        /// domain has no program: LFC.exe beside the tests becomes its entry assembly. Its start, a WPF Application,
+        /// does not load under Mono, so a bare System.Windows.Application stands in for this load; the start then
+        /// stops at the first WPF field of App, before any of the program's code runs.
         /// </summary>
         static OcrTests()
         {
-            if (Assembly.GetEntryAssembly() == null)
-                AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WebAccessServer.exe"));
+            if (Assembly.GetEntryAssembly() != null)
+                return;
+            ResolveEventHandler wpf = (sender, args) =>
+            {
+                if (!args.Name.StartsWith("PresentationFramework,"))
+                    return null;
+                var framework = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("PresentationFramework"), System.Reflection.Emit.AssemblyBuilderAccess.Run);
+                framework.DefineDynamicModule("PresentationFramework").DefineType("System.Windows.Application", TypeAttributes.Public).CreateType();
+                return framework;
+            };
+            AppDomain.CurrentDomain.AssemblyResolve += wpf;
+            try
+            {
+                AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LFC.exe"));
+            }
+            catch (TypeLoadException)
+            {
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.AssemblyResolve -= wpf;
+            }
         }
 
         /// <summary>

@@ -1,39 +1,63 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Windows.Input;
 using Obnevio.Connector.Models;
+using Obnevio.Connector.Service;
 using Xunit;
 
 namespace ObnevioConnector.Tests
 {
     public class ProfileSerializerTests : TempFolderTests
     {
+        /// <summary>
+        /// A profile file as stored loads from a profile folder: the stored names of its elements and attributes are
+        /// those of the files users already have.
+        /// </summary>
         [Fact]
-        public void ProfileWithTwoApplicationsIsWrittenAndReadBack()
+        public void StoredProfileLoadsFromAProfileFolder()
         {
-            var step = Test.Step("ReadControl", "Timeout", "30").With("Invoice", "Token", "%(Invoice)");
-            step.Elements[0].Children.Add(new CALDADORElementDef { Name = "Child" });
-            var flow = new CALDADORFlowDef { Id = "flow-1", Name = "Read invoice", Hotkey = new CALDADORHotkey { Key = Key.F8, Modifiers = ModifierKeys.Control } };
-            flow.Steps.Add(step);
-            var profile = new CALDADORProfile();
-            profile.ApplicationDefs.Add(new CALDADORAppDef { ProcessName = "notepad", WindowTitle = "Invoice.*", Flows = new List<CALDADORFlowDef> { flow } });
-            profile.ApplicationDefs.Add(new CALDADORAppDef { ProcessName = "chrome", URL = "http://127.0.0.1/*" });
-            string file = Path.Combine(Dir, "profile.xml");
-            CALDADORSerializer.Serialize(profile, file);
-            var read = (CALDADORProfile)CALDADORSerializer.Deserialize(file, typeof(CALDADORProfile));
+            File.WriteAllText(Path.Combine(Dir, "Invoices.xml"), @"<?xml version=""1.0"" encoding=""utf-8""?>
+<Profile schemaversion=""2.0"">
+  <Apps>
+    <AppDef pname=""notepad"" wtitle=""Invoice.*"">
+      <Flows>
+        <FlowDef id=""flow-1"" name=""Read invoice"">
+          <Hotkey><Key>F8</Key><Modifiers>Control</Modifiers></Hotkey>
+          <Steps>
+            <StepDef type=""ReadControl"">
+              <Attributes><Attribute name=""Timeout"" value=""30"" /></Attributes>
+              <Elements>
+                <Element name=""%(Invoice)"">
+                  <Attributes><Attribute name=""Condition"" value=""/Root[1]"" /></Attributes>
+                  <Children><Child name=""Child"" /></Children>
+                </Element>
+              </Elements>
+            </StepDef>
+          </Steps>
+        </FlowDef>
+      </Flows>
+    </AppDef>
+  </Apps>
+</Profile>");
+            var options = MonitorServiceOptions.FromCommandLine(new[] { "/dir", Dir });
+            options.LoadProfile();
+            options.SortProfiles();
 
-            Assert.Equal(2, read.ApplicationDefs.Count);
-            Assert.Equal("chrome", read.ApplicationDefs[1].ProcessName);
-            var readFlow = Assert.Single(read.ApplicationDefs[0].Flows);
-            Assert.Equal("flow-1", readFlow.Id);
-            var readStep = Assert.Single(readFlow.Steps);
-            Assert.Equal("ReadControl", readStep.Type);
-            Assert.Equal("30", Assert.Single(readStep.Attributes).Value);
-            var readElement = Assert.Single(readStep.Elements);
-            Assert.Equal("%(Invoice)", Assert.Single(readElement.Attributes).Value);
-            Assert.Equal("Child", Assert.Single(readElement.Children).Name);
-            Assert.True(readFlow.Hotkey.Valid);
-            Assert.True(readFlow.Hotkey.SameAs(flow.Hotkey));
+            CALDADORAppDef appDef = Assert.Single(Assert.Single(options.Profiles).ApplicationDefs);
+            Assert.Equal(CALDADORAppStatus.Valid, appDef.Valid);
+            Assert.Equal("Invoices", appDef.Name);
+            Assert.Equal("Invoice.*", appDef.WindowTitle);
+            CALDADORFlowDef flow = Assert.Single(appDef.Flows);
+            Assert.Equal("flow-1", flow.Id);
+            Assert.Equal("notepad", flow.ProcessName);
+            Assert.Equal(Key.F8, flow.Hotkey.Key);
+            Assert.Equal(ModifierKeys.Control, flow.Hotkey.Modifiers);
+            CALDADORStepDef step = Assert.Single(flow.Steps);
+            Assert.Equal("ReadControl", step.Type);
+            Assert.Equal("Timeout=30", Assert.Single(step.Attributes).Name + "=" + step.Attributes[0].Value);
+            CALDADORElementDef element = Assert.Single(step.Elements);
+            Assert.Equal("%(Invoice)", element.Name);
+            Assert.Equal("Condition=/Root[1]", Assert.Single(element.Attributes).Name + "=" + element.Attributes[0].Value);
+            Assert.Equal("Child", Assert.Single(element.Children).Name);
         }
     }
 }

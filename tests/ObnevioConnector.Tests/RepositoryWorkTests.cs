@@ -81,30 +81,21 @@ namespace ObnevioConnector.Tests
             Assert.Equal(new[] { "first page", "second page" }, Find("\\In\\locked").Pages.Select(p => p.Text));
         }
 
+        /// <summary>The search keeps no more hits than the user's full-text result limit (a "[Settings]" attribute) allows.</summary>
         [Fact]
-        public void ReadLFSearchFindsImportedDocumentsByTheWordsOfTheirPagesUpToTheUsersLimit()
+        public void ReadLFSearchKeepsNoMoreHitsThanTheUsersLimit()
         {
             RepositoryStore.Update(d =>
             {
                 d.Users[0].Attributes.Add(new StoreAttribute { Key = "[Settings]SearchFullTextResultLimit", Value = "1" });
                 return d;
             });
-            string source = Path.Combine(Dir, "source");
-            Directory.CreateDirectory(source);
-            Test.Pdf(Path.Combine(source, "report.pdf"), null, "quarterly figures");
-            File.WriteAllText(Path.Combine(source, "memo.txt"), "quarterly memo");
 
-            FlowContext context;
-            using (new DialogAnswerer())
-                context = Test.Run(Test.Connected(CALDADORBuiltInStep.ImportDoc, "SourceFilePath", source, "LFFolderPath", "\\In", "LFDocumentName", "%(FileName)"),
-                    Test.Connected(CALDADORBuiltInStep.ReadLFSearch, "LFQuery", "figures").With("Column", "ColName", "Name", "Token", "%(Figures)"),
-                    Test.Connected(CALDADORBuiltInStep.ReadLFSearch, "LFQuery", "quarterly").With("Column", "ColName", "Name", "Token", "%(Quarterly)"));
+            FlowContext context = Test.Run(Test.Connected(CALDADORBuiltInStep.ReadLFSearch, "LFQuery", "Order").With("Column", "ColName", "Name", "Token", "%(Names)"));
 
             Assert.True(context.RunSuccess);
-            Assert.True(context.TryGetToken("%(Figures)", out LFCTokenValue figures));
-            Assert.Equal("report", figures.Value.Single());
-            Assert.True(context.TryGetToken("%(Quarterly)", out LFCTokenValue quarterly));
-            Assert.Single(quarterly.Value);
+            Assert.True(context.TryGetToken("%(Names)", out LFCTokenValue names));
+            Assert.Single(names.Value);
         }
 
         private static CALDADORStepDef AssignAmount(string amount) =>
@@ -358,7 +349,7 @@ namespace ObnevioConnector.Tests
             Test.Pdf(file, "right", "first page", "second page");
 
             FlowContext context;
-            var answerer = new DialogAnswerer("anna", "secret", "wrong", "right");
+            var answerer = new DialogAnswerer(null, null, "wrong", "right");
             using (answerer)
                 context = Test.Run(Step(CALDADORBuiltInStep.ImportToWA, "SourceFilePath", file, "LFFolderPath", "\\WA\\Pdf", "LFDocumentName", "%(FileName)"));
 

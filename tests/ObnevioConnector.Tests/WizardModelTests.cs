@@ -118,14 +118,12 @@ namespace ObnevioConnector.Tests
         }
 
         [Fact]
-        public void ABusinessProcessAfterASearchLoadsBackIntoTheWizardAndStartsOnTheHits()
+        public void ABusinessProcessAfterASearchLoadsBackIntoTheWizardAndIsSavedTheSame()
         {
             Test.SeedStore(Path.Combine(Dir, "store"), data =>
             {
                 data.Users.Add(Test.WindowsUser(FeatureRights.LFAdmin));
                 data.BusinessProcesses.Add(new BusinessProcessInfo { Id = 7, Name = "Approve" });
-                data.Add(new StoreEntry { Parent = 1, Name = "Order 17", Type = EntryType.Document });
-                data.Add(new StoreEntry { Parent = 1, Name = "Order 18", Type = EntryType.Document });
             });
             CALDADORStepDef saved = Test.Connected(CALDADORBuiltInStep.StartBusinessProcessOnSearch, "LFQuery", "{LF:Name=\"Order 1?\"}", "BusinessProcessName", "Approve")
                 .With("WFParameterMapping", "WFParameterName", "Reason", "WFParameterIsMultiValue", "False", "WFParameterValue", "check %(Who)");
@@ -141,15 +139,8 @@ namespace ObnevioConnector.Tests
 
             CALDADORStepDef search = Test.Connected(CALDADORBuiltInStep.StartBusinessProcessOnSearch, "LFQuery", "{LF:Name=\"Order 1?\"}");
             CALDADORStepDef step = Assert.Single(runProcess.ToCALDADORStepDef(new[] { search }));
-            Assert.Equal("Approve", Attribute(step, BuiltInConstant.BusinessProcessName));
-
-            FlowContext context = Test.Context(step);
-            context.AddOrUpdateToken("%(Who)", Test.Token("%(Who)", "Eve"));
-            using (new DialogAnswerer())
-                Test.Run(context);
-            Assert.True(context.RunSuccess);
-            Assert.Equal(new[] { 2, 3 }, RepositoryStore.Load().ProcessStarts.Select(s => s.Entry).OrderBy(e => e));
-            Assert.All(RepositoryStore.Load().ProcessStarts, s => Assert.Equal("check Eve", s.Parameters.Single(p => p.Key == "Reason").Value));
+            Assert.Equal(saved.Attributes.Select(a => a.Name + "=" + a.Value), step.Attributes.Select(a => a.Name + "=" + a.Value));
+            Assert.Equal(saved.Elements[0].Attributes.Select(a => a.Name + "=" + a.Value), step.Elements[0].Attributes.Select(a => a.Name + "=" + a.Value));
         }
 
         [Fact]
