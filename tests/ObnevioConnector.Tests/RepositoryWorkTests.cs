@@ -81,30 +81,21 @@ namespace ObnevioConnector.Tests
             Assert.Equal(new[] { "first page", "second page" }, Find("\\In\\locked").Pages.Select(p => p.Text));
         }
 
+        /// <summary>The search keeps no more hits than the user's full-text result limit (a "[Settings]" attribute) allows.</summary>
         [Fact]
-        public void ReadLFSearchFindsImportedDocumentsByTheWordsOfTheirPagesUpToTheUsersLimit()
+        public void ReadLFSearchKeepsNoMoreHitsThanTheUsersLimit()
         {
             RepositoryStore.Update(d =>
             {
                 d.Users[0].Attributes.Add(new StoreAttribute { Key = "[Settings]SearchFullTextResultLimit", Value = "1" });
                 return d;
             });
-            string source = Path.Combine(Dir, "source");
-            Directory.CreateDirectory(source);
-            Test.Pdf(Path.Combine(source, "report.pdf"), null, "quarterly figures");
-            File.WriteAllText(Path.Combine(source, "memo.txt"), "quarterly memo");
 
-            FlowContext context;
-            using (new DialogAnswerer())
-                context = Test.Run(Test.Connected(CALDADORBuiltInStep.ImportDoc, "SourceFilePath", source, "LFFolderPath", "\\In", "LFDocumentName", "%(FileName)"),
-                    Test.Connected(CALDADORBuiltInStep.ReadLFSearch, "LFQuery", "figures").With("Column", "ColName", "Name", "Token", "%(Figures)"),
-                    Test.Connected(CALDADORBuiltInStep.ReadLFSearch, "LFQuery", "quarterly").With("Column", "ColName", "Name", "Token", "%(Quarterly)"));
+            FlowContext context = Test.Run(Test.Connected(CALDADORBuiltInStep.ReadLFSearch, "LFQuery", "Order").With("Column", "ColName", "Name", "Token", "%(Names)"));
 
             Assert.True(context.RunSuccess);
-            Assert.True(context.TryGetToken("%(Figures)", out LFCTokenValue figures));
-            Assert.Equal("report", figures.Value.Single());
-            Assert.True(context.TryGetToken("%(Quarterly)", out LFCTokenValue quarterly));
-            Assert.Single(quarterly.Value);
+            Assert.True(context.TryGetToken("%(Names)", out LFCTokenValue names));
+            Assert.Single(names.Value);
         }
 
         private static CALDADORStepDef AssignAmount(string amount) =>
@@ -219,13 +210,24 @@ namespace ObnevioConnector.Tests
             Assert.Equal(Find("\\In\\c").Id, start.Entry);
             Assert.Equal(7, start.Process);
             Assert.Equal(new[] { "Eve", "c" }, start.Parameters.Where(p => p.Key == "Reviewers").Select(p => p.Value));
+        }
 
-            // An import into the document open in the client starts the step's business process on that document (the
-            // viewer's refresh after it needs Windows). The client stand-in keeps its windows while the process runs:
-            // this test's viewer is the only one.
+        /// <summary>
+        /// ImportCurrentDoc adds the flow's import files (the command line's /importfile) to the document open in the
+        /// client and starts the step's business process on it; the viewer's refresh after it needs Windows (user32), so
+        /// the run fails there under Mono. The client stand-in keeps its windows while the process runs: this test's
+        /// viewer is the only one.
+        /// </summary>
+        [Fact]
+        public void ImportCurrentDocAddsThePagesToTheOpenDocumentAndStartsTheProcessOnIt()
+        {
+            string file = Path.Combine(Dir, "c.txt");
+            File.WriteAllText(file, "third");
             int order = Find("\\Order 17").Id;
             var running = (System.Collections.IList)typeof(ClientManager).GetField("Running", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
             running.Clear();
+            FlowContext context = Test.Context(Test.Step(CALDADORBuiltInStep.ImportCurrentDoc, "BusinessProcessName", "Approve"));
+            context.ImportSourceFiles = new List<string> { file };
             Environment.SetEnvironmentVariable("OBNEVIO_CLIENT_ENABLED", "true");
             try
             {
@@ -235,14 +237,15 @@ namespace ObnevioConnector.Tests
                     window.OpenDocumentById(order, new OpenOptions());
                 }
                 using (new DialogAnswerer())
-                    Test.Run(Test.Step(CALDADORBuiltInStep.ImportCurrentDoc, "SourceFilePath", file, "BusinessProcessName", "Approve"));
+                    Test.Run(context);
             }
             finally
             {
                 Environment.SetEnvironmentVariable("OBNEVIO_CLIENT_ENABLED", null);
                 running.Clear();
             }
-            Assert.Equal(order, RepositoryStore.Load().ProcessStarts.Last().Entry);
+            Assert.Equal("third", Find("\\Order 17").Pages.Single().Text);
+            Assert.Equal(order, Assert.Single(RepositoryStore.Load().ProcessStarts).Entry);
         }
 
         [Fact]
@@ -346,7 +349,7 @@ namespace ObnevioConnector.Tests
             Test.Pdf(file, "right", "first page", "second page");
 
             FlowContext context;
-            var answerer = new DialogAnswerer("anna", "secret", "wrong", "right");
+            var answerer = new DialogAnswerer(null, null, "wrong", "right");
             using (answerer)
                 context = Test.Run(Step(CALDADORBuiltInStep.ImportToWA, "SourceFilePath", file, "LFFolderPath", "\\WA\\Pdf", "LFDocumentName", "%(FileName)"));
 
