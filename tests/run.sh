@@ -2,6 +2,7 @@
 # Builds everything and runs all tests under Mono; prints "N passed, N failed" last.
 cd "$(dirname "$0")/.."
 set -o pipefail
+(cd 001_ObnevioConnector && npm ci --no-audit --no-fund --loglevel=error) || exit 1
 dotnet build ObnevioConnector.sln -nologo -v:q -clp:ErrorsOnly || exit 1
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net452/xunit.console.exe"
 out=$(mktemp)

@@ -6,16 +6,20 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Xml;
+using Obnevio.Connector.ChromeRemoteDebugging;
 using Obnevio.Connector.FirefoxRemoteDebugging;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Properties;
 using Obnevio.Connector.Service;
+using Obnevio.Connector.Utils;
+using Obnevio.Connector.Wizard.Model;
 using Xunit;
 
 namespace ObnevioConnector.Tests
 {
     /// <summary>
-    /// A local page with an invoice field, opened in a browser that the fixture starts on loopback and stops.
+    /// A local page with an invoice field and an amount field (without id) at (0, 100), opened in a browser that the
+    /// fixture starts on loopback and stops.
     /// </summary>
     public abstract class BrowserFixture : IDisposable
     {
@@ -25,7 +29,7 @@ namespace ObnevioConnector.Tests
         protected BrowserFixture()
         {
             string page = Path.Combine(Folder, "invoice.html");
-            File.WriteAllText(page, "<html><head><title>Invoice</title></head><body><input id=\"invoice\" value=\"INV-4711\"></body></html>");
+            File.WriteAllText(page, "<html><head><title>Invoice</title></head><body><input id=\"invoice\" value=\"INV-4711\"><input name=\"amount\" value=\"12.50\" style=\"position:absolute;left:0;top:100px\"></body></html>");
             PageUrl = new Uri(page).AbsoluteUri;
         }
 
@@ -148,6 +152,9 @@ namespace ObnevioConnector.Tests
             Assert.True(context.TryGetToken(name, out LFCTokenValue token));
             return token.Value.ToArray();
         }
+
+        /// <summary>The script the wizard builds to read a value by the CSS path that the window finder gave.</summary>
+        public static string ReadValue(string cssPath) => new TokenBuilderModel(null) { CSSSelector = cssPath }.GetJSForRead(LFCControlProperty.Value);
     }
 
     public class ChromePageTests : IClassFixture<ChromiumFixture>
@@ -180,6 +187,22 @@ namespace ObnevioConnector.Tests
             Assert.False(context.RunSuccess);
             Assert.Contains("CALDADOR Error Code: " + CALDADORServiceErrorCode.NoChromeTabWithURL, answerer.Texts);
         }
+
+        [Fact]
+        public void FindGivesTheFieldAtAPointWithAPathThatReadsIt()
+        {
+            GlobalResource.InitializeJavaScript();
+            ChromeDebugger debugger = Assert.Single(new Chrome(Settings.Default.ChromeRemoteServer).GetDebuggers(_chromium.PageUrl));
+            using (debugger)
+            {
+                debugger.Initialize();
+                ChromeHTMLBlock field = debugger.Find(10, 110);
+
+                Assert.Equal(new[] { "input", "amount", "12.50" }, new[] { field.TagName, field.Name, field.Value });
+                Assert.Equal("12.50", debugger.EvaluateResult(PageFlows.ReadValue(field.CssPath)));
+                Assert.Null(debugger.Find(-5, -5));
+            }
+        }
     }
 
     public class FirefoxPageTests : IClassFixture<FirefoxFixture>
@@ -199,6 +222,22 @@ namespace ObnevioConnector.Tests
 
             Assert.Equal(new[] { "INV-4711" }, PageFlows.Token(context, "%(Invoice)"));
             Assert.Equal(string.Concat(Enumerable.Repeat("0123456789", 3000)), PageFlows.Token(context, "%(Notes)").Single());
+        }
+
+        [Fact]
+        public void FindGivesTheFieldAtAPointWithAPathThatReadsIt()
+        {
+            GlobalResource.InitializeJavaScript();
+            FirefoxDebugger debugger = ControlWork.OpenFirefoxTab(_firefox.PageUrl, out Firefox firefox);
+            using (firefox)
+            using (debugger)
+            {
+                HTMLBlock field = debugger.Find(10, 110);
+
+                Assert.Equal(new[] { "input", "amount", "12.50" }, new[] { field.TagName, field.Name, field.Value });
+                Assert.Equal("12.50", debugger.EvaluateResult(PageFlows.ReadValue(field.CssPath)));
+                Assert.Null(debugger.Find(-5, -5));
+            }
         }
     }
 }

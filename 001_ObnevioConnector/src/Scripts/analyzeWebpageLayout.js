@@ -1,0 +1,1 @@
+// Read into GlobalResource.AnalyzeWebpageLayout at start; no code runs it.
