@@ -110,11 +110,12 @@ namespace ObnevioConnector.Tests
             Assert.Equal(User + " A-7;A-8 Acme %(Nobody)", WaitForFile(echoed));
         }
 
-        /// <summary>/rpi of a flow that isn't loaded runs nothing.</summary>
+        /// <summary>/rpi of a flow that isn't loaded, or /rpp of a file that isn't there, runs nothing.</summary>
         [Fact]
-        public void CommandLineRunOfAFlowIdThatIsNotLoadedIsRefused()
+        public void CommandLineRunOfAFlowThatIsNotFoundIsRefused()
         {
             Assert.Null(RunFromCommandLine(LFCDialogRes.Error_CmdLaunch_FlowNotFound_Id, "/rpi", "flow-gone"));
+            Assert.Null(RunFromCommandLine(LFCDialogRes.Error_CmdLaunch_FlowNotFound_Path, "/rpp", Path.Combine(Dir, "missing-profile.xml")));
         }
 
         /// <summary>/rpn finds a loaded flow by its name; a token file that can't be read runs nothing.</summary>

@@ -1042,8 +1042,11 @@ namespace Obnevio.Connector.Service
                 var updatedProfile = _options.AddOrUpdateCmdFlow(filePath, existingProfile);
 
                 //Update _allDefinedFlows with the refreshed profile
+                // Only valid app defs, as at the start: a file that can't be loaded gives an invalid one whose flow has no id.
                 foreach (var appDef in updatedProfile.ApplicationDefs)
                 {
+                    if (appDef.Valid != CALDADORAppStatus.Valid) continue;
+
                     foreach (var regFlow in appDef.Flows)
                     {
                         // TryAdd keeps an existing entry with the same id. Window mappings and
