@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Windows.Input;
 using Obnevio.Connector.Models;
 using Obnevio.Connector.Service;
@@ -58,6 +59,34 @@ namespace ObnevioConnector.Tests
             Assert.Equal("%(Invoice)", element.Name);
             Assert.Equal("Condition=/Root[1]", Assert.Single(element.Attributes).Name + "=" + element.Attributes[0].Value);
             Assert.Equal("Child", Assert.Single(element.Children).Name);
+        }
+
+        /// <summary>
+        /// Profiles are checked against the schema as they load: a file with an element the model has no place for is
+        /// listed as an invalid profile, a good file beside it loads.
+        /// </summary>
+        [Fact]
+        public void AProfileTheSchemaRefusesLoadsAsInvalid()
+        {
+            File.WriteAllText(Path.Combine(Dir, "Bad.xml"), @"<Profile>
+  <Apps>
+    <AppDef>
+      <Flows><FlowDef id=""flow-bad""><Steps><StepDef type=""Input""><Attributes /><Bogus /></StepDef></Steps></FlowDef></Flows>
+    </AppDef>
+  </Apps>
+</Profile>");
+            File.WriteAllText(Path.Combine(Dir, "Good.xml"), @"<Profile>
+  <Apps>
+    <AppDef>
+      <Flows><FlowDef id=""flow-good""><Steps><StepDef type=""Input""><Attributes /></StepDef></Steps></FlowDef></Flows>
+    </AppDef>
+  </Apps>
+</Profile>");
+            var options = MonitorServiceOptions.FromCommandLine(new[] { "/dir", Dir });
+            options.LoadProfile();
+
+            Assert.Equal(CALDADORAppStatus.InvalidProfile, options.Profiles.Single(p => p.ApplicationDefs[0].Name == "Bad").ApplicationDefs[0].Valid);
+            Assert.Equal(CALDADORAppStatus.Valid, options.Profiles.Single(p => p.ApplicationDefs[0].Name == "Good").ApplicationDefs[0].Valid);
         }
     }
 }
