@@ -98,11 +98,15 @@ namespace Obnevio.Connector.ChromeRemoteDebugging
                 // wait until the matched response return
                 bool matched = false;
                 // The loop ends only on a message whose id equals the request's. Events and other
-                // replies are skipped, and a timeout only logs and waits again.
+                // replies are skipped, and a timeout logs and waits again while the socket stays open.
                 do
                 {
                     // lack of event result to this step holding here
-                    if (!m_MessageReceiveEvent.WaitOne(1000)) log.Error("Could not get the echo message in 1 seconds.", new Exception("Time out error."));
+                    if (!m_MessageReceiveEvent.WaitOne(1000))
+                    {
+                        log.Error("Could not get the echo message in 1 seconds.", new Exception("Time out error."));
+                        if (websocket.State != WebSocketState.Open) throw new InvalidOperationException("WebSocket is no longer open.");
+                    }
                     ResponseMsgInfo resmsg = Deserialize(m_ServerMessage);
                     matched = (resmsg.id == msg.id);
                 } while (!matched);
@@ -128,6 +132,8 @@ namespace Obnevio.Connector.ChromeRemoteDebugging
         protected void ws_msgReceived(object sender, MessageReceivedEventArgs e)
         {
             log.Debug("Websocket message received.");
+            // Messages without an id (protocol events) are not stored, so they cannot replace a reply.
+            if (Deserialize(e.Message).id == 0) return;
             // Stored before Set so the waiting sender reads this message.
             m_ServerMessage = e.Message;
             m_MessageReceiveEvent.Set();
