@@ -622,9 +622,9 @@ namespace Obnevio.Connector.Dialogs
             {
                 if (IsHyperlink(tp) == true)
                 {
-                    // This toggles once per link found, so FormattedTokenStr shows a Tag only
-                    // after an odd number of links and is cleared after an even number.
-                    isHyperlinkSelected = !isHyperlinkSelected;
+                    // This is true only for the first link found, so FormattedTokenStr shows a Tag
+                    // only while a single link is selected and is cleared once more are found.
+                    isHyperlinkSelected = selectedHyperlinks.Count == 0;
                     Hyperlink link = tp.Parent as Hyperlink;
                     selectedHyperlinks.Add(new TextRange(link.ContentStart, link.ContentEnd).Text);
                     tp = link.ContentEnd;
