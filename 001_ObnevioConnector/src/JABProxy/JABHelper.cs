@@ -137,7 +137,7 @@ namespace Obnevio.Connector.JABProxy
                 aci = (AccessibleContextInfo)Marshal.PtrToStructure(pAciStructure, typeof(AccessibleContextInfo));
 
 
-                if ((object)aci != null)
+                if (ret)
                 {
                     return true;
                 }
