@@ -387,8 +387,8 @@ namespace Obnevio.Connector.JABProxy
                 {
                     return null;
                 }
-                // This parent reference is obtained fresh, so this method owns it and releases it
-                // once the sibling has been created.
+                // This parent reference is obtained fresh. The cache keeps it as the sibling's
+                // parent once the sibling has been created; otherwise it is released here.
                 var parentJavaObject = JABAPI.getAccessibleParentFromContext(_vmId, _accessibleContext);
                 if (parentJavaObject == IntPtr.Zero)
                 {
@@ -397,7 +397,8 @@ namespace Obnevio.Connector.JABProxy
                 }
 
                 var fragment = CreateFromChild(_fragmentRoot, _vmId, parentJavaObject, _rtid.GetParent(), indexInParent - 1, childCount);
-                JABAPI.releaseJavaObject(_vmId, parentJavaObject);
+                if (fragment == null)
+                    JABAPI.releaseJavaObject(_vmId, parentJavaObject);
                 return fragment;
             }
             else
