@@ -413,6 +413,8 @@ namespace Obnevio.Connector.Service
                         // Each entry's session is built from the client's current repository
                         // connection string, so writes use the client's login.
                         string connectionString = win.GetCurrentRepository().GetConnectionString();
+                        if (session != null)
+                            session.Close();
                         session = (Session.CreateFromSerializedLFConnectionString(connectionString) as Session);
                         AssignTemplateFieldsOnSearchResults(context, entryId, session);
                         // With FirstOnly, only the first result is processed and totalNum is 1.
