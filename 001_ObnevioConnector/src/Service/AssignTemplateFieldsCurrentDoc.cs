@@ -488,20 +488,24 @@ namespace Obnevio.Connector.Service
 
             // Shortcuts are resolved to their target. The template choice and all writes then
             // apply to the target entry.
+            EntryInfo targetEntry = null;
             if (entry.EntryType == EntryType.Shortcut)
             {
                 ShortcutInfo shortcutInfo = entry as ShortcutInfo;
                 int entryID = shortcutInfo.TargetId;
-                entry = Entry.GetEntryInfo(entryID, session);
+                entry = targetEntry = Entry.GetEntryInfo(entryID, session);
             }
-            var template = GetTemplate(TemplateName, entry.TemplateName, session);
-            var groupsInTemplate = GetGroupsInTemplate(template, session);
+            using (targetEntry)
+            {
+                var template = GetTemplate(TemplateName, entry.TemplateName, session);
+                var groupsInTemplate = GetGroupsInTemplate(template, session);
 
-            var fieldValueCollection = ConstructFieldValues(context, session, tokenUtility, workerDef, oldFields, template, groupsInTemplate);
+                var fieldValueCollection = ConstructFieldValues(context, session, tokenUtility, workerDef, oldFields, template, groupsInTemplate);
 
-            // The configured TemplateName is passed, not the resolved template. SetFields discards
-            // it in keep and unassign modes.
-            SetFields(entry, fieldValueCollection, TemplateName, AssignTemplateValueMode);
+                // The configured TemplateName is passed, not the resolved template. SetFields discards
+                // it in keep and unassign modes.
+                SetFields(entry, fieldValueCollection, TemplateName, AssignTemplateValueMode);
+            }
         }
 
         public AssignFields()
