@@ -407,6 +407,9 @@ namespace Obnevio.Connector.Service
             {
                 _items.Add(new OverlayControlItemViewModel(item.Id, item.Name));
             }
+            OnPropertyChanged("Items");
+            OnPropertyChanged("ContinueHint");
+            OnPropertyChanged("CancelHint");
         }
 
         public void UpdateContinueIcon(string imageString)
