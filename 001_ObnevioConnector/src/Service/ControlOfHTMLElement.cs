@@ -285,7 +285,7 @@ namespace Obnevio.Connector.Service
                                 if (string.IsNullOrEmpty(_originSelector))
                                     embeddedSelector = string.Format(CultureInfo.InvariantCulture, EmbeddedIframeTemplate, _selector);
                                 else
-                                    embeddedSelector = string.Format(CultureInfo.InvariantCulture, EmbeddedIframeTemplate, _selector, _originSelector);
+                                    embeddedSelector = string.Format(CultureInfo.InvariantCulture, EmbedElementFormatter, _selector, _originSelector) + ".contents()";
                             }
 
                             string subselector = string.Format(CultureInfo.InvariantCulture, RootSelectorTemplate, iFrameIndex);
