@@ -320,7 +320,7 @@ namespace Obnevio.Connector.Service
                         }
                         else if (fieldInfo.FieldType == FieldType.Time)
                         {
-                            if (tokenValue.Type != LFCTokenType.Long)
+                            if (tokenValue.Type != LFCTokenType.Time)
                             {
                                 tokenValue.Type = LFCTokenType.Time;
                                 tokenValue.Pattern = null;
