@@ -81,6 +81,23 @@ namespace ObnevioConnector.Tests
             Assert.Equal(new[] { "first page", "second page" }, Find("\\In\\locked").Pages.Select(p => p.Text));
         }
 
+        [Fact]
+        public void ImportToClientKeepsAPdfWithoutPagesWhenTheUserTurnedPageGenerationOff()
+        {
+            RepositoryStore.Update(d =>
+            {
+                d.Users[0].Attributes.Add(new StoreAttribute { Key = "[Settings]ImportPDFPages", Value = "0" });
+                return d;
+            });
+            string file = Path.Combine(Dir, "open.pdf");
+            Test.Pdf(file, null, "only page");
+
+            FlowContext context = Test.Run(Test.Connected(CALDADORBuiltInStep.ImportDoc, "SourceFilePath", file, "LFFolderPath", "\\In", "LFDocumentName", "%(FileName)"));
+
+            Assert.True(context.RunSuccess);
+            Assert.Empty(Find("\\In\\open").Pages);
+        }
+
         /// <summary>The search keeps no more hits than the user's full-text result limit (a "[Settings]" attribute) allows.</summary>
         [Fact]
         public void ReadLFSearchKeepsNoMoreHitsThanTheUsersLimit()

@@ -72,7 +72,7 @@ namespace Obnevio.Connector.Service
             strValue = "";
             if (!attributes.TryGetValue("[Settings]ImportPDFPages", out strValue))
                 strValue = "";
-            settings.GeneratePagesOnPdfImport = true;
+            settings.GeneratePagesOnPdfImport = StringUtils.GetBooleanValue(strValue, true);
 
             // PDF pages Resolution
             strValue = "";
