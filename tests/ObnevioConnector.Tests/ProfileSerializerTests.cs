@@ -82,11 +82,15 @@ namespace ObnevioConnector.Tests
     </AppDef>
   </Apps>
 </Profile>");
+            // The schema allows an app def without flows; such a profile has no flow to run.
+            File.WriteAllText(Path.Combine(Dir, "Empty.xml"), "<Profile><Apps><AppDef><Flows /></AppDef></Apps></Profile>");
             var options = MonitorServiceOptions.FromCommandLine(new[] { "/dir", Dir });
             options.LoadProfile();
+            options.SortProfiles();
 
             Assert.Equal(CALDADORAppStatus.InvalidProfile, options.Profiles.Single(p => p.ApplicationDefs[0].Name == "Bad").ApplicationDefs[0].Valid);
             Assert.Equal(CALDADORAppStatus.Valid, options.Profiles.Single(p => p.ApplicationDefs[0].Name == "Good").ApplicationDefs[0].Valid);
+            Assert.Equal(CALDADORAppStatus.InvalidProfile, options.Profiles.Single(p => p.ApplicationDefs[0].Path.EndsWith("Empty.xml")).ApplicationDefs[0].Valid);
         }
     }
 }

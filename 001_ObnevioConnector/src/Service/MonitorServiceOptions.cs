@@ -323,7 +323,7 @@ namespace Obnevio.Connector.Service
                         {
                             // Only each app def's first flow counts, so an entry survives only if
                             // some first flow carries the same id.
-                            if (osDef.FlowId == appDef.Flows[0].Id)
+                            if (appDef.Flows.Count > 0 && osDef.FlowId == appDef.Flows[0].Id)
                                 flowExist = true;
                         }
                     }
@@ -646,6 +646,11 @@ namespace Obnevio.Connector.Service
                     if (appDef.Valid != LFCAppStatus.Valid)
                         continue;
 
+                    if (appDef.Flows.Count == 0)
+                    {
+                        profileStatus = LFCAppStatus.InvalidProfile;
+                        continue;
+                    }
                     LFCFlowDef flow = appDef.Flows[0];
                     if (String.IsNullOrEmpty(flow.Id))
                         profileStatus = LFCAppStatus.InvalidProfile;
