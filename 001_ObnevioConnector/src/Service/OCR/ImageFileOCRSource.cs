@@ -16,9 +16,11 @@ namespace Obnevio.Connector.Service.OCR
         public ImageFileOCRSource(string sourceFile)
         {
             this._image = sourceFile;
-            var img = Image.FromFile(this._image);
-            this.ImageWidth = img.Width;
-            this.ImageHeight = img.Height;
+            using (var img = Image.FromFile(this._image))
+            {
+                this.ImageWidth = img.Width;
+                this.ImageHeight = img.Height;
+            }
         }
 
         public override string GetImageFile()
