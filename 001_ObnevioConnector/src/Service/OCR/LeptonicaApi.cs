@@ -176,10 +176,10 @@ namespace Obnevio.Connector.Service.OCR {
         public static extern IntPtr pixErodeGray(IntPtr pixd, int hsize, int vsize);
 
         [DllImport("x64\\liblept172.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern void numaDestroy(IntPtr pna);
+        public static extern void numaDestroy(ref IntPtr pna);
 
         [DllImport("x64\\liblept172.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern void boxaDestroy(IntPtr pboxa);
+        public static extern void boxaDestroy(ref IntPtr pboxa);
 
         [DllImport("x64\\liblept172.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern IntPtr pixGetGrayHistogram(IntPtr pixs, int factor);
