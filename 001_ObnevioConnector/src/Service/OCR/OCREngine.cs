@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
@@ -187,11 +188,11 @@ namespace Obnevio.Connector.Service.OCR
                             benchmark = sr.ReadToEnd();
                         }
                         double simularity = CalculateSimilarity(ocrOutput.Text, benchmark);
-                        accuracyRate = Convert.ToString(simularity);
+                        accuracyRate = Convert.ToString(simularity, CultureInfo.InvariantCulture);
                     }
                     // The file name is quoted so names containing commas do not shift the CSV
                     // columns.
-                    sb.AppendLine($"\"{Path.GetFileName(file)}\",{accuracyRate},{ocrOutput.MeanConfidence}");
+                    sb.AppendLine($"\"{Path.GetFileName(file)}\",{accuracyRate},{ocrOutput.MeanConfidence.ToString(CultureInfo.InvariantCulture)}");
                 }
             }
             string xmlFile = Path.Combine(outputFolder, "_parameters.xml");
