@@ -130,12 +130,19 @@ namespace Obnevio.Connector.Service.OCR
             // pair words and CalculateCenter to merge them.
             NeariestNeighborChain<OcrWord> nrc = new NeariestNeighborChain<OcrWord>();
             List<NeariestNeighborCluster<OcrWord>> ocrCluster = nrc.NNC(ocrWords, CalculateCenter, CalcuateDistance);
-            // Lines are ordered top to bottom first. Within the word distance they are then
-            // ordered by left edge, or by right edge for Arabic.
-            if (_isArabic)
-                ocrCluster.Sort(CompareClusterByRight);
-            else
-                ocrCluster.Sort(CompareClusterByLeft);
+            // Lines are ordered top to bottom first. A line whose top lies within the word distance
+            // of the line before joins its row, and each row is ordered by left edge, or by right
+            // edge for Arabic. Sorting whole rows keeps the order consistent when tops drift.
+            ocrCluster.Sort((cluster1, cluster2) => cluster1.ClusterPoint.Rectangle.Top.CompareTo(cluster2.ClusterPoint.Rectangle.Top));
+            for (int rowStart = 0, rowEnd = 1; rowStart < ocrCluster.Count; rowStart = rowEnd++)
+            {
+                while (rowEnd < ocrCluster.Count && ocrCluster[rowEnd].ClusterPoint.Rectangle.Top - ocrCluster[rowEnd - 1].ClusterPoint.Rectangle.Top <= _wordDistance)
+                    rowEnd++;
+                if (_isArabic)
+                    ocrCluster.Sort(rowStart, rowEnd - rowStart, Comparer<NeariestNeighborCluster<OcrWord>>.Create(CompareClusterByRight));
+                else
+                    ocrCluster.Sort(rowStart, rowEnd - rowStart, Comparer<NeariestNeighborCluster<OcrWord>>.Create(CompareClusterByLeft));
+            }
             StringBuilder sb = new StringBuilder(256);
             List<OcrWord> ret = new List<OcrWord>();
             for (int i = 0, last = ocrCluster.Count - 1; i < ocrCluster.Count; i++)
@@ -241,13 +248,8 @@ namespace Obnevio.Connector.Service.OCR
         /// 0: same</returns>
         private int CompareOcrClusterWordByRight(OcrWord word1, OcrWord word2)
         {
-            // When the tops differ by more than the word distance, order is top to bottom.
-            // Otherwise the line reaching further right comes first.
-            var yDiff = word1.Rectangle.Top - word2.Rectangle.Top;
-            // not on the same line, then no sorting; previous sorting should be alive.
-            if (Math.Abs(yDiff) > _wordDistance)
-                return Convert.ToInt32(yDiff);
-            return Convert.ToInt32(word2.Rectangle.Right - word1.Rectangle.Right);
+            // Rows are formed in GroupOcrWords, so only the right edges are compared.
+            return word2.Rectangle.Right.CompareTo(word1.Rectangle.Right);
         }
 
         /// <summary>
@@ -260,11 +262,8 @@ namespace Obnevio.Connector.Service.OCR
         /// 0: same</returns>
         private int CompareOcrWord(OcrWord word1, OcrWord word2)
         {
-            var yDiff = word1.Rectangle.Top - word2.Rectangle.Top;
-            // not on the same line, then no sorting; previous sorting should be alive.
-            if (Math.Abs(yDiff) > _wordDistance)
-                return Convert.ToInt32(yDiff);
-            return Convert.ToInt32(word1.Rectangle.Left - word2.Rectangle.Left);
+            // Rows are formed in GroupOcrWords, so only the left edges are compared.
+            return word1.Rectangle.Left.CompareTo(word2.Rectangle.Left);
         }
 
         /// <summary>
