@@ -53,9 +53,9 @@ namespace Obnevio.Connector.Service.OCR
         /// <returns></returns>
         private static CCBox CalculateCenter(CCBox box1, CCBox box2)
         {
-            // The merged representative is half the larger area; sizes 400 and 100 give 200. Index
+            // The merged representative is the mean of the two areas; sizes 400 and 100 give 250. Index
             // -1 marks it as not a real box.
-            return new CCBox(Math.Max(box1.Size,box2.Size) / 2, -1);
+            return new CCBox((int)(((long)box1.Size + box2.Size) / 2), -1);
         }
 
         /// <summary>
