@@ -150,8 +150,9 @@ namespace Obnevio.Connector.Service
                     _query = tokenUtility.SubstituteTokens(Query, true);
                 }
 
-                // Cleared so that an error code from an earlier run cannot be thrown again.
+                // Cleared so that an error code or message from an earlier run cannot be thrown again.
                 _clientError = 0;
+                _clientErrorMessage = null;
                 AsyncLaunchClient asyncLaunchClient = LaunchClient;
                 var asyncResult = asyncLaunchClient.BeginInvoke(context, options, new AsyncCallback(CallbackMethod), asyncLaunchClient);
                 // 600 polls of 200 ms give 120 s. After that the wait gives up while the launch
