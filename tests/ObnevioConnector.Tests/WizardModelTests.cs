@@ -292,6 +292,9 @@ namespace ObnevioConnector.Tests
             var scanning = new OpenWAScanning(Test.Step(CALDADORBuiltInStep.OpenWAScanning, "Url", repository.GetWAScanningUrl(), "LFDocumentName", "Scan {1}"));
             string page = scanning.ProduceWebScanningUrl(Test.Context());
             Assert.StartsWith(wa.Url.Replace("/app_services/ConnectorIntegrationService.asmx", "") + "/scan.aspx?repo=Repo&custom=name:'Scan {1}'", page);
+            // A '#', '&' or '%' in the name is escaped, so it neither ends the address nor starts another parameter.
+            scanning = new OpenWAScanning(Test.Step(CALDADORBuiltInStep.OpenWAScanning, "Url", repository.GetWAScanningUrl(), "LFDocumentName", "No #7 & 5%"));
+            Assert.Contains("&custom=name:'No %237 %26 5%25'", scanning.ProduceWebScanningUrl(Test.Context()));
         }
     }
 }

@@ -307,6 +307,12 @@ namespace Obnevio.Connector.Service
           temp.Append("\\\"");
         else if (c == '\\')
           temp.Append("\\\\");
+        else if (c == '#')
+          temp.Append("%23");
+        else if (c == '&')
+          temp.Append("%26");
+        else if (c == '%')
+          temp.Append("%25");
         else temp.Append(c);
       }
       return temp.ToString();
