@@ -98,6 +98,8 @@ namespace Obnevio.Connector.Service
                 _isIdle = !value;
 
                 OnPropertyChanged("IsRunning");
+                OnPropertyChanged("IsIdle");
+                OnPropertyChanged("Items");
             }
         }
 
@@ -133,6 +135,7 @@ namespace Obnevio.Connector.Service
             {
                 _items.Add(new OverlayControlItemViewModel(item));
             }
+            OnPropertyChanged("Items");
 
             IsRunning = !isIdle;
             // Raised on every init, even when the idle state did not change.
