@@ -191,6 +191,7 @@ namespace Obnevio.Connector.Service.Tasks
                     searchListingSetting.SortColumn = new Obnevio.RepositoryAccess.ColumnSpecifier(SystemColumn.Relevance);
                     searchListingSetting.SortDirection = SortDirection.Descending;
                     searchListingSetting.AddColumn(SystemColumn.EntryId);
+                    searchListingSetting.AddColumn(SystemColumn.Name);
                     searchListingSetting.AddColumn(SystemColumn.EntryType);
                     searchListingSetting.AddColumn(SystemColumn.TemplateName);
                     searchListingSetting.AddColumn(SystemColumn.FullPath);
@@ -253,7 +254,7 @@ namespace Obnevio.Connector.Service.Tasks
                                     });
                                 }
                             }
-                            _taskFlowContext.Notify(new SearchResultNotification(parsedQuery, searchListing.RowsCount));
+                            _taskFlowContext.Notify(new SearchResultNotification(parsedQuery, searchListing.RowCount));
                         }
                     }
                 }
