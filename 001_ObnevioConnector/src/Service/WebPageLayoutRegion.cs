@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Globalization;
 
 namespace Obnevio.Connector.Service
 {
@@ -8,7 +9,7 @@ namespace Obnevio.Connector.Service
         /// <summary>
         /// Expects at least ten comma-separated parts: id, z-index, left, top, right, bottom,
         /// client width, client height, scroll width, scroll height. Fewer parts throws
-        /// IndexOutOfRangeException. Numbers are parsed with the current culture.
+        /// IndexOutOfRangeException. Coordinates and sizes are parsed with the invariant culture.
         /// </summary>
         public WebPageLayoutRegion(string input)
         {
@@ -24,19 +25,19 @@ namespace Obnevio.Connector.Service
 
             this.ZIndex = int.Parse(parts[1]);
 
-            double left = double.Parse(parts[2]);
-            double top = double.Parse(parts[3]);
-            double right = double.Parse(parts[4]);
-            double bottom = double.Parse(parts[5]);
+            double left = double.Parse(parts[2], CultureInfo.InvariantCulture);
+            double top = double.Parse(parts[3], CultureInfo.InvariantCulture);
+            double right = double.Parse(parts[4], CultureInfo.InvariantCulture);
+            double bottom = double.Parse(parts[5], CultureInfo.InvariantCulture);
 
             // Right and bottom become width and height: 10,20,110,70 gives a 100x50 rectangle at
             // (10,20). Right below left, or bottom below top, makes Rect throw ArgumentException.
             this.Rect = new Rect(left, top, right - left, bottom - top);
             // Convert.ToInt32 rounds half to even: 10.5 gives 10, and 11.5 gives 12.
-            this.ClientWidth = Convert.ToInt32(double.Parse(parts[6]));
-            this.ClientHeight = Convert.ToInt32(double.Parse(parts[7]));
-            this.ScrollWidth = Convert.ToInt32(double.Parse(parts[8]));
-            this.ScrollHeight = Convert.ToInt32(double.Parse(parts[9]));
+            this.ClientWidth = Convert.ToInt32(double.Parse(parts[6], CultureInfo.InvariantCulture));
+            this.ClientHeight = Convert.ToInt32(double.Parse(parts[7], CultureInfo.InvariantCulture));
+            this.ScrollWidth = Convert.ToInt32(double.Parse(parts[8], CultureInfo.InvariantCulture));
+            this.ScrollHeight = Convert.ToInt32(double.Parse(parts[9], CultureInfo.InvariantCulture));
         }
 
         /// <summary>
