@@ -244,11 +244,11 @@ namespace Obnevio.Connector.Service
                             }
                             if (!string.IsNullOrEmpty(strValue))
                             {
-                                Uri url = new Uri(strValue);
+                                Uri url;
                                 // Values with the "chrome" scheme are skipped. The continue also
                                 // skips enqueuing their children, so nothing below them is
                                 // searched.
-                                if (url.Scheme == "chrome")
+                                if (Uri.TryCreate(strValue, UriKind.Absolute, out url) && url.Scheme == "chrome")
                                 {
                                     continue;
                                 }
