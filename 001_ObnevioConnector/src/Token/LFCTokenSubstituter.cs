@@ -220,7 +220,7 @@ namespace Obnevio.Connector.Token
             input = rawInput;
             if (preProcess)
             {
-                input = PreProcessInput(rawInput);
+                input = PreProcessInput(rawInput, context, locale);
             }
 
             // Positions in replacedTokens index into the preprocessed input, not rawInput; they
@@ -2155,8 +2155,7 @@ namespace Obnevio.Connector.Token
         }
 
         /// <summary>
-        /// Expansion runs with no entry context and its own offline locale, whatever context and
-        /// locale the caller gave SubstituteTokens.
+        /// Expansion runs with no entry context and its own offline locale.
         /// </summary>
         private string PreProcessInput(string input) {
             using (Utils.LFOfflineLocale locale = new Utils.LFOfflineLocale())
