@@ -70,7 +70,7 @@ namespace Obnevio.Connector.Utils
         {
             InitializeLookupTable(this.Width, this.Height);
             var cloneBitmap = _image.Clone(rect, _image.PixelFormat);
-            return new BitmapProvider(cloneBitmap, _lookupTable, rect);
+            return new BitmapProvider(cloneBitmap, _lookupTable, new Rectangle(rect.X + _rect.X, rect.Y + _rect.Y, rect.Width, rect.Height));
         }
 
         /// <summary>
