@@ -62,6 +62,10 @@ namespace Obnevio.Connector.Wizard.Model
         protected override bool CheckLFCStepCompatibilityInternal(CALDADORStepDef[] steps)
         {
             CALDADORStepDef stepFirst = steps[0];
+            if (BuiltInConstant.Convert(stepFirst.Type) != CALDADORBuiltInStep.SwitchWorkingWindow)
+            {
+                return false;
+            }
 
             _targetAppModel.ManuallySwitch = stepFirst.ManuallyRun;
             _targetAppModel.Instructions = stepFirst.Instruction;
