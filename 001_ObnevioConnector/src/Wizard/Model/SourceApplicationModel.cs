@@ -298,6 +298,10 @@ namespace Obnevio.Connector.Wizard.Model
                 {
                     SelectedTokenBuilder = _tokenBuilders[index];
                 }
+                else
+                {
+                    SelectedTokenBuilder = _tokenBuilders.Count > 0 ? _tokenBuilders[_tokenBuilders.Count - 1] : null;
+                }
                 // revalidate other builders
                 foreach (var b in _tokenBuilders)
                 {
