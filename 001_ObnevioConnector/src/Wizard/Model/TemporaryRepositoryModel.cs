@@ -101,6 +101,7 @@ namespace Obnevio.Connector.Wizard.Model
                 _lastRepositoryType = _repositoryType;
                 return true;
             }
+            _lastRepositoryType = _repositoryType;
             // The first call only records the current server, repository and auth type, and
             // reports no change.
             if (string.IsNullOrEmpty(_lastRepo) && string.IsNullOrEmpty(_lastServer))
@@ -145,6 +146,7 @@ namespace Obnevio.Connector.Wizard.Model
                 Session session;
                 if (!TryLogInAndGetSession(out session))
                 {
+                    _generalOptionsLoaded = false;
                     return;
                 }
 
