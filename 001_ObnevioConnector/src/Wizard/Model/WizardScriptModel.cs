@@ -348,6 +348,10 @@ namespace Obnevio.Connector.Wizard.Model
                 {
                     SelectedMapping = _writeMappings[index];
                 }
+                else
+                {
+                    SelectedMapping = _writeMappings.Count > 0 ? _writeMappings[_writeMappings.Count - 1] : null;
+                }
 
                 // trigger one validation to available mapping after remove
                 foreach (WriteMappingModel writeMapping in _writeMappings)
@@ -504,6 +508,7 @@ namespace Obnevio.Connector.Wizard.Model
                     }
                 }
             }
+            _commitMethodList.Clear();
             this.ConstructCommitMethodList();
             // Always returns true; a bad pattern value surfaces as an exception instead.
             return true;
