@@ -128,10 +128,9 @@ namespace Obnevio.Connector.Models
         public bool SameAs(CALDADORHotkey other)
         {
             if (other == null) return false;
-            // This compares the cached fields rather than the properties. On an instance whose Key
-            // or Modifiers has never been read or set, those fields still hold default values, not
-            // the parsed strings.
-            return (_key == other._key) && (_modifiers == other._modifiers);
+            // This compares the properties, so Key and Modifiers are parsed from their strings if
+            // they have not been read yet.
+            return (Key == other.Key) && (Modifiers == other.Modifiers);
         }
     }
 
