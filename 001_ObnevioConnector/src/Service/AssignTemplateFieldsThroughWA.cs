@@ -101,7 +101,7 @@ namespace Obnevio.Connector.Service
                     // without a query being run.
                     if (!lfcSession.HasFeatureRight(WebAccess.FeatureRights.CanAssignTemplate))
                     {
-                        throw new LFCServiceException(20050);
+                        throw new LFCServiceException(CALDADORServiceErrorCode.NoSearchRight);
                     }
                     if (!string.IsNullOrEmpty(Query))
                     {
@@ -134,7 +134,7 @@ namespace Obnevio.Connector.Service
                             for (int i = 0; i < count; i++)
                             {
                                 if (context.IsForceTerminated)
-                                    throw new LFCServiceException(20025);
+                                    throw new LFCServiceException(CALDADORServiceErrorCode.ActionTerminated);
 
                                 displayList.Add(
                                     new SearchResultCollection(
@@ -177,7 +177,7 @@ namespace Obnevio.Connector.Service
                                 foreach (WebAccess.ConnectorSearchResult entry in searchResult)
                                 {
                                     if (context.IsForceTerminated)
-                                        throw new LFCServiceException(20025);
+                                        throw new LFCServiceException(CALDADORServiceErrorCode.ActionTerminated);
 
                                     // Cancelling in the error dialog stops the remaining entries
                                     // and skips the business process start below.

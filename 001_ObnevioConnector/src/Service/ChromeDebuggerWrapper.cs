@@ -60,7 +60,7 @@ namespace Obnevio.Connector.Service
       }
 
       if (string.IsNullOrEmpty(targetUrl))
-        throw new LFCServiceException(20016);
+        throw new LFCServiceException(CALDADORServiceErrorCode.FailReadChromePageUrl);
 
       string chromeRemoteServer = string.Empty;
       // Edge Chromium and Chrome each have their own remote server setting. An empty setting fails
@@ -74,7 +74,7 @@ namespace Obnevio.Connector.Service
         chromeRemoteServer = Settings.Default.ChromeRemoteServer;
       }
       if (string.IsNullOrEmpty(chromeRemoteServer))
-        throw new LFCServiceException(20013);
+        throw new LFCServiceException(CALDADORServiceErrorCode.ChromeRemoteDebuggerNotConfigured);
 
       Chrome chrome = new Chrome(chromeRemoteServer);
       List<ChromeDebugger> debuggers = new List<ChromeDebugger>();
@@ -88,19 +88,19 @@ namespace Obnevio.Connector.Service
         // help link for the matching browser.
         if (chromeClient == LFCChromeClients.EdgeChromium)
         {
-          throw new LFCServiceException(20097, new string[] { OnlineHelpUtil.ConstructHelpUrl(OnlineHelpPage.EdgeChromiumPreConfiguration) });
+          throw new LFCServiceException(CALDADORServiceErrorCode.EdgeChromiumNotConfigured, new string[] { OnlineHelpUtil.ConstructHelpUrl(OnlineHelpPage.EdgeChromiumPreConfiguration) });
         }
-        throw new LFCServiceException(20019, new string[] { OnlineHelpUtil.ConstructHelpUrl(OnlineHelpPage.ChromePreConfiguration) });
+        throw new LFCServiceException(CALDADORServiceErrorCode.ChromeNotConfigured, new string[] { OnlineHelpUtil.ConstructHelpUrl(OnlineHelpPage.ChromePreConfiguration) });
       }
       // Exactly one debug target must match the URL. None and several raise different errors.
       if (debuggers.Count == 0)
-        throw new LFCServiceException(20014);
+        throw new LFCServiceException(CALDADORServiceErrorCode.NoChromeTabWithURL);
       if (debuggers.Count > 1)
-        throw new LFCServiceException(20012);
+        throw new LFCServiceException(CALDADORServiceErrorCode.MultiChromeTabWithSameURL);
 
       _debugger = debuggers[0];
       if (!_debugger.IsAvailable)
-        throw new LFCServiceException(20017);
+        throw new LFCServiceException(CALDADORServiceErrorCode.FailConnectChromeRemoteDebugger);
       _debugger.Initialize();
 
       // The jQuery probe also checks that evaluation works. A null result and an exception are
@@ -117,9 +117,9 @@ namespace Obnevio.Connector.Service
       {
         if (chromeClient == LFCChromeClients.EdgeChromium)
         {
-          throw new LFCServiceException(20097, new string[] { OnlineHelpUtil.ConstructHelpUrl(OnlineHelpPage.EdgeChromiumPreConfiguration) });
+          throw new LFCServiceException(CALDADORServiceErrorCode.EdgeChromiumNotConfigured, new string[] { OnlineHelpUtil.ConstructHelpUrl(OnlineHelpPage.EdgeChromiumPreConfiguration) });
         }
-        throw new LFCServiceException(20019, new string[] { OnlineHelpUtil.ConstructHelpUrl(OnlineHelpPage.ChromePreConfiguration) });
+        throw new LFCServiceException(CALDADORServiceErrorCode.ChromeNotConfigured, new string[] { OnlineHelpUtil.ConstructHelpUrl(OnlineHelpPage.ChromePreConfiguration) });
       }
 
       // Created last, so it exists only once every check above has passed.

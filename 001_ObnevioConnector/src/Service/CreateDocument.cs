@@ -69,7 +69,7 @@ namespace Obnevio.Connector.Service
       _tokenUtility = new TokenUtility(context, false);
 
       string parsedFolderPath = _tokenUtility.SubstituteTokens(LFFolderPath, true);
-      if (string.IsNullOrEmpty(parsedFolderPath)) throw new LFCServiceException(20007);
+      if (string.IsNullOrEmpty(parsedFolderPath)) throw new LFCServiceException(CALDADORServiceErrorCode.PathNotExisted);
       // Trailing spaces before a trailing backslash are removed and exactly one backslash is kept.
       // Example: "\Docs \\" becomes "\Docs\", and "\Docs  " becomes "\Docs".
       if (parsedFolderPath.EndsWith("\\"))
@@ -82,10 +82,10 @@ namespace Obnevio.Connector.Service
       }
 
       string parsedDocumentName = _tokenUtility.SubstituteTokens(DocumentName, true);
-      if (string.IsNullOrEmpty(parsedDocumentName)) throw new LFCServiceException(20033);
+      if (string.IsNullOrEmpty(parsedDocumentName)) throw new LFCServiceException(CALDADORServiceErrorCode.EmptyDocName);
       // The length limit is checked before backslashes become '/'. That swap leaves the length
       // unchanged.
-      if (parsedDocumentName.Length > LFSpecifications.EntryNameMaximumLength) throw new LFCServiceException(20034);
+      if (parsedDocumentName.Length > LFSpecifications.EntryNameMaximumLength) throw new LFCServiceException(CALDADORServiceErrorCode.TooLongDocName);
       // A backslash in the name would be taken as a path separator, so it becomes '/'.
       parsedDocumentName = parsedDocumentName.Replace('\\', '/');
 
@@ -93,7 +93,7 @@ namespace Obnevio.Connector.Service
       string fullpath = parsedFolderPath + parsedDocumentName;
       if (fullpath.Length > LFSpecifications.EntryFullPathMaximumLength)
       {
-        throw new LFCServiceException(20061);
+        throw new LFCServiceException(CALDADORServiceErrorCode.TooLongPathName);
       }
 
       // Called only to validate. A missing template fails here, before any folder is created.
@@ -103,7 +103,7 @@ namespace Obnevio.Connector.Service
       // A path that resolves to a document cannot hold the new entry.
       if (folderInfo.EntryType == EntryType.Document)
       {
-        throw new LFCServiceException(20084);
+        throw new LFCServiceException(CALDADORServiceErrorCode.CreateDocumentUnderRecordSeries);
       }
 
       using (DocumentInfo target = new DocumentInfo(_session))
@@ -142,7 +142,7 @@ namespace Obnevio.Connector.Service
       _tokenUtility = new TokenUtility(context, false);
 
       string parsedFolderPath = _tokenUtility.SubstituteTokens(LFFolderPath, true);
-      if (string.IsNullOrEmpty(parsedFolderPath)) throw new LFCServiceException(20007);
+      if (string.IsNullOrEmpty(parsedFolderPath)) throw new LFCServiceException(CALDADORServiceErrorCode.PathNotExisted);
       if (parsedFolderPath.EndsWith("\\"))
       {
         parsedFolderPath = parsedFolderPath.TrimEnd('\\').TrimEnd(' ') + "\\";
@@ -153,14 +153,14 @@ namespace Obnevio.Connector.Service
       }
 
       string parsedDocumentName = _tokenUtility.SubstituteTokens(entryName, true);
-      if (string.IsNullOrEmpty(parsedDocumentName)) throw new LFCServiceException(20033);
-      if (parsedDocumentName.Length > LFSpecifications.EntryNameMaximumLength) throw new LFCServiceException(20034);
+      if (string.IsNullOrEmpty(parsedDocumentName)) throw new LFCServiceException(CALDADORServiceErrorCode.EmptyDocName);
+      if (parsedDocumentName.Length > LFSpecifications.EntryNameMaximumLength) throw new LFCServiceException(CALDADORServiceErrorCode.TooLongDocName);
       parsedDocumentName = parsedDocumentName.Replace('\\', '/');
 
       string fullpath = parsedFolderPath + parsedDocumentName;
       if (fullpath.Length > LFSpecifications.EntryFullPathMaximumLength)
       {
-        throw new LFCServiceException(20061);
+        throw new LFCServiceException(CALDADORServiceErrorCode.TooLongPathName);
       }
 
       GetTemplate(_session);
@@ -168,7 +168,7 @@ namespace Obnevio.Connector.Service
       FolderInfo folderInfo = GetOrCreateFolder(parsedFolderPath, _session);
       if (folderInfo.EntryType == EntryType.Document)
       {
-        throw new LFCServiceException(20084);
+        throw new LFCServiceException(CALDADORServiceErrorCode.CreateDocumentUnderRecordSeries);
       }
 
       DocumentInfo target = new DocumentInfo(_session);
@@ -295,7 +295,7 @@ namespace Obnevio.Connector.Service
         catch (ObnevioRepositoryException lfe)
         {
           // Error code 9015 is reported with the template name. Other errors pass through.
-          if (lfe.ErrorCode == 9015) throw new LFCServiceException(20035, lfe, new string[] { TemplateName });
+          if (lfe.ErrorCode == 9015) throw new LFCServiceException(CALDADORServiceErrorCode.TemplateNotExisted, lfe, new string[] { TemplateName });
           throw;
         }
       }

@@ -27,7 +27,7 @@ namespace Obnevio.Connector.Service
         {
             CALDADORAttributeDef program = step.Attributes.Find(r => r.Name == BuiltInConstant.Program);
             if (program == null)
-                throw new CALDADORServiceException(20018);
+                throw new CALDADORServiceException(CALDADORServiceErrorCode.ProgramNotConfigured);
             this.Program = program.Value;
             CALDADORAttributeDef arguments = step.Attributes.Find(r => r.Name == BuiltInConstant.Arguments);
             if (arguments != null)

@@ -222,7 +222,7 @@ namespace Obnevio.Connector.Service
                     var templateField = templateFields.Find(r => String.Compare(r.FieldName, fm.Key, true) == 0);
                     if (templateField != null && templateField.IsRequired)
                     {
-                        throw new LFCServiceException(20037, fieldInfo.DisplayName);
+                        throw new LFCServiceException(CALDADORServiceErrorCode.RequiredFieldNotConfigured, fieldInfo.DisplayName);
                     }
 
                     if (fieldValues.ContainsField(fm.Key))
@@ -270,7 +270,7 @@ namespace Obnevio.Connector.Service
                                     if (tokenUtility.ContainsToken(x)) continue;
                                     if (IsEmptyValue(x)) continue;
                                     if (!ValidateMaskedNumber(fieldInfo.Constraint, x))
-                                        throw new LFCServiceException(20041, fieldInfo.DisplayName, fieldInfo.ConstraintError);
+                                        throw new LFCServiceException(CALDADORServiceErrorCode.FieldValueConstraintViolation, fieldInfo.DisplayName, fieldInfo.ConstraintError);
                                 }
                             }
                         }
@@ -329,7 +329,7 @@ namespace Obnevio.Connector.Service
                         else if (fieldInfo.FieldType == FieldType.Currency)
                         {
                             // Currency fields are refused whatever the value.
-                            throw new LFCServiceException(20036, fieldInfo.DisplayName);
+                            throw new LFCServiceException(CALDADORServiceErrorCode.InvalidFieldValue, fieldInfo.DisplayName);
                         }
                         else
                         {
@@ -347,7 +347,7 @@ namespace Obnevio.Connector.Service
                             // A parse failure with code 20031 is reported as 20036 with the
                             // field's display name. Other errors pass through unchanged.
                             if (e.ErrorCode == 20031)
-                                throw new LFCServiceException(20036, e, fieldInfo.DisplayName);
+                                throw new LFCServiceException(CALDADORServiceErrorCode.InvalidFieldValue, e, fieldInfo.DisplayName);
                             else
                                 throw;
                         }
@@ -366,14 +366,14 @@ namespace Obnevio.Connector.Service
                                 if (tokenUtility.ContainsToken(x)) continue;
 
                                 if (x.Length > len)
-                                    throw new LFCServiceException(20038, fieldInfo.DisplayName);
+                                    throw new LFCServiceException(CALDADORServiceErrorCode.TooLongFieldValue, fieldInfo.DisplayName);
 
                                 if (IsEmptyValue(x)) continue;
                                 if (r != null)
                                 {
                                     if (!r.IsMatch(x))
                                     {
-                                        throw new LFCServiceException(20041, fieldInfo.DisplayName, fieldInfo.ConstraintError);
+                                        throw new LFCServiceException(CALDADORServiceErrorCode.FieldValueConstraintViolation, fieldInfo.DisplayName, fieldInfo.ConstraintError);
 
                                     }
                                 }
@@ -388,7 +388,7 @@ namespace Obnevio.Connector.Service
                                 if (x is string) continue;
                                 if (IsEmptyValue(x)) continue;
                                 if ((long)x < 0L || (long)x > 3999999999L)
-                                    throw new LFCServiceException(20036, fieldInfo.DisplayName);
+                                    throw new LFCServiceException(CALDADORServiceErrorCode.InvalidFieldValue, fieldInfo.DisplayName);
                             }
                         }
                         else if (fieldInfo.FieldType == FieldType.Integer)
@@ -400,7 +400,7 @@ namespace Obnevio.Connector.Service
                                 if (x is string) continue;
                                 if (IsEmptyValue(x)) continue;
                                 if ((int)x < 0 || (int)x > 64999)
-                                    throw new LFCServiceException(20036, fieldInfo.DisplayName);
+                                    throw new LFCServiceException(CALDADORServiceErrorCode.InvalidFieldValue, fieldInfo.DisplayName);
                             }
                         }
                         else if (fieldInfo.FieldType == FieldType.Date || fieldInfo.FieldType == FieldType.Timestamp)
@@ -450,7 +450,7 @@ namespace Obnevio.Connector.Service
                     if (values.Count == 0)
                     {
                         if (fieldInfo.IsRequired)
-                            throw new LFCServiceException(20037, fieldInfo.DisplayName);
+                            throw new LFCServiceException(CALDADORServiceErrorCode.RequiredFieldNotConfigured, fieldInfo.DisplayName);
                     }
                     else if (values.Count == 1)
                     {
@@ -478,7 +478,7 @@ namespace Obnevio.Connector.Service
                     {
                         // More than one value for a single-value field is rejected with 20039.
                         if (!fieldInfo.IsMultiValue)
-                            throw new LFCServiceException(20039, fieldInfo.DisplayName);
+                            throw new LFCServiceException(CALDADORServiceErrorCode.TooMuchFieldValue, fieldInfo.DisplayName);
 
                         fieldValues = UpdateFieldValueCollectionForMultipleFields(fieldValues, fm.Key,
                                     values,
@@ -495,7 +495,7 @@ namespace Obnevio.Connector.Service
                     // it has a non-empty default.
                     if (fieldInfo.IsRequired && IsEmptyValue(fieldInfo.DefaultValue))
                     {
-                        throw new LFCServiceException(20037, fieldInfo.DisplayName);
+                        throw new LFCServiceException(CALDADORServiceErrorCode.RequiredFieldNotConfigured, fieldInfo.DisplayName);
                     }
                 }
             }
@@ -524,7 +524,7 @@ namespace Obnevio.Connector.Service
                         {
                             if ((int)pair.Value.AssignFieldValueMode != modeMapping[groupId])
                             {
-                                throw new LFCServiceException(20091, groupId.ToString());
+                                throw new LFCServiceException(CALDADORServiceErrorCode.FieldInvalidGroupAssignMode, groupId.ToString());
                             }
                         }
                         else
@@ -551,7 +551,7 @@ namespace Obnevio.Connector.Service
                 {
                     if (modeMapping.ContainsKey(pair.Value) && !_fieldMappings.ContainsKey(pair.Key))
                     {
-                        throw new LFCServiceException(20092, pair.Key);
+                        throw new LFCServiceException(CALDADORServiceErrorCode.FieldGroupInvalidConfigure, pair.Key);
                     }
                 }
             }
@@ -657,7 +657,7 @@ namespace Obnevio.Connector.Service
 
                     if (isRequired && (v == null || v == ""))
                     {
-                        throw new LFCServiceException(20037, fieldInfo.DisplayName);
+                        throw new LFCServiceException(CALDADORServiceErrorCode.RequiredFieldNotConfigured, fieldInfo.DisplayName);
                     }
                     if (v != null && v != "")
                     {
@@ -695,7 +695,7 @@ namespace Obnevio.Connector.Service
                 }
                 if (isRequired && values.Count == 0)
                 {
-                    throw new LFCServiceException(20037, fieldInfo.DisplayName);
+                    throw new LFCServiceException(CALDADORServiceErrorCode.RequiredFieldNotConfigured, fieldInfo.DisplayName);
                 }
                 if (values == null || values.Count == 0)
                 {
@@ -724,7 +724,7 @@ namespace Obnevio.Connector.Service
                     var groupId = groupsInTemplate[f];
                     if (!IsValidRowNumber(lastId))
                     {
-                        throw new LFCServiceException(20090, f);
+                        throw new LFCServiceException(CALDADORServiceErrorCode.FieldInvalidGroupRow, f);
                     }
                     // After sorting, Last() gives the largest row of the field.
                     lastId.Sort();

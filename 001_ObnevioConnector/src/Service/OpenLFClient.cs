@@ -367,7 +367,7 @@ namespace Obnevio.Connector.Service
                         if (!session.HasAllFeatureRights(FeatureRights.PerformQuick))
                         {
                             // That certain user does not have search right
-                            throw new LFCServiceException(20050);
+                            throw new LFCServiceException(CALDADORServiceErrorCode.NoSearchRight);
                         }
                     }
                     return true;

@@ -67,11 +67,11 @@ namespace Obnevio.Connector.Service
             // document is created.
             if (!SupportScanUtil.DetectScanInstalled())
             {
-                throw new LFCServiceException(20045);
+                throw new LFCServiceException(CALDADORServiceErrorCode.ScanningNotInstalled);
             }
             if (SupportScanUtil.DetectScanRun())
             {
-                throw new LFCServiceException(20067);
+                throw new LFCServiceException(CALDADORServiceErrorCode.NoMultipleScanning);
             }
             int entryId = 0;
             Session session;
@@ -81,12 +81,12 @@ namespace Obnevio.Connector.Service
             if (TryGetSession(context, out session, out samlToken, out cloudServerHost))
             {
                 if (!WindowsAuth && !LFDSAuth && UserName.Contains('\\'))
-                    throw new LFCServiceException(20042); // UserName contains backslash when it is not windows auth
+                    throw new LFCServiceException(CALDADORServiceErrorCode.ScanningDomainAccountNotSupport); // UserName contains backslash when it is not windows auth
 
                 // Test if user has create entry right
                 if (!session.HasAllFeatureRights(FeatureRights.CreateEntries))
                 {
-                    throw new LFCServiceException(20066);
+                    throw new LFCServiceException(CALDADORServiceErrorCode.NoScanRight);
                 }
 
                 using (session)

@@ -63,7 +63,7 @@ namespace Obnevio.Connector.Service
       // Url is required. It is used as a format string with {0} receiving the query text, so any
       // other braces in it must be doubled.
       if (string.IsNullOrEmpty(Url))
-        throw new LFCServiceException(20032);
+        throw new LFCServiceException(CALDADORServiceErrorCode.WAScanningNotConfigured);
     }
 
     /// <summary>
@@ -125,12 +125,12 @@ namespace Obnevio.Connector.Service
       // The scanning component must be installed and not already running.
       if (!SupportScanUtil.DetectScanInstalled())
       {
-        throw new LFCServiceException(20045);
+        throw new LFCServiceException(CALDADORServiceErrorCode.ScanningNotInstalled);
       }
 
       if (SupportScanUtil.DetectScanRun())
       {
-        throw new LFCServiceException(20067);
+        throw new LFCServiceException(CALDADORServiceErrorCode.NoMultipleScanning);
       }
 
       string url = ProduceWebScanningUrl(context);
@@ -141,7 +141,7 @@ namespace Obnevio.Connector.Service
       catch (System.ComponentModel.Win32Exception we)
       {
         // This HResult from opening the URL is reported with the same error as a missing install.
-        if (we.HResult == -2147467259) throw new LFCServiceException(20045);
+        if (we.HResult == -2147467259) throw new LFCServiceException(CALDADORServiceErrorCode.ScanningNotInstalled);
         throw we;
       }
 
@@ -170,13 +170,13 @@ namespace Obnevio.Connector.Service
       string folderName = EscapeString(_tokenUtility.SubstituteTokens(DocumentName, true));
       if (string.IsNullOrEmpty(folderName))
       {
-        throw new LFCServiceException(20033);
+        throw new LFCServiceException(CALDADORServiceErrorCode.EmptyDocName);
       }
       // Length is checked after escaping, so each quote or backslash counts twice. Example: a'b is
       // checked as a\'b, four characters.
       if (folderName.Length > LFSpecifications.EntryNameMaximumLength)
       {
-        throw new LFCServiceException(20034);
+        throw new LFCServiceException(CALDADORServiceErrorCode.TooLongDocName);
       }
       string parsedFolderPath = _tokenUtility.SubstituteTokens(LFFolderPath, true);
       if (parsedFolderPath.EndsWith("\\"))
@@ -193,7 +193,7 @@ namespace Obnevio.Connector.Service
       string fullpath = parsedFolderPath + folderName;
       if (fullpath.Length > LFSpecifications.EntryFullPathMaximumLength)
       {
-        throw new LFCServiceException(20061);
+        throw new LFCServiceException(CALDADORServiceErrorCode.TooLongPathName);
       }
 
       string templateName = EscapeString(_tokenUtility.SubstituteTokens(Template, true));

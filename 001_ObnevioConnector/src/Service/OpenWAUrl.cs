@@ -22,7 +22,7 @@ namespace Obnevio.Connector.Service
         {
             CALDADORAttributeDef lfUrl = step.Attributes.Find(r => r.Name == BuiltInConstant.Url);
             if (lfUrl == null)
-                throw new CALDADORServiceException(20010);
+                throw new CALDADORServiceException(CALDADORServiceErrorCode.WAUrlNotConfigured);
             this.Url = lfUrl.Value;
             lfUrl = step.Attributes.Find(r => r.Name == BuiltInConstant.LFQuery);
             if (lfUrl != null)

@@ -18,7 +18,7 @@ namespace Obnevio.Connector.Service
         {
             CALDADORAttributeDef lfUrl = step.Attributes.Find(r => r.Name == BuiltInConstant.Url);
             if (lfUrl == null)
-                throw new CALDADORServiceException(20011);
+                throw new CALDADORServiceException(CALDADORServiceErrorCode.WLUrlNotConfigured);
             this.Url = lfUrl.Value;
             lfUrl = step.Attributes.Find(r => r.Name == BuiltInConstant.LFQuery);
             if (lfUrl != null)

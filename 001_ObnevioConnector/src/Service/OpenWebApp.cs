@@ -34,7 +34,7 @@ namespace Obnevio.Connector.Service
             CALDADORAttributeDef attr = step.Attributes.Find(r => r.Name == BuiltInConstant.WebUrl);
             if (attr == null)
             {
-                throw new CALDADORServiceException(20044);
+                throw new CALDADORServiceException(CALDADORServiceErrorCode.UrlNotConfigured);
             }
             this.WebUrl = attr.Value;
 
@@ -78,7 +78,7 @@ namespace Obnevio.Connector.Service
             }
             catch (Exception ex)
             {
-                throw new CALDADORServiceException(20046, ex.Message);
+                throw new CALDADORServiceException(CALDADORServiceErrorCode.FailToOpenUrl, ex.Message);
             }
 
             log.Info("end");

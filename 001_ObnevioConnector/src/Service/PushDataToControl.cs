@@ -46,7 +46,7 @@ namespace Obnevio.Connector.Service
             // the step fails with 20030.
             if (windowHandle == 0)
             {
-                throw new CALDADORServiceException(20030);
+                throw new CALDADORServiceException(CALDADORServiceErrorCode.WindowNotSpecified);
             }
 
             log.InfoFormat("working window {0}", windowHandle);
@@ -127,7 +127,7 @@ namespace Obnevio.Connector.Service
 
                         if (context.IsForceTerminated)
                         {
-                            throw new CALDADORServiceException(20025);
+                            throw new CALDADORServiceException(CALDADORServiceErrorCode.ActionTerminated);
                         }
                     }
                     using (niWorkItem)

@@ -32,7 +32,7 @@ namespace Obnevio.Connector.Service
             }
             catch (Exception ex)
             {
-                throw new LFCServiceException(20030, ex);
+                throw new LFCServiceException(CALDADORServiceErrorCode.WindowNotSpecified, ex);
             }
             // The framework id is checked first, so a WinForms window is Winform whatever its
             // class. Comparisons ignore case, and a null value falls through to Normal.
@@ -73,15 +73,15 @@ namespace Obnevio.Connector.Service
             }
             catch (Exception ex)
             {
-                throw new LFCServiceException(20030, ex);
+                throw new LFCServiceException(CALDADORServiceErrorCode.WindowNotSpecified, ex);
             }
             if (interactionState == WindowInteractionState.Closing)
             {
-                throw new LFCServiceException(20053);
+                throw new LFCServiceException(CALDADORServiceErrorCode.WindowIsClosing);
             }
             if (interactionState == WindowInteractionState.BlockedByModalWindow)
             {
-                throw new LFCServiceException(20052);
+                throw new LFCServiceException(CALDADORServiceErrorCode.BlockedByModalWindow);
             }
             // A window that is not responding gets one wait. The state after the wait is checked
             // again, and still not responding throws 20054.
@@ -90,15 +90,15 @@ namespace Obnevio.Connector.Service
                 interactionState = AutomationUIUtil.WaitForWindowResponding(rootElement);
                 if (interactionState == WindowInteractionState.Closing)
                 {
-                    throw new LFCServiceException(20053);
+                    throw new LFCServiceException(CALDADORServiceErrorCode.WindowIsClosing);
                 }
                 if (interactionState == WindowInteractionState.BlockedByModalWindow)
                 {
-                    throw new LFCServiceException(20052);
+                    throw new LFCServiceException(CALDADORServiceErrorCode.BlockedByModalWindow);
                 }
                 if (interactionState == WindowInteractionState.NotResponding)
                 {
-                    throw new LFCServiceException(20054);
+                    throw new LFCServiceException(CALDADORServiceErrorCode.WindowNoResponding);
                 }
             }
             // Only an IEFrame root is searched; any other class goes straight to the 20027 throw.
@@ -139,7 +139,7 @@ namespace Obnevio.Connector.Service
                 }
             }
             // Reached when the root class differs or no element in the tree matches.
-            throw new LFCServiceException(20027);
+            throw new LFCServiceException(CALDADORServiceErrorCode.FailGetIETab);
         }
 
         /// <summary>
@@ -164,30 +164,30 @@ namespace Obnevio.Connector.Service
             }
             catch (Exception ex)
             {
-                throw new LFCServiceException(20030, ex);
+                throw new LFCServiceException(CALDADORServiceErrorCode.WindowNotSpecified, ex);
             }
             if (interactionState == WindowInteractionState.Closing)
             {
-                throw new LFCServiceException(20053);
+                throw new LFCServiceException(CALDADORServiceErrorCode.WindowIsClosing);
             }
             if (interactionState == WindowInteractionState.BlockedByModalWindow)
             {
-                throw new LFCServiceException(20052);
+                throw new LFCServiceException(CALDADORServiceErrorCode.BlockedByModalWindow);
             }
             if (interactionState == WindowInteractionState.NotResponding)
             {
                 interactionState = AutomationUIUtil.WaitForWindowResponding(rootElement);
                 if (interactionState == WindowInteractionState.Closing)
                 {
-                    throw new LFCServiceException(20053);
+                    throw new LFCServiceException(CALDADORServiceErrorCode.WindowIsClosing);
                 }
                 if (interactionState == WindowInteractionState.BlockedByModalWindow)
                 {
-                    throw new LFCServiceException(20052);
+                    throw new LFCServiceException(CALDADORServiceErrorCode.BlockedByModalWindow);
                 }
                 if (interactionState == WindowInteractionState.NotResponding)
                 {
-                    throw new LFCServiceException(20054);
+                    throw new LFCServiceException(CALDADORServiceErrorCode.WindowNoResponding);
                 }
             }
             if (string.Compare(windowClassName, "MozillaWindowClass", true) == 0)
@@ -272,7 +272,7 @@ namespace Obnevio.Connector.Service
             }
 
             // Reached when the root class differs or no element in the tree qualifies.
-            throw new LFCServiceException(20026);
+            throw new LFCServiceException(CALDADORServiceErrorCode.FailGetFirefoxTab);
         }
 
         /// <summary>
@@ -297,30 +297,30 @@ namespace Obnevio.Connector.Service
             }
             catch (Exception ex)
             {
-                throw new LFCServiceException(20030, ex);
+                throw new LFCServiceException(CALDADORServiceErrorCode.WindowNotSpecified, ex);
             }
             if (interactionState == WindowInteractionState.Closing)
             {
-                throw new LFCServiceException(20053);
+                throw new LFCServiceException(CALDADORServiceErrorCode.WindowIsClosing);
             }
             if (interactionState == WindowInteractionState.BlockedByModalWindow)
             {
-                throw new LFCServiceException(20052);
+                throw new LFCServiceException(CALDADORServiceErrorCode.BlockedByModalWindow);
             }
             if (interactionState == WindowInteractionState.NotResponding)
             {
                 interactionState = AutomationUIUtil.WaitForWindowResponding(rootElement);
                 if (interactionState == WindowInteractionState.Closing)
                 {
-                    throw new LFCServiceException(20053);
+                    throw new LFCServiceException(CALDADORServiceErrorCode.WindowIsClosing);
                 }
                 if (interactionState == WindowInteractionState.BlockedByModalWindow)
                 {
-                    throw new LFCServiceException(20052);
+                    throw new LFCServiceException(CALDADORServiceErrorCode.BlockedByModalWindow);
                 }
                 if (interactionState == WindowInteractionState.NotResponding)
                 {
-                    throw new LFCServiceException(20054);
+                    throw new LFCServiceException(CALDADORServiceErrorCode.WindowNoResponding);
                 }
             }
             if (string.Compare(windowClassName, "Chrome_WidgetWin_1", true) == 0)
@@ -354,7 +354,7 @@ namespace Obnevio.Connector.Service
                     }
                 }
             }
-            throw new LFCServiceException(20087);
+            throw new LFCServiceException(CALDADORServiceErrorCode.FailGetChromeTab);
         }
     }
 }

@@ -48,7 +48,7 @@ namespace Obnevio.Connector.Service.OCR
             // The language is checked before any file is touched. If the tessdata folder is
             // missing, no language is available, so every call ends here with 20056.
             if (!this.GetAvailableOCRLanguages().Contains(ocrParamters.Language))
-                throw new CALDADORServiceException(20056, ResourceUtil.GetString("STR_OCR_" + ocrParamters.Language));
+                throw new CALDADORServiceException(CALDADORServiceErrorCode.OcrLanguageDataNotFound, ResourceUtil.GetString("STR_OCR_" + ocrParamters.Language));
 
             string imageFile = source.GetImageFile();
             string imageName = Path.GetFileNameWithoutExtension(imageFile);
@@ -97,7 +97,7 @@ namespace Obnevio.Connector.Service.OCR
             }
             catch (Exception ex)
             {
-                throw new CALDADORServiceException(20055, ex);
+                throw new CALDADORServiceException(CALDADORServiceErrorCode.ErrorOcrConfigure, ex);
             }
             using (engine)
             {

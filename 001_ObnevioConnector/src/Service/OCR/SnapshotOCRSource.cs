@@ -59,7 +59,7 @@ namespace Obnevio.Connector.Service.OCR
 
             if (rect.X >= snapshot.CapturedWindowImage.Width || rect.Y >= snapshot.CapturedWindowImage.Height ||
                 rect.X < 0 || rect.Y < 0)
-                throw new LFCServiceException(20048);
+                throw new LFCServiceException(CALDADORServiceErrorCode.InvalidOCRRegionExceedsBorder);
 
             this._snapshot = capture.PortionOfCaptureWindow(snapshot, (int)rect.X,
                 (int)rect.Y, (int)rect.Width, (int)rect.Height);

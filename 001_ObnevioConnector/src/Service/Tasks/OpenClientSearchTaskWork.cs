@@ -236,13 +236,13 @@ namespace Obnevio.Connector.Service.Tasks
                     // unchanged.
                     if (ex.Message.Contains("Obnevio client version") || ex is FileNotFoundException)
                     {
-                        throw new CALDADORServiceException(20024);
+                        throw new CALDADORServiceException(CALDADORServiceErrorCode.CompatibleLFClientNotFound);
                     }
                     else if (ex is Win32Exception win32Ex)
                     {
                         if (win32Ex.ErrorCode == -2147467259)
                         {
-                            throw new CALDADORServiceException(20024);
+                            throw new CALDADORServiceException(CALDADORServiceErrorCode.CompatibleLFClientNotFound);
                         }
                     }
                     throw;

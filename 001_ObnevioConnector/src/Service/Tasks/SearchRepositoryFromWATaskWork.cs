@@ -127,7 +127,7 @@ namespace Obnevio.Connector.Service.Tasks
                 // The search-rights check is skipped when the session has no login info.
                 if (session.LoginInfo != null && !session.HasFeatureRight(FeatureRights.STANDARD_SEARCH_PANE_OPERATIONS))
                 {
-                    throw new CALDADORServiceException(20050);
+                    throw new CALDADORServiceException(CALDADORServiceErrorCode.NoSearchRight);
                 }
 
                 // With an empty query nothing is searched and no result is posted, but the method

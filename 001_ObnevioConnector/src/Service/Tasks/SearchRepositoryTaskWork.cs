@@ -120,7 +120,7 @@ namespace Obnevio.Connector.Service.Tasks
                 // Without full advanced search rights, the work stops with error 20050 before any
                 // query runs.
                 if (!session.HasAllFeatureRights(FeatureRights.LfAdvancedSearchFull))
-                    throw new CALDADORServiceException(20050);
+                    throw new CALDADORServiceException(CALDADORServiceErrorCode.NoSearchRight);
 
                 // try load search settings first
                 CALDADORSearchOptions caldadorSearchOptions = new CALDADORSearchOptions();
@@ -164,13 +164,13 @@ namespace Obnevio.Connector.Service.Tasks
                         if (context.IsForceTerminated)
                         {
                             lo.Cancel();
-                            throw new CALDADORServiceException(20025);
+                            throw new CALDADORServiceException(CALDADORServiceErrorCode.ActionTerminated);
                         }
                         countDown -= 200;
                         if (countDown < 0)
                         {
                             log.Error("time out");
-                            throw new CALDADORServiceException(20081);
+                            throw new CALDADORServiceException(CALDADORServiceErrorCode.SearchRepositoryTimeout);
                         }
                     }
                     // Checked again because the loop can end, or never run, without seeing an
