@@ -346,7 +346,7 @@ namespace Obnevio.Connector.Service
                         {
                             // A parse failure with code 20031 is reported as 20036 with the
                             // field's display name. Other errors pass through unchanged.
-                            if (e.ErrorCode == 20031)
+                            if (e.ErrorCode == CALDADORServiceErrorCode.FailParseTokenValue)
                                 throw new LFCServiceException(CALDADORServiceErrorCode.InvalidFieldValue, e, fieldInfo.DisplayName);
                             else
                                 throw;

@@ -221,14 +221,14 @@ namespace Obnevio.Connector.Service
                     // Client-version messages, missing files and the Win32 error code below are
                     // reported as 20024.
                     if (exc.Message.Contains("Obnevio client version") || exc is FileNotFoundException)
-                        _clientError = 20024;
+                        _clientError = CALDADORServiceErrorCode.CompatibleLFClientNotFound;
 
                     Win32Exception winExc = exc as Win32Exception;
                     if (winExc != null)
                     {
                         if (winExc.ErrorCode == -2147467259)
                         {
-                            _clientError = 20024;
+                            _clientError = CALDADORServiceErrorCode.CompatibleLFClientNotFound;
                         }
                     }
                     // Any other exception is kept as its message, and Execute rethrows it as a

@@ -67,7 +67,7 @@ namespace Obnevio.Connector.Service.Tasks
             {
                 // Service error 20079 leads to the credential prompt, and other service errors are
                 // rethrown.
-                if (lfce.ErrorCode == 20079)
+                if (lfce.ErrorCode == CALDADORServiceErrorCode.WebAccessBadCredential)
                 {
                     needNewCredentail = true;
                 }
