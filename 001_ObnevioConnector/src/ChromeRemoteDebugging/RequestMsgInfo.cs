@@ -155,9 +155,7 @@ namespace Obnevio.Connector.ChromeRemoteDebugging
                 using (MemoryStream ms = new MemoryStream())
                 {
                     ser.WriteObject(ms, reqMsgInfo);
-                    StringBuilder sb = new StringBuilder();
-                    sb.Append(Encoding.UTF8.GetString(ms.ToArray()));
-                    return sb.ToString();
+                    return Encoding.UTF8.GetString(ms.ToArray());
                 }
             }
             catch (Exception ex)

@@ -415,7 +415,7 @@ namespace Obnevio.Connector.Service
                         string connectionString = win.GetCurrentRepository().GetConnectionString();
                         if (session != null)
                             session.Close();
-                        session = (Session.CreateFromSerializedLFConnectionString(connectionString) as Session);
+                        session = Session.CreateFromSerializedLFConnectionString(connectionString);
                         AssignTemplateFieldsOnSearchResults(context, entryId, session);
                         // With FirstOnly, only the first result is processed and totalNum is 1.
                         // With OpenIfOneResult also set, that first document opens even when the

@@ -92,7 +92,7 @@ namespace Obnevio.Connector.Service.OCR
             // Only the body is kept so LoadXml gets a single root element. Singleline lets ".*"
             // span line breaks.
             var comp = new Regex(xml, RegexOptions.Multiline | RegexOptions.Singleline);
-            var xmlbody = (comp.Match(HtmlText)).Groups["xmlbody"].Value.ToString();
+            var xmlbody = comp.Match(HtmlText).Groups["xmlbody"].Value;
             var htmlDoc = new XmlDocument();
             htmlDoc.LoadXml(xmlbody);
 
@@ -205,10 +205,10 @@ namespace Obnevio.Connector.Service.OCR
         {
             // A title without a bbox leaves the groups empty, and int.Parse then throws.
             Match mc = rgBBox.Match(bbox);
-            double x1 = int.Parse(mc.Groups["x1"].Value.ToString());
-            double y1 = int.Parse(mc.Groups["y1"].Value.ToString());
-            double x2 = int.Parse(mc.Groups["x2"].Value.ToString());
-            double y2 = int.Parse(mc.Groups["y2"].Value.ToString());
+            double x1 = int.Parse(mc.Groups["x1"].Value);
+            double y1 = int.Parse(mc.Groups["y1"].Value);
+            double x2 = int.Parse(mc.Groups["x2"].Value);
+            double y2 = int.Parse(mc.Groups["y2"].Value);
             return new Rect(new Point(x1, y1), new Point(x2, y2));
         }
         /// <summary>
