@@ -92,9 +92,11 @@ namespace Obnevio.Connector.Service
                     
                     // reset data mappings
                     _mappingInitialized = false;
+                    _dataMappings.Clear();
+                    ctlStore = new StoreOfPushDataControl();
 
                     //initilize the tracker
-                    treeContext.Tracker.Initilize(this.CollectXPath(), null);
+                    treeContext.Tracker.Initilize(this.CollectXPath(), ctlStore);
 
                     xmlDoc = treeConverter.Execute(treeContext.AnalyzeRoot, treeContext);
                 }
@@ -208,12 +210,13 @@ namespace Obnevio.Connector.Service
                 }
                 catch (Exception ex)
                 {
-                    // Any other failure is logged. With ReportError set it propagates unchanged;
-                    // otherwise the remaining mappings are still pushed.
+                    // Any other failure is logged. With ReportError set, or once the flow is
+                    // force-terminated, it propagates unchanged; otherwise the remaining mappings
+                    // are still pushed.
                     log.Error("fail to push data", ex);
 
                     // push data returns false, always fail this step
-                    if (mapping.ReportError)
+                    if (mapping.ReportError || context.IsForceTerminated)
                     {
                         throw;
                     }
@@ -224,7 +227,8 @@ namespace Obnevio.Connector.Service
             AutomationUIUtil.GCCollect();
 
             log.Info("end");
-            // Returns true even when mappings marked to ignore errors failed.
+            // Returns true even when mappings marked to ignore errors failed, unless the flow was
+            // force-terminated.
             return true;
         }
 
