@@ -396,6 +396,8 @@ namespace Obnevio.Connector.Service.OCR {
             foreach (int i in excludedCCs)
                 LeptonicaApi.pixClearInRect(pixIncluded, pixaList[i]);
 
+            LeptonicaApi.boxaDestroy(ref boxa);
+            LeptonicaApi.pixaDestroy(ref pPixa);
             LeptonicaApi.pixDestroy(ref pPixBinEdge);
             IntPtr pPixNoNoise = LeptonicaApi.pixScaleGrayLI(pixIncluded, 0.25F, 0.25F);
             // Interpolation blurs the box borders. Any pixel at 250 or less is forced to 0, so

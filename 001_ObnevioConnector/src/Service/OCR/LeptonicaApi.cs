@@ -182,6 +182,9 @@ namespace Obnevio.Connector.Service.OCR {
         public static extern void boxaDestroy(ref IntPtr pboxa);
 
         [DllImport("x64\\liblept172.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void pixaDestroy(ref IntPtr ppixa);
+
+        [DllImport("x64\\liblept172.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern IntPtr pixGetGrayHistogram(IntPtr pixs, int factor);
 
         [DllImport("x64\\liblept172.dll", CallingConvention = CallingConvention.Cdecl)]
@@ -226,7 +229,7 @@ namespace Obnevio.Connector.Service.OCR {
         public static extern int pixClearAll(IntPtr pix);
 
         [DllImport("x64\\liblept172.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern int pixHolesByFilling(IntPtr pix, int connectivity);
+        public static extern IntPtr pixHolesByFilling(IntPtr pix, int connectivity);
 
         [DllImport("x64\\liblept172.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern IntPtr pixaDisplay(IntPtr pix, int w, int h);
