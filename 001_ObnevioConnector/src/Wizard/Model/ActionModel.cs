@@ -449,12 +449,6 @@ namespace Obnevio.Connector.Wizard.Model
                 }
                 else
                 {
-                    if (flowDef.Hotkey != null)
-                    {
-                        _hotkey.Key = flowDef.Hotkey.Key;
-                        _hotkey.Modifiers = flowDef.Hotkey.Modifiers;
-                    }
-
                     // Steps[1] is read here before any TakeScreenshot step is moved, so it is the
                     // second step as saved.
                     if (BuiltInConstant.Convert(flowDef.Steps[1].Type) == CALDADORBuiltInStep.LoadEntryTokensCurrentDoc)
@@ -490,6 +484,13 @@ namespace Obnevio.Connector.Wizard.Model
                         }
 
                         _readCtrl.SourceApplications.Add(application);
+                    }
+
+                    // Read after the source is set, because a change of source clears the hotkey.
+                    if (flowDef.Hotkey != null)
+                    {
+                        _hotkey.Key = flowDef.Hotkey.Key;
+                        _hotkey.Modifiers = flowDef.Hotkey.Modifiers;
                     }
                 }
 
